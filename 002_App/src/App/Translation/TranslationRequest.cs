@@ -1,0 +1,21 @@
+/*
+ * Carries one text to translate, with its source and target codes, as input to
+ * ArgosEngine.TranslateBatch.
+ */
+using System.Windows.Forms;
+
+namespace App.Translation
+{
+    internal sealed class TranslationRequest
+    {
+        public string SourceLanguage;
+        public string TargetLanguage;
+        public string Text;
+        public TranslationRequest(string p, string q, string r)
+        {
+            SourceLanguage = p;
+            TargetLanguage = q;
+            Text = r;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+/*
+ * Defines the item shown in a list box, pairing a JoinCategory with a display label and a Revit
+ * BuiltInCategory. ToString returns the label, so a ListBox without an item template shows it
+ * directly.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.Runtime.Serialization.Json;
+
+namespace CYSAREX
+{
+    /// <summary>
+    /// Item hiển thị trong ListBox của JoinGeometryUI
+    /// </summary>
+    public class JoinCategoryItem
+    {
+        public JoinCategory Category { get; set; }
+        public string DisplayName { get; set; }
+        public BuiltInCategory BuiltInCat { get; set; }
+
+        public override string ToString()
+        {
+            return DisplayName;
+        }
+    }
+}
