@@ -486,7 +486,7 @@ namespace CYSAREX
                     }
                 }
             }
-            else if (options.Scope == AutoNumberingScope.ActiveView && view != null && !view.IsTemplate)
+            else if (options.Scope == AutoNumberingScope.CurrentView && view != null && !view.IsTemplate)
             {
                 // A collector bound to the view id returns only elements visible in that view.
                 var collector = new FilteredElementCollector(doc, view.Id);
@@ -677,11 +677,11 @@ namespace CYSAREX
         /// <summary>
         /// Executes a list of work items in a Revit Transaction.
         /// </summary>
-        public static AutoNumberingExecutionResult ApplyNumbering(
+        public static BatchRenameExecutionResult ApplyNumbering(
             Document doc,
             List<AutoNumberingWorkItem> workItems)
         {
-            var result = new AutoNumberingExecutionResult();
+            var result = new BatchRenameExecutionResult();
             // A null or empty list returns the fresh result without opening a transaction.
             if (doc == null || workItems == null || workItems.Count == 0) return result;
 
@@ -696,9 +696,9 @@ namespace CYSAREX
             using (var trans = new Transaction(doc, UiStrings.TransactionSerialNumber()))
             {
                 // Failures Revit raises during this transaction are handed to
-                // AutoNumberingFailurePreprocessor; how they are handled is defined there.
+                // WarningSuppressor; how they are handled is defined there.
                 var failOptions = trans.GetFailureHandlingOptions();
-                failOptions.SetFailuresPreprocessor(new AutoNumberingFailurePreprocessor());
+                failOptions.SetFailuresPreprocessor(new App.Sorting.WarningSuppressor());
                 trans.SetFailureHandlingOptions(failOptions);
 
                 trans.Start();

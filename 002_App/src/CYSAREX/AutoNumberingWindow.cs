@@ -1090,7 +1090,7 @@ namespace CYSAREX
 
             // ToList passes a separate list of the same row objects, so clearing _previewItems in
             // the RunPreview that follows does not empty the list the service received.
-            AutoNumberingExecutionResult result = AutoNumberingService.ApplyNumbering(
+            BatchRenameExecutionResult result = AutoNumberingService.ApplyNumbering(
                 _uidoc.Document,
                 _previewItems.ToList());
 

@@ -306,7 +306,7 @@ namespace CYSAREX
                     BindingScope = isInstanceBinding
                         ? ParameterBindingScope.Instance
                         : ParameterBindingScope.Type,
-                    TypeKind = isShared ? ParameterTypeKind.Shared : ParameterTypeKind.ProjectFamily,
+                    TypeKind = isShared ? ParameterTypeKind.Shared : ParameterTypeKind.Project,
                     DataTypeLabel = GetDataTypeLabel(definition),
                     BoundCategories = catNames,
                     BoundCategoriesDisplay = categoriesDisplay,
@@ -369,7 +369,7 @@ namespace CYSAREX
                             : ParameterBindingScope.Type,
                         TypeKind = isGlobal
                             ? ParameterTypeKind.Global
-                            : isShared ? ParameterTypeKind.Shared : ParameterTypeKind.ProjectFamily,
+                            : isShared ? ParameterTypeKind.Shared : ParameterTypeKind.Project,
                         DataTypeLabel = GetDataTypeLabel(definition),
                         BoundCategoriesDisplay = scopeDescription,
                         Definition = definition,

@@ -598,7 +598,7 @@ namespace App.Sorting
                 // The failure preprocessor must be attached before Start so that it handles
                 // failures posted during this transaction.
                 var op = t.GetFailureHandlingOptions();
-                op.SetFailuresPreprocessor(new CYSAREX.AutoNumberingFailurePreprocessor());
+                op.SetFailuresPreprocessor(new App.Sorting.WarningSuppressor());
                 t.SetFailureHandlingOptions(op);
                 t.Start();
                 foreach (var item in validItems)
@@ -676,7 +676,7 @@ namespace App.Sorting
             try
             {
                 var op = t.GetFailureHandlingOptions();
-                op.SetFailuresPreprocessor(new CYSAREX.AutoNumberingFailurePreprocessor());
+                op.SetFailuresPreprocessor(new App.Sorting.WarningSuppressor());
                 t.SetFailureHandlingOptions(op);
                 t.Start();
 

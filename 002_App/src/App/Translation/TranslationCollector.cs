@@ -46,7 +46,7 @@ namespace App.Translation
                 AddElementGeneratedUiInfos(doc, element, request, uiInfos, addedUiInfoKeys);
             }
 
-            if (request.Scope == ProcessScope.WholeModel)
+            if (request.Scope == ProcessScope.EntireProject)
             {
                 if (request.IsCategorySelected(ReportCategory.Views))
                 {
@@ -54,7 +54,7 @@ namespace App.Translation
                     // already; the dedup key keeps this pass from adding them twice.
                     foreach (Autodesk.Revit.DB.View view in new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.View)).Cast<Autodesk.Revit.DB.View>())
                     {
-                        if (!view.IsTemplate || request.Scope == ProcessScope.WholeModel)
+                        if (!view.IsTemplate || request.Scope == ProcessScope.EntireProject)
                         {
                             AddNameUiInfo(view, UiStrings.Views(), UiStrings.NameField(), UiStrings.RenameOperation(), true, uiInfos, addedUiInfoKeys);
                         }
