@@ -32,6 +32,7 @@ namespace Autodesk.Revit.DB
         ColumnSchedule, PanelSchedule, Walkthrough, Rendering, Internal
     }
     public enum ViewDuplicateOption { Duplicate, AsDependent, WithDetailing }
+    public enum ViewportRotation { None, Clockwise, Counterclockwise }
     public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
     public enum WallLocationLine { WallCenterline, CoreCenterline, FinishFaceExterior, FinishFaceInterior, CoreExterior, CoreInterior }
     public enum WallKind { Unknown = -1, Basic, Curtain, Stacked }

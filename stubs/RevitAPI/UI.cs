@@ -200,3 +200,13 @@ namespace Autodesk.Revit.Attributes
         public TransactionMode Mode { get; }
     }
 }
+
+namespace Autodesk.Revit.UI.Events
+{
+    public partial class IdlingEventArgs : Autodesk.Revit.DB.Events.RevitAPIEventArgs { }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public partial class RevitAPIEventArgs : System.EventArgs { }
+}

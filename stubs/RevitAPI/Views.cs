@@ -12,6 +12,10 @@ namespace Autodesk.Revit.DB
         public bool IsTemplate { get => B.Get<bool>("IsTemplate"); set => B.Set("IsTemplate", value); }
         public ElementId ViewTemplateId { get => B.Get("TemplateId", ElementId.InvalidElementId); set => B.Set("TemplateId", value); }
         public int Scale { get => B.Get("Scale", 100); set => B.Set("Scale", value); }
+        public Level GenLevel { get => Document?.GetElement(B.Get("GenLevelId", ElementId.InvalidElementId)) as Level; set => B.Set("GenLevelId", value.Id); }
+        public XYZ Origin { get => B.Get("Origin", XYZ.Zero); set => B.Set("Origin", value); }
+        public XYZ RightDirection { get => B.Get("Right", XYZ.BasisX); set => B.Set("Right", value); }
+        public XYZ UpDirection { get => B.Get("Up", XYZ.BasisY); set => B.Set("Up", value); }
         public ElementId GetPrimaryViewId() => B.Get("PrimaryId", ElementId.InvalidElementId);
 
         private bool Graphical => ViewType != ViewType.Schedule && ViewType != ViewType.DrawingSheet && ViewType != ViewType.Report
@@ -185,6 +189,8 @@ namespace Autodesk.Revit.DB
     {
         public ElementId ScheduleId { get => B.Get("ScheduleId", ElementId.InvalidElementId); private set => B.Set("ScheduleId", value); }
         public XYZ Point { get => B.Get("Point", XYZ.Zero); set => B.Set("Point", value); }
+        public ViewportRotation Rotation { get => B.Get("Rotation", ViewportRotation.None); set => B.Set("Rotation", value); }
+        public bool IsTitleblockRevisionSchedule { get => B.Get<bool>("Revision"); set => B.Set("Revision", value); }
         internal override bool DependsOn(ElementId id) => base.DependsOn(id) || ScheduleId == id;
 
         public static ScheduleSheetInstance Create(Document doc, ElementId viewSheetId, ElementId scheduleId, XYZ origin)
