@@ -31,18 +31,13 @@ namespace Autodesk.Revit.DB
             _items = elementIds.Select(document.GetElement).Where(e => e != null).ToList();
         }
 
-        public FilteredElementCollector WherePasses(ElementFilter filter) { _items = _items.Where(filter.PassesElement); return this; }
+        public FilteredElementCollector WherePasses(ElementFilter filter) { _items = _items.Where(filter.PassesFilter); return this; }
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
         public FilteredElementCollector WhereElementIsElementType() { _items = _items.Where(e => e is ElementType); return this; }
         public FilteredElementCollector WhereElementIsNotElementType() { _items = _items.Where(e => !(e is ElementType)); return this; }
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) => WherePasses(new ExclusionFilter(ids));
 
         public IList<Element> ToElements() => _items.ToList();
-        public ICollection<ElementId> ToElementIds() => _items.Select(e => e.Id).ToList();
-        public Element FirstElement() => _items.FirstOrDefault();
-        public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
         public int GetElementCount() => _items.Count();
         public IEnumerator<Element> GetEnumerator() => _items.ToList().GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -51,8 +46,6 @@ namespace Autodesk.Revit.DB
     public abstract partial class ElementFilter
     {
         public abstract bool PassesFilter(Element element);
-        internal bool PassesElement(Element element) => PassesFilter(element);
-        public bool PassesFilter(Document document, ElementId id) => document.GetElement(id) is Element e && PassesFilter(e);
     }
 
     public partial class ElementClassFilter : ElementFilter
@@ -74,30 +67,13 @@ namespace Autodesk.Revit.DB
     {
         private readonly HashSet<ElementId> _ids;
         public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) { _ids = new HashSet<ElementId>(categories.Select(c => new ElementId(c))); }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds) { _ids = new HashSet<ElementId>(categoryIds); }
         public override bool PassesFilter(Element element) => element.Category != null && _ids.Contains(element.Category.Id);
-    }
-
-    public partial class ExclusionFilter : ElementFilter
-    {
-        private readonly HashSet<ElementId> _ids;
-        public ExclusionFilter(ICollection<ElementId> ids) { _ids = new HashSet<ElementId>(ids); }
-        public override bool PassesFilter(Element element) => !_ids.Contains(element.Id);
-    }
-
-    public partial class LogicalOrFilter : ElementFilter
-    {
-        private readonly IList<ElementFilter> _filters;
-        public LogicalOrFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b }) { }
-        public LogicalOrFilter(IList<ElementFilter> filters) { _filters = filters; }
-        public override bool PassesFilter(Element element) => _filters.Any(f => f.PassesFilter(element));
     }
 
     public partial class ElementParameterFilter : ElementFilter
     {
         private readonly IList<FilterRule> _rules;
-        public ElementParameterFilter(FilterRule rule) : this(new List<FilterRule> { rule }) { }
-        public ElementParameterFilter(IList<FilterRule> rules) { _rules = rules; }
+        public ElementParameterFilter(FilterRule rule) { _rules = new List<FilterRule> { rule }; }
         public override bool PassesFilter(Element element) => _rules.All(r => r.Passes(element));
     }
 }

@@ -43,18 +43,14 @@ namespace Autodesk.Revit.DB
         }
 
         public Application Application { get; }
-        public string Title { get; set; } = "Project1";
-        public string PathName { get; set; } = "";
         public bool IsFamilyDocument => FamilyManager != null;
         public FamilyManager FamilyManager { get; set; }
         public BindingMap ParameterBindings { get; }
         public Settings Settings { get; }
         public View ActiveView { get; set; }
-        public bool IsModifiable => OpenTransactions > 0;
-
         internal void CheckModifiable()
         {
-            if (!IsModifiable) throw new Exceptions.ModificationOutsideTransactionException();
+            if (OpenTransactions == 0) throw new Exceptions.ModificationOutsideTransactionException();
         }
 
         public T Add<T>(T element) where T : Element
@@ -73,7 +69,6 @@ namespace Autodesk.Revit.DB
 
         public Element GetElement(ElementId id) => id != null && Elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
         public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
-        public Element GetElement(string uniqueId) => Elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
 
         public ICollection<ElementId> Delete(ElementId id) => Delete(new List<ElementId> { id });
 
@@ -90,6 +85,7 @@ namespace Autodesk.Revit.DB
                 deleted.Add(e.Id);
                 foreach (var o in Elements.Values.Where(o => o.DependsOn(e.Id))) todo.Enqueue(o.Id);
                 if (e is ParameterElement pe) ParameterBindings.Drop(pe.GetDefinition());
+                foreach (var v in Elements.Values.OfType<View>().Where(v => v.IsFilterApplied(e.Id)).ToList()) v.RemoveFilter(e.Id);
             }
             return deleted;
         }
@@ -121,21 +117,17 @@ namespace Autodesk.Revit.DB
     }
 
     // The categories of a document: one per BuiltInCategory value, made on first use.
-    public partial class Categories : IEnumerable<Category>
+    public partial class Categories
     {
         private readonly Document _doc;
         private readonly Dictionary<BuiltInCategory, Category> _all = new Dictionary<BuiltInCategory, Category>();
         internal Categories(Document doc) { _doc = doc; }
-        public int Size => this.Count();
         public Category get_Item(BuiltInCategory bic)
         {
             if (bic == BuiltInCategory.INVALID || !Enum.IsDefined(typeof(BuiltInCategory), bic)) return null;
             if (!_all.TryGetValue(bic, out var c)) _all[bic] = c = new Category(bic);
             return c;
         }
-        public Category get_Item(string name) => this.FirstOrDefault(c => c.Name == name);
-        public IEnumerator<Category> GetEnumerator() => Enum.GetValues(typeof(BuiltInCategory)).Cast<BuiltInCategory>().Select(get_Item).Where(c => c != null).GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class Category
@@ -167,13 +159,11 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model;
         public static Category GetCategory(Document doc, BuiltInCategory bic) => doc.Settings.Categories.get_Item(bic);
-        public static Category GetCategory(Document doc, ElementId id) => doc.Settings.Categories.FirstOrDefault(c => c.Id == id);
     }
 
     public partial class CategorySet : IEnumerable<Category>
     {
         private readonly List<Category> _items = new List<Category>();
-        public int Size => _items.Count;
         public bool IsEmpty => _items.Count == 0;
         public bool Insert(Category c) { if (c == null || Contains(c)) return false; _items.Add(c); return true; }
         public bool Contains(Category c) => c != null && _items.Any(i => i.Id == c.Id);
@@ -201,8 +191,6 @@ namespace Autodesk.Revit.DB
     public partial class ElementSet : IEnumerable<Element>
     {
         private readonly List<Element> _items = new List<Element>();
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public bool Insert(Element e) { if (_items.Contains(e)) return false; _items.Add(e); return true; }
         public IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -215,8 +203,6 @@ namespace Autodesk.Revit.ApplicationServices
     {
         public string SharedParametersFilename { get; set; } = "";
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
-        public string VersionNumber { get; set; } = "2024";
-        public string Language { get; set; } = "English_USA";
 
         // Reads the shared parameter file named by SharedParametersFilename (GROUP and PARAM lines); null when there is none.
         public DB.DefinitionFile OpenSharedParameterFile()
@@ -233,7 +219,6 @@ namespace Autodesk.Revit.Creation
     public partial class Application
     {
         public DB.InstanceBinding NewInstanceBinding(DB.CategorySet categories) => new DB.InstanceBinding(categories);
-        public DB.TypeBinding NewTypeBinding(DB.CategorySet categories) => new DB.TypeBinding(categories);
     }
 }
 

@@ -28,7 +28,6 @@ namespace Autodesk.Revit.DB
         public XYZ Normalize() { var l = GetLength(); return l < 1e-12 ? Zero : Divide(l); }
         public double DistanceTo(XYZ p) => Subtract(p).GetLength();
         public bool IsAlmostEqualTo(XYZ p, double tolerance = 1e-9) => DistanceTo(p) <= tolerance;
-        public double AngleTo(XYZ v) => Math.Acos(Math.Max(-1, Math.Min(1, Normalize().DotProduct(v.Normalize()))));
 
         public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
         public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
@@ -39,36 +38,19 @@ namespace Autodesk.Revit.DB
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
     }
 
-    public partial class UV
-    {
-        public UV(double u, double v) { U = u; V = v; }
-        public double U { get; }
-        public double V { get; }
-    }
-
     public partial class Transform
     {
-        public Transform(Transform source) { Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ; }
         private Transform() { }
         public XYZ Origin { get; set; } = XYZ.Zero;
         public XYZ BasisX { get; set; } = XYZ.BasisX;
         public XYZ BasisY { get; set; } = XYZ.BasisY;
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
         public static Transform Identity => new Transform();
-        public bool IsIdentity => OfPoint(new XYZ(1, 2, 3)).IsAlmostEqualTo(new XYZ(1, 2, 3)) && Origin.IsAlmostEqualTo(XYZ.Zero);
         public static Transform CreateTranslation(XYZ v) => new Transform { Origin = v };
-
-        public static Transform CreateRotation(XYZ axis, double angle)
-        {
-            var k = axis.Normalize();
-            Func<XYZ, XYZ> rot = v => v * Math.Cos(angle) + k.CrossProduct(v) * Math.Sin(angle) + k * (k.DotProduct(v) * (1 - Math.Cos(angle)));
-            return new Transform { BasisX = rot(XYZ.BasisX), BasisY = rot(XYZ.BasisY), BasisZ = rot(XYZ.BasisZ) };
-        }
 
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
         public Transform Multiply(Transform right) => new Transform { Origin = OfPoint(right.Origin), BasisX = OfVector(right.BasisX), BasisY = OfVector(right.BasisY), BasisZ = OfVector(right.BasisZ) };
-        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
 
         public Transform Inverse
         {
@@ -113,7 +95,7 @@ namespace Autodesk.Revit.DB
         public GeometryElement(IEnumerable<GeometryObject> objects) { _items = objects.ToList(); }
         public IEnumerator<GeometryObject> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public GeometryElement GetTransformed(Transform t) => new GeometryElement(_items.Select(o => o is GeometryInstance gi ? new GeometryInstance(gi.SymbolGeometry, t * gi.Transform) : Transformed(o, t)));
+        public GeometryElement GetTransformed(Transform t) => new GeometryElement(_items.Select(o => o is GeometryInstance gi ? new GeometryInstance(gi.SymbolGeometry, t.Multiply(gi.Transform)) : Transformed(o, t)));
         internal override IEnumerable<XYZ> Points(Transform t) => _items.SelectMany(o => o.Points(t));
 
         private static GeometryObject Transformed(GeometryObject o, Transform t)
@@ -132,12 +114,11 @@ namespace Autodesk.Revit.DB
         public Transform Transform { get; }
         public GeometryElement GetSymbolGeometry() => SymbolGeometry;
         public GeometryElement GetInstanceGeometry() => SymbolGeometry.GetTransformed(Transform);
-        internal override IEnumerable<XYZ> Points(Transform t) => SymbolGeometry.Points(t * Transform);
+        internal override IEnumerable<XYZ> Points(Transform t) => SymbolGeometry.Points(t.Multiply(Transform));
     }
 
     public abstract partial class Curve : GeometryObject
     {
-        public bool IsBound { get; protected set; } = true;
         public abstract XYZ GetEndPoint(int index);
         public abstract double Length { get; }
         // Point at a normalized (0..1) or raw (length) parameter.
@@ -146,61 +127,33 @@ namespace Autodesk.Revit.DB
         internal virtual IList<XYZ> Tessellate() => Enumerable.Range(0, 17).Select(i => Evaluate(i / 16.0, true)).ToList();
         internal override IEnumerable<XYZ> Points(Transform t) => Tessellate().Select(t.OfPoint);
 
-        public IntersectionResult Project(XYZ point)
-        {
-            double best = double.MaxValue, bestT = 0;
-            int n = this is Line ? 1 : 64;
-            for (int i = 0; i < n; i++)
-            {
-                // Closest point on each chord, refined on the chord for lines (exact) and arcs (close).
-                XYZ a = Evaluate((double)i / n, true), b = Evaluate((double)(i + 1) / n, true), d = b - a;
-                double s = d.GetLength() < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (point - a).DotProduct(d) / d.DotProduct(d)));
-                double dist = (a + d * s).DistanceTo(point);
-                if (dist < best) { best = dist; bestT = (i + s) / n; }
-            }
-            var p = Evaluate(bestT, true);
-            return new IntersectionResult { XYZPoint = p, Distance = p.DistanceTo(point), Parameter = bestT * Length };
-        }
-    }
-
-    public partial class IntersectionResult
-    {
-        public XYZ XYZPoint { get; internal set; }
-        public double Distance { get; internal set; }
-        public double Parameter { get; internal set; }
     }
 
     public partial class Line : Curve
     {
-        private readonly XYZ _origin, _direction;
-        private readonly double _length;
-        private Line(XYZ origin, XYZ direction, double length, bool bound) { _origin = origin; _direction = direction; _length = length; IsBound = bound; }
+        private Line(XYZ origin, XYZ direction, double length) { Origin = origin; Direction = direction; Length = length; }
 
         public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
         {
             if (endpoint1.DistanceTo(endpoint2) < 1.0 / 1024) throw new Exceptions.ArgumentsInconsistentException("The points are too close to make a line.");
-            return new Line(endpoint1, (endpoint2 - endpoint1).Normalize(), endpoint1.DistanceTo(endpoint2), true);
+            return new Line(endpoint1, (endpoint2 - endpoint1).Normalize(), endpoint1.DistanceTo(endpoint2));
         }
 
-        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction.Normalize(), double.PositiveInfinity, false);
-        public XYZ Origin => _origin;
-        public XYZ Direction => _direction;
-        public override double Length => _length;
-        public override XYZ GetEndPoint(int index) => IsBound ? (index == 0 ? _origin : _origin + _direction * _length) : throw new Exceptions.InvalidOperationException("The line is unbound.");
-        public override XYZ Evaluate(double parameter, bool normalized) => _origin + _direction * (normalized ? parameter * _length : parameter);
-        public override Curve CreateTransformed(Transform t) => IsBound ? CreateBound(t.OfPoint(GetEndPoint(0)), t.OfPoint(GetEndPoint(1))) : CreateUnbound(t.OfPoint(_origin), t.OfVector(_direction));
+        public XYZ Origin { get; }
+        public XYZ Direction { get; }
+        public override double Length { get; }
+        public override XYZ GetEndPoint(int index) => index == 0 ? Origin : Origin + Direction * Length;
+        public override XYZ Evaluate(double parameter, bool normalized) => Origin + Direction * (normalized ? parameter * Length : parameter);
+        public override Curve CreateTransformed(Transform t) => CreateBound(t.OfPoint(GetEndPoint(0)), t.OfPoint(GetEndPoint(1)));
         internal override IList<XYZ> Tessellate() => new[] { GetEndPoint(0), GetEndPoint(1) };
     }
 
+    // A circular arc: centre, radius, start direction XVector, YVector towards the arc, and its sweep angle.
     public partial class Arc : Curve
     {
         private Arc() { }
-        public XYZ Center { get; private set; }
-        public double Radius { get; private set; }
-        public XYZ Normal => XVector.CrossProduct(YVector);
-        public XYZ XVector { get; private set; }
-        public XYZ YVector { get; private set; }
-        private double _sweep;
+        private XYZ _center, _x, _y;
+        private double _radius, _sweep;
 
         // The arc through three points: from end0 to end1, passing through pointOnArc.
         public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
@@ -211,35 +164,34 @@ namespace Autodesk.Revit.DB
             // Circumcentre of the triangle (end0, end1, pointOnArc).
             var center = pointOnArc + (b * a.DotProduct(a) - a * b.DotProduct(b)).CrossProduct(n) / (2 * nn);
             var x = (end0 - center).Normalize();
-            var arc = new Arc { Center = center, Radius = center.DistanceTo(end0), XVector = x, YVector = n.Normalize().CrossProduct(x) };
-            if (arc.AngleOf(pointOnArc) > arc.AngleOf(end1)) arc.YVector = arc.YVector.Negate();
+            var arc = new Arc { _center = center, _radius = center.DistanceTo(end0), _x = x, _y = n.Normalize().CrossProduct(x) };
+            if (arc.AngleOf(pointOnArc) > arc.AngleOf(end1)) arc._y = arc._y.Negate();
             arc._sweep = arc.AngleOf(end1);
             return arc;
         }
 
         private double AngleOf(XYZ p)
         {
-            var v = p - Center;
-            var t = Math.Atan2(v.DotProduct(YVector), v.DotProduct(XVector));
+            var v = p - _center;
+            var t = Math.Atan2(v.DotProduct(_y), v.DotProduct(_x));
             return t < 0 ? t + 2 * Math.PI : t;
         }
 
-        public override double Length => Radius * _sweep;
+        public override double Length => _radius * _sweep;
         public override XYZ GetEndPoint(int index) => Evaluate(index == 0 ? 0 : 1, true);
+        // The raw parameter is the angle from the start.
         public override XYZ Evaluate(double parameter, bool normalized)
         {
-            double t = normalized ? parameter * _sweep : parameter / Radius;
-            return Center + XVector * (Radius * Math.Cos(t)) + YVector * (Radius * Math.Sin(t));
+            double t = normalized ? parameter * _sweep : parameter;
+            return _center + _x * (_radius * Math.Cos(t)) + _y * (_radius * Math.Sin(t));
         }
-        public override Curve CreateTransformed(Transform t) => new Arc { Center = t.OfPoint(Center), Radius = t.OfVector(XVector * Radius).GetLength(), XVector = t.OfVector(XVector).Normalize(), YVector = t.OfVector(YVector).Normalize(), _sweep = _sweep, IsBound = IsBound };
+        public override Curve CreateTransformed(Transform t) => new Arc { _center = t.OfPoint(_center), _radius = t.OfVector(_x * _radius).GetLength(), _x = t.OfVector(_x).Normalize(), _y = t.OfVector(_y).Normalize(), _sweep = _sweep };
     }
 
     public partial class PolyLine : GeometryObject
     {
         private readonly List<XYZ> _points;
         public PolyLine(IEnumerable<XYZ> coordinates) { _points = coordinates.ToList(); }
-        public static PolyLine Create(IList<XYZ> coordinates) => new PolyLine(coordinates);
-        public int NumberOfCoordinates => _points.Count;
         public IList<XYZ> GetCoordinates() => _points.ToList();
         internal override IEnumerable<XYZ> Points(Transform t) => _points.Select(t.OfPoint);
     }
@@ -247,25 +199,19 @@ namespace Autodesk.Revit.DB
     public partial class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> _curves = new List<Curve>();
-        public static CurveLoop Create(IList<Curve> curves) { var l = new CurveLoop(); foreach (var c in curves) l.Append(c); return l; }
         public void Append(Curve curve)
         {
             if (_curves.Count > 0 && !_curves.Last().GetEndPoint(1).IsAlmostEqualTo(curve.GetEndPoint(0), 1e-6))
                 throw new Exceptions.ArgumentException("The curve does not start where the loop ends.");
             _curves.Add(curve);
         }
-        public bool IsOpen() => _curves.Count == 0 || !_curves.Last().GetEndPoint(1).IsAlmostEqualTo(_curves[0].GetEndPoint(0), 1e-6);
-        public double GetExactLength() => _curves.Sum(c => c.Length);
-        public int NumberOfCurves() => _curves.Count;
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract partial class Face : GeometryObject
     {
-        public abstract double Area { get; }
         public abstract Mesh Triangulate();
-        public Reference Reference { get; internal set; }
     }
 
     // A flat polygon face; its vertices go counter-clockwise seen from outside the solid.
@@ -277,13 +223,10 @@ namespace Autodesk.Revit.DB
             _vertices = vertices.ToList();
             var n = XYZ.Zero;
             for (int i = 0; i < _vertices.Count; i++) n += _vertices[i].CrossProduct(_vertices[(i + 1) % _vertices.Count]);
-            _area = n.GetLength() / 2;
             FaceNormal = n.Normalize();
         }
-        private readonly double _area;
         public XYZ FaceNormal { get; }
         public XYZ Origin => _vertices[0];
-        public override double Area => _area;
         internal IList<XYZ> Vertices => _vertices;
         public override Mesh Triangulate() => new Mesh(_vertices);
         internal override IEnumerable<XYZ> Points(Transform t) => _vertices.Select(t.OfPoint);
@@ -293,7 +236,6 @@ namespace Autodesk.Revit.DB
     {
         internal Mesh(IList<XYZ> vertices) { Vertices = vertices.ToList(); }
         public IList<XYZ> Vertices { get; }
-        public int NumTriangles => Math.Max(0, Vertices.Count - 2);
         internal override IEnumerable<XYZ> Points(Transform t) => Vertices.Select(t.OfPoint);
     }
 
@@ -303,7 +245,6 @@ namespace Autodesk.Revit.DB
         private readonly List<PlanarFace> _faces;
         public Solid(IEnumerable<PlanarFace> faces) { _faces = faces.ToList(); }
         public FaceArray Faces => new FaceArray(_faces);
-        public double SurfaceArea => _faces.Sum(f => f.Area);
         public double Volume => _faces.Sum(f => f.Vertices.Skip(1).Zip(f.Vertices.Skip(2), (a, b) => f.Vertices[0].DotProduct(a.CrossProduct(b))).Sum()) / 6;
         internal Solid Transformed(Transform t) => new Solid(_faces.Select(f => new PlanarFace(f.Vertices.Select(t.OfPoint))));
         internal override IEnumerable<XYZ> Points(Transform t) => _faces.SelectMany(f => f.Points(t));
@@ -313,8 +254,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Face> _items;
         internal FaceArray(IEnumerable<Face> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public Face get_Item(int index) => _items[index];
         public IEnumerator<Face> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -58,7 +58,6 @@ namespace Autodesk.Revit.DB
 
         public ParameterSet Parameters => new ParameterSet(Infos().Select(i => new Parameter(this, i)));
         public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => Parameters.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter bip) => Parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == bip && bip != BuiltInParameter.INVALID);
         public Parameter get_Parameter(Guid guid) => Parameters.FirstOrDefault(p => p.IsShared && p.GUID == guid);
         public Parameter get_Parameter(Definition definition) => Parameters.FirstOrDefault(p => Definition.Same(p.Definition, definition));
@@ -138,8 +137,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> _items;
         internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -162,16 +159,14 @@ namespace Autodesk.Revit.DB
 
     public partial class ExternalDefinition : Definition
     {
-        internal ExternalDefinition(string name, StorageType storageType, Guid guid, DefinitionGroup group) : base(name, storageType) { GUID = guid; OwnerGroup = group; }
+        internal ExternalDefinition(string name, StorageType storageType, Guid guid) : base(name, storageType) { GUID = guid; }
         public Guid GUID { get; }
-        public DefinitionGroup OwnerGroup { get; }
     }
 
     public partial class ForgeTypeId
     {
         public ForgeTypeId(string typeId = "") { TypeId = typeId; }
         public string TypeId { get; }
-        public bool Empty() => string.IsNullOrEmpty(TypeId);
         public override bool Equals(object obj) => obj is ForgeTypeId f && f.TypeId == TypeId;
         public override int GetHashCode() => TypeId.GetHashCode();
     }
@@ -181,11 +176,10 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Number { get; } = new ForgeTypeId("autodesk.spec:spec.float64-2.0.0");
         public static partial class Int { public static ForgeTypeId Integer { get; } = new ForgeTypeId("autodesk.spec:spec.int64-2.0.0"); }
         public static partial class String { public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.spec:spec.string-2.0.0"); }
-        public static partial class Reference { public static ForgeTypeId Material { get; } = new ForgeTypeId("autodesk.spec:spec.reference.material-2.0.0"); }
 
-        internal static ForgeTypeId Of(StorageType st) => st == StorageType.Integer ? Int.Integer : st == StorageType.Double ? Number : st == StorageType.String ? String.Text : st == StorageType.ElementId ? Reference.Material : new ForgeTypeId();
-        internal static StorageType StorageOf(ForgeTypeId spec) => spec == null ? StorageType.String : spec.Equals(Int.Integer) ? StorageType.Integer : spec.Equals(Number) ? StorageType.Double : spec.Equals(Reference.Material) ? StorageType.ElementId : StorageType.String;
-        internal static string Label(ForgeTypeId spec) => spec.Equals(Int.Integer) ? "Integer" : spec.Equals(Number) ? "Number" : spec.Equals(String.Text) ? "Text" : spec.Equals(Reference.Material) ? "Material" : "";
+        internal static ForgeTypeId Of(StorageType st) => st == StorageType.Integer ? Int.Integer : st == StorageType.Double ? Number : st == StorageType.String ? String.Text : new ForgeTypeId();
+        internal static StorageType StorageOf(ForgeTypeId spec) => spec == null ? StorageType.String : spec.Equals(Int.Integer) ? StorageType.Integer : spec.Equals(Number) ? StorageType.Double : StorageType.String;
+        internal static string Label(ForgeTypeId spec) => spec.Equals(Int.Integer) ? "Integer" : spec.Equals(Number) ? "Number" : spec.Equals(String.Text) ? "Text" : "";
     }
 
     public static partial class LabelUtils
@@ -198,8 +192,8 @@ namespace Autodesk.Revit.DB
     // A shared parameter file: GROUP and PARAM lines, tab separated; new groups and definitions are written back.
     public partial class DefinitionFile
     {
+        private readonly string Filename;
         internal DefinitionFile(string path) { Filename = path; Groups = new DefinitionGroups(this); }
-        public string Filename { get; }
         public DefinitionGroups Groups { get; }
 
         internal static DefinitionFile Load(string path)
@@ -210,7 +204,7 @@ namespace Autodesk.Revit.DB
             {
                 if (f[0] == "GROUP" && f.Length >= 3) groupIds[f[1]] = file.Groups.Add(f[2]);
                 else if (f[0] == "PARAM" && f.Length >= 6 && groupIds.TryGetValue(f[5], out var g) && Guid.TryParse(f[1], out var guid))
-                    g.Definitions.Add(new ExternalDefinition(f[2], f[3] == "INTEGER" ? StorageType.Integer : f[3] == "TEXT" ? StorageType.String : StorageType.Double, guid, g));
+                    g.Definitions.Add(new ExternalDefinition(f[2], f[3] == "INTEGER" ? StorageType.Integer : f[3] == "TEXT" ? StorageType.String : StorageType.Double, guid));
             }
             return file;
         }
@@ -264,7 +258,7 @@ namespace Autodesk.Revit.DB
         public Definition Create(ExternalDefinitionCreationOptions options)
         {
             if (this[options.Name] != null) throw new Exceptions.ArgumentException("The definition already exists.");
-            var d = new ExternalDefinition(options.Name, SpecTypeId.StorageOf(options.Type), options.GUID == Guid.Empty ? Guid.NewGuid() : options.GUID, _group);
+            var d = new ExternalDefinition(options.Name, SpecTypeId.StorageOf(options.Type), options.GUID == Guid.Empty ? Guid.NewGuid() : options.GUID);
             _items.Add(d);
             _file.Save();
             return d;
@@ -301,7 +295,6 @@ namespace Autodesk.Revit.DB
         private List<Tuple<ParameterElement, ElementBinding>> Entries => B.Get("Entries", new List<Tuple<ParameterElement, ElementBinding>>());
         private Tuple<ParameterElement, ElementBinding> Find(Definition d) => Entries.FirstOrDefault(e => Definition.Same(e.Item1.GetDefinition(), d));
 
-        public int Size => Entries.Count;
         public bool Contains(Definition key) => Find(key) != null;
         public Binding get_Item(Definition key) => Find(key)?.Item2;
 
@@ -321,14 +314,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool ReInsert(Definition key, Binding item)
-        {
-            var e = Find(key);
-            if (e == null || !(item is ElementBinding eb)) return false;
-            B.Set("Entries", Entries.Select(x => x == e ? Tuple.Create(e.Item1, Copy(eb)) : x).ToList());
-            return true;
-        }
-
         public bool Remove(Definition key)
         {
             var e = Find(key);
@@ -340,7 +325,6 @@ namespace Autodesk.Revit.DB
         internal void Drop(Definition key) { if (Contains(key)) Remove(key); }
 
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(Entries);
-        public DefinitionBindingMapIterator ReverseIterator() => new DefinitionBindingMapIterator(Entries.AsEnumerable().Reverse().ToList());
 
         private static ElementBinding Copy(ElementBinding b)
         {
@@ -365,7 +349,6 @@ namespace Autodesk.Revit.DB
         private int _index = -1;
         internal DefinitionBindingMapIterator(List<Tuple<ParameterElement, ElementBinding>> items) { _items = items; }
         public bool MoveNext() => ++_index < _items.Count;
-        public void Reset() => _index = -1;
         public Definition Key => _items[_index].Item1.GetDefinition();
         public object Current => _items[_index].Item2;
     }
@@ -373,7 +356,6 @@ namespace Autodesk.Revit.DB
     public partial class ParameterElement : Element
     {
         public InternalDefinition GetDefinition() => B.Get<InternalDefinition>("Definition");
-        public void SetDefinition(InternalDefinition definition) { B.Set("Definition", definition); B.Set("Name", definition.Name); }
     }
 
     public partial class SharedParameterElement : ParameterElement
@@ -422,7 +404,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<FamilyParameter> _items;
         internal FamilyParameterSet(List<FamilyParameter> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
         public IEnumerator<FamilyParameter> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -435,11 +416,11 @@ namespace Autodesk.Revit.DB
 
         public static ParameterFilterElement Create(Document doc, string name, ICollection<ElementId> categories)
         {
+            if (doc.Elements.Values.OfType<FilterElement>().Any(e => e.Name == name)) throw new Exceptions.ArgumentException("Name \"" + name + "\" is already in use.");
             var f = new ParameterFilterElement();
             f.B.D["Categories"] = categories.ToList();
             f.B.D["Name"] = name;
-            doc.Create(f).CheckName(name);
-            return f;
+            return doc.Create(f);
         }
 
         public static ParameterFilterElement Create(Document doc, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
@@ -465,7 +446,6 @@ namespace Autodesk.Revit.DB
         private readonly string _value;
         private readonly bool _caseSensitive;
         internal FilterStringRule(ElementId paramId, string value, bool caseSensitive) { _paramId = paramId; _value = value; _caseSensitive = caseSensitive; }
-        public string RuleString => _value;
         internal override bool Passes(Element e)
         {
             var p = e.Parameters.FirstOrDefault(x => x.Id == _paramId);

@@ -1,6 +1,6 @@
 // Stand-in for the Revit API (not Revit itself): transactions. Each Start takes a snapshot of the whole model
 // (element table and every element's state); RollBack, or Dispose without Commit, puts the snapshot back.
-// Only a Transaction (or SubTransaction inside one) makes the document modifiable; one Transaction at a time.
+// Only an open Transaction makes the document modifiable; one Transaction at a time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document, string name = "") { _doc = document; Name = name; }
         public string Name { get; set; }
         public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
         public TransactionStatus GetStatus() => _status;
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => _options = options;
@@ -57,34 +56,6 @@ namespace Autodesk.Revit.DB
         }
 
         public void Dispose() { if (HasStarted()) RollBack(); }
-    }
-
-    public partial class SubTransaction : IDisposable
-    {
-        private readonly Document _doc;
-        private object _snapshot;
-        private bool _started;
-        public SubTransaction(Document document) { _doc = document; }
-        public bool HasStarted() => _started;
-
-        public TransactionStatus Start()
-        {
-            if (_doc.OpenTransactions == 0) throw new Exceptions.InvalidOperationException("A sub-transaction needs an open transaction.");
-            _snapshot = _doc.Snapshot();
-            _doc.OpenTransactions++;
-            _started = true;
-            return TransactionStatus.Started;
-        }
-
-        public TransactionStatus Commit() { End(); return TransactionStatus.Committed; }
-        public TransactionStatus RollBack() { _doc.Restore(_snapshot); End(); return TransactionStatus.RolledBack; }
-        public void Dispose() { if (_started) RollBack(); }
-        private void End()
-        {
-            if (!_started) throw new Exceptions.InvalidOperationException("The sub-transaction has not been started.");
-            _doc.OpenTransactions--;
-            _started = false;
-        }
     }
 
     public partial class TransactionGroup : IDisposable
@@ -141,9 +112,8 @@ namespace Autodesk.Revit.DB
     // A warning or error raised in a transaction; Document.PostFailure adds one (the stand-in raises none itself).
     public partial class FailureMessage
     {
-        public FailureMessage(FailureSeverity severity, string description) { Severity = severity; Description = description; }
+        public FailureMessage(FailureSeverity severity) { Severity = severity; }
         internal FailureSeverity Severity;
-        internal string Description;
     }
 
     public partial class FailureMessageAccessor
@@ -151,14 +121,12 @@ namespace Autodesk.Revit.DB
         internal readonly FailureMessage Message;
         internal FailureMessageAccessor(FailureMessage message) { Message = message; }
         public FailureSeverity GetSeverity() => Message.Severity;
-        public string GetDescriptionText() => Message.Description;
     }
 
     public partial class FailuresAccessor
     {
         private readonly Document _doc;
         internal FailuresAccessor(Document doc) { _doc = doc; }
-        public Document GetDocument() => _doc;
         public IList<FailureMessageAccessor> GetFailureMessages() => _doc.Failures.ToList();
         public void DeleteWarning(FailureMessageAccessor failure)
         {

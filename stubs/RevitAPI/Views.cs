@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         public ViewType ViewType { get => B.Get("ViewType", ViewType.FloorPlan); set => B.Set("ViewType", value); }
         public bool IsTemplate { get => B.Get<bool>("IsTemplate"); set => B.Set("IsTemplate", value); }
         public ElementId ViewTemplateId { get => B.Get("TemplateId", ElementId.InvalidElementId); set => B.Set("TemplateId", value); }
-        public int Scale { get => B.Get("Scale", 100); set => B.Set("Scale", value); }
         public Level GenLevel { get => Document?.GetElement(B.Get("GenLevelId", ElementId.InvalidElementId)) as Level; set => B.Set("GenLevelId", value.Id); }
         public XYZ Origin { get => B.Get("Origin", XYZ.Zero); set => B.Set("Origin", value); }
         public XYZ RightDirection { get => B.Get("Right", XYZ.BasisX); set => B.Set("Right", value); }
@@ -108,8 +107,8 @@ namespace Autodesk.Revit.DB
         }
 
         // Temporary view modes are not part of the model: no transaction needed, nothing rolled back.
-        public ICollection<ElementId> TemporaryIsolated { get; private set; } = new List<ElementId>();
-        public void IsolateElementsTemporary(ICollection<ElementId> ids) => TemporaryIsolated = ids.ToList();
+        private List<ElementId> _isolated = new List<ElementId>();
+        public void IsolateElementsTemporary(ICollection<ElementId> ids) => _isolated = ids.ToList();
 
         private void CheckApplied(ElementId filterId)
         {
@@ -117,9 +116,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class ViewPlan : View { }
-    public partial class ViewSection : View { }
-    public partial class View3D : View { public View3D() { B.D["ViewType"] = ViewType.ThreeD; } }
     public partial class ViewDrafting : View { public ViewDrafting() { B.D["ViewType"] = ViewType.DraftingView; } }
     public partial class ViewSchedule : View { public ViewSchedule() { B.D["ViewType"] = ViewType.Schedule; } }
 
@@ -157,7 +153,6 @@ namespace Autodesk.Revit.DB
         }
 
         public ISet<ElementId> GetAllViewports() => new HashSet<ElementId>(Document.Elements.Values.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id));
-        public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.Values.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
     }
 
     public partial class Viewport : Element
