@@ -3,7 +3,9 @@
 // doc.Add(new Wall { Category = Category.GetCategory(doc, BuiltInCategory.OST_Walls), Location = new LocationCurve(line) }) ...
 // Add gives the element its id and needs no transaction; once an element is in a document, changing it
 // (names, parameter values, view filters, deletes, ...) needs an open Transaction, as in Revit, and a
-// rolled-back Transaction/SubTransaction/TransactionGroup puts back the element table and every element's state.
+// rolled-back Transaction or TransactionGroup puts back the element table and every element's state.
+// Deleting an element also deletes what depends on it: elements drawn in it (OwnerViewId), instances of a type,
+// viewports of a view, the binding of a parameter element; a deleted filter leaves the views that used it.
 // Parameters an element carries: the built-in ones of its kind (Parameters.cs), the ones added with
 // element.AddParameter(...), and the project parameters bound to its category in doc.ParameterBindings.
 using System;
