@@ -698,7 +698,7 @@ namespace CYSAREX
                 // Failures Revit raises during this transaction are handed to
                 // WarningSuppressor; how they are handled is defined there.
                 var failOptions = trans.GetFailureHandlingOptions();
-                failOptions.SetFailuresPreprocessor(new App.Sorting.WarningSuppressor());
+                failOptions.SetFailuresPreprocessor(new global::App.Sorting.WarningSuppressor());
                 trans.SetFailureHandlingOptions(failOptions);
 
                 trans.Start();

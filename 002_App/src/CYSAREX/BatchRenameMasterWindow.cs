@@ -273,12 +273,12 @@ namespace CYSAREX
             // Six entries; every method that casts SelectedIndex to GeneralRenameTarget relies on
             // this order.
             _cbGenTarget = new ComboBox { Height = 28, Margin = new Thickness(0, 0, 0, 8), FontSize = 12 };
-            _cbGenTarget.Items.Add("Tất cả Đối tượng Model (Levels, Grids, Rooms, Views,...)");
-            _cbGenTarget.Items.Add("Tầng & Trục lưới (Levels & Grids)");
-            _cbGenTarget.Items.Add("Họ Đối tượng Revit (Family Types)");
-            _cbGenTarget.Items.Add("Bản vẽ Sheets (Drawing Sheets)");
+            _cbGenTarget.Items.Add("Họ Đối tượng Revit (Families)");
+            _cbGenTarget.Items.Add("Kiểu Đối tượng Revit (Family Types)");
             _cbGenTarget.Items.Add("Bản vẽ & Views Model (Drafting, Plans, 3D, Elevations)");
-            _cbGenTarget.Items.Add("Bản vẽ View Scale Views (1:50, 1:100)");
+            _cbGenTarget.Items.Add("Tầng (Levels)");
+            _cbGenTarget.Items.Add("Trục lưới (Grids)");
+            _cbGenTarget.Items.Add("Phòng (Rooms)");
             // The index is set before the handler is attached, so no SelectionChanged reaches
             // OnGenTargetChanged while the window is being built.
             _cbGenTarget.SelectedIndex = 0;
@@ -547,7 +547,7 @@ namespace CYSAREX
 
         /// <summary>
         /// Rebuilds the sub-filter choices for the new target, selects the first one and reloads.
-        /// AllModelElements, FamilyTypes and Views each get their own list with an "all" entry
+        /// Families, FamilyTypes and Views each get their own list with an "all" entry
         /// first. Every other target gets one fixed entry and a disabled combo, so the user cannot
         /// change the string that is sent. The label strings themselves are passed to
         /// CollectRenameItems, so editing any label here changes what that call receives.
@@ -557,7 +557,7 @@ namespace CYSAREX
             var target = (GeneralRenameTarget)_cbGenTarget.SelectedIndex;
             // Clearing first keeps the choices from the previous target out of the list.
             _cbGenSubFilter.Items.Clear();
-            if (target == GeneralRenameTarget.AllModelElements)
+            if (target == GeneralRenameTarget.Families)
             {
                 _cbGenSubFilter.Items.Add("Tất cả vùng lọc (Grids, Levels, Rooms, Views, Doors...)");
                 _cbGenSubFilter.Items.Add("Trục lưới (Grids)");
@@ -590,14 +590,14 @@ namespace CYSAREX
             else if (target == GeneralRenameTarget.Views)
             {
                 _cbGenSubFilter.Items.Add("Mọi loại View thiết kế (All Views)");
-                _cbGenSubFilter.Items.Add("Bản vẽ Drafting View");
+                _cbGenSubFilter.Items.Add("Bản vẽ Drafting (Drafting Views)");
                 _cbGenSubFilter.Items.Add("Mặt bằng (Floor Plans)");
                 _cbGenSubFilter.Items.Add("Mặt trần (Ceiling Plans)");
                 _cbGenSubFilter.Items.Add("View 3D (3D Views)");
                 _cbGenSubFilter.Items.Add("Mặt cắt (Sections)");
                 _cbGenSubFilter.Items.Add("Mặt đứng (Elevations)");
-                _cbGenSubFilter.Items.Add("Chi tiết (Detail Views)");
-                _cbGenSubFilter.Items.Add("Template (View Templates)");
+                _cbGenSubFilter.Items.Add("Bảng thống kê (Schedules)");
+                _cbGenSubFilter.Items.Add("Chú giải (Legends)");
                 _cbGenSubFilter.SelectedIndex = 0;
                 _cbGenSubFilter.IsEnabled = true;
             }
@@ -623,6 +623,11 @@ namespace CYSAREX
             // The "as" cast yields null when nothing is selected, for example while the sub-filter
             // list is still empty.
             string selectedSub = _cbGenSubFilter.SelectedItem as string;
+            // BatchRenamer reads "All" ("All Views" for views) for the first entry and the
+            // English name in brackets for the others.
+            if (selectedSub != null)
+                selectedSub = _cbGenSubFilter.SelectedIndex == 0 ? (target == GeneralRenameTarget.Views ? "All Views" : "All")
+                    : selectedSub.Substring(selectedSub.LastIndexOf('(') + 1).TrimEnd(')');
             _allLoadedGenElements = BatchRenamer.CollectRenameItems(_uidoc.Document, target, selectedSub);
             FilterGeneralItems();
         }
