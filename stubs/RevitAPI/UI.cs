@@ -89,6 +89,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<string> _tabs = new List<string>();
         private readonly List<Tuple<string, RibbonPanel>> _panels = new List<Tuple<string, RibbonPanel>>();
+        public IList<string> Tabs => _tabs.ToList();
         public void CreateRibbonTab(string tabName)
         {
             if (_tabs.Contains(tabName)) throw new Exceptions.ArgumentException("The tab already exists.");
@@ -117,7 +118,7 @@ namespace Autodesk.Revit.UI
         {
             if (_items.Any(i => i.Name == itemData.Name)) throw new Exceptions.ArgumentException("An item with this name is already in the panel.");
             var d = (PushButtonData)itemData;
-            var b = new PushButton { Name = d.Name, ItemText = d.Text, AssemblyName = d.AssemblyName, ClassName = d.ClassName, ToolTip = d.ToolTip, LargeImage = d.LargeImage, Image = d.Image };
+            var b = new PushButton { Name = d.Name, ItemText = d.Text, AssemblyName = d.AssemblyName, ClassName = d.ClassName, ToolTip = d.ToolTip, Images = d.Images };
             _items.Add(b);
             return b;
         }
@@ -136,8 +137,10 @@ namespace Autodesk.Revit.UI
         public string Text { get; set; }
         public string AssemblyName { get; set; }
         public string ClassName { get; set; }
-        public System.Windows.Media.ImageSource LargeImage { get; set; }
-        public System.Windows.Media.ImageSource Image { get; set; }
+        // The images are kept as objects, so the class loads where the WPF assemblies are missing (Mono).
+        internal object[] Images = new object[2];
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)Images[0]; set => Images[0] = value; }
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)Images[1]; set => Images[1] = value; }
     }
 
     public partial class RibbonItem
@@ -151,8 +154,10 @@ namespace Autodesk.Revit.UI
     {
         public string AssemblyName { get; internal set; }
         public string ClassName { get; internal set; }
-        public System.Windows.Media.ImageSource LargeImage { get; set; }
-        public System.Windows.Media.ImageSource Image { get; set; }
+        // The images are kept as objects, so the class loads where the WPF assemblies are missing (Mono).
+        internal object[] Images = new object[2];
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)Images[0]; set => Images[0] = value; }
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)Images[1]; set => Images[1] = value; }
     }
 }
 
