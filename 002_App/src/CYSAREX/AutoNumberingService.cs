@@ -71,7 +71,7 @@ namespace CYSAREX
                 new CategoryEntry(BuiltInCategory.OST_PipeAccessory, UiStrings.CategoryPipeAccessories(), UiStrings.RevitCategoryMep(), UiStrings.PrefixPipeAccessory()),
                 new CategoryEntry(BuiltInCategory.OST_Sprinklers, UiStrings.CategorySprinklers(), UiStrings.RevitCategoryMep(), UiStrings.PrefixSprinkler()),
                 new CategoryEntry(BuiltInCategory.OST_MechanicalEquipment, UiStrings.CategoryMechanicalEquipment(), UiStrings.RevitCategoryMep(), UiStrings.PrefixMechanicalEquipment()),
-                new CategoryEntry(BuiltInCategory.OST_DuctCurves, UiStrings.CategoryDucts(), UiStrings.RevitCategoryMep(), UiStrings.PrefixDoor()),
+                new CategoryEntry(BuiltInCategory.OST_DuctCurves, UiStrings.CategoryDucts(), UiStrings.RevitCategoryMep(), UiStrings.PrefixDuct()),
                 new CategoryEntry(BuiltInCategory.OST_DuctFitting, UiStrings.CategoryDuctFittings(), UiStrings.RevitCategoryMep(), UiStrings.PrefixDuctFitting()),
                 new CategoryEntry(BuiltInCategory.OST_DuctAccessory, UiStrings.CategoryDuctAccessories(), UiStrings.RevitCategoryMep(), UiStrings.PrefixDuctAccessory()),
                 new CategoryEntry(BuiltInCategory.OST_DuctTerminal, UiStrings.CategoryAirTerminals(), UiStrings.RevitCategoryMep(), UiStrings.PrefixAirTerminal()),

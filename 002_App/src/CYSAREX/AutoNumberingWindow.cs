@@ -91,8 +91,7 @@ namespace CYSAREX
         private System.Windows.Controls.TextBox _tbStartNumber;
         private System.Windows.Controls.TextBox _tbIncrement;
         /// <summary>
-        /// Grouping mode. Its selected index is translated into the FormatString passed to the
-        /// service.
+        /// Grouping mode. The service has no grouping, so a change only reruns the preview.
         /// </summary>
         private System.Windows.Controls.ComboBox _cbNumberFormat;
 
@@ -507,16 +506,13 @@ namespace CYSAREX
                 FontWeight = System.Windows.FontWeights.SemiBold,
                 Margin = new System.Windows.Thickness(0, 0, 0, 2)
             };
-            // Item order matters: BuildOptions maps indexes 0 to 3 to "None", "TRHV", "PerFloor"
-            // and "PerSystem". Inserting or reordering items here shifts that mapping.
             _cbNumberFormat = new System.Windows.Controls.ComboBox { Height = 28, Margin = new System.Windows.Thickness(0, 0, 0, 8), FontSize = 12 };
             _cbNumberFormat.Items.Add("Không có nhóm số (TRHV)");         // index 0 — None
             _cbNumberFormat.Items.Add("Có nhóm số (TG-DC-DM-TRHV)");    // index 1 — All
             _cbNumberFormat.Items.Add("Theo tầng (TRHV)");                // index 2 — PerFloor
             _cbNumberFormat.Items.Add("Theo hệ thống (TRHV)");            // index 3 — PerSystem
             // Index 1 is preselected before the handler is attached, so this does not fire a
-            // preview during construction. It maps to "TRHV", the same string BuildOptions uses as
-            // its fallback.
+            // preview during construction.
             _cbNumberFormat.SelectedIndex = 1;
             _cbNumberFormat.SelectionChanged += (s, e) => { AutoPreview(); };
             card3Panel.Children.Add(lblFormat);
@@ -987,17 +983,6 @@ namespace CYSAREX
             // Only text that does not parse becomes 1.
             if (!int.TryParse(_tbIncrement.Text, out inc)) inc = 1;
 
-            // "TRHV" is kept when the combo box has no selection (index -1) and is also what index
-            // 1 maps to.
-            string formatStr = "TRHV"; // mặc định: Có nhóm số
-            // The index-to-string mapping must match the order of the items added in
-            // InitializeWindowUI.
-            int formatIdx = _cbNumberFormat.SelectedIndex;
-            if (formatIdx == 0) formatStr = "None";
-            else if (formatIdx == 1) formatStr = "TRHV";
-            else if (formatIdx == 2) formatStr = "PerFloor";
-            else if (formatIdx == 3) formatStr = "PerSystem";
-
             // TargetParameters is taken from the full _allLoadedParams, not the filtered
             // _parameters. A parameter hidden by the search but still checked is therefore still
             // written. Null text boxes fall back to empty strings.
@@ -1011,7 +996,7 @@ namespace CYSAREX
                 Suffix = _tbSuffix.Text ?? string.Empty,
                 StartNumber = start,
                 Increment = inc,
-                FormatString = formatStr,
+                FormatString = null, // the grouping mode is no number format: the service uses its default
                 SkipExisting = _rbSkip.IsChecked == true
             };
             return opt;

@@ -501,7 +501,7 @@ namespace CYSAREX
             });
             // Shows the per-row conflict text left on the item; a selected row with HasConflict
             // set blocks apply.
-            _gridGen.Columns.Add(new DataGridTextColumn { Header = "ConflictMessage", Binding = new System.Windows.Data.Binding("ConflictMessage"), IsReadOnly = true, Width = new DataGridLength(120) });
+            _gridGen.Columns.Add(new DataGridTextColumn { Header = "ConflictMessage", Binding = new System.Windows.Data.Binding("Status"), IsReadOnly = true, Width = new DataGridLength(120) });
 
             rightGrid.Children.Add(_gridGen);
             rightBorder.Child = rightGrid;
@@ -1074,7 +1074,7 @@ namespace CYSAREX
                 IsReadOnly = true,
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star)
             });
-            _gridSheet.Columns.Add(new DataGridTextColumn { Header = "ConflictMessage", Binding = new System.Windows.Data.Binding("ConflictMessage"), IsReadOnly = true, Width = new DataGridLength(120) });
+            _gridSheet.Columns.Add(new DataGridTextColumn { Header = "ConflictMessage", Binding = new System.Windows.Data.Binding("Status"), IsReadOnly = true, Width = new DataGridLength(120) });
 
             rightGrid.Children.Add(_gridSheet);
             rightBorder.Child = rightGrid;
