@@ -458,3 +458,11 @@ namespace Autodesk.Revit.DB
         public static FilterRule CreateEqualsRule(ElementId parameter, string value, bool caseSensitive) => new FilterStringRule(parameter, value, caseSensitive);
     }
 }
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public partial class Room
+    {
+        internal override IEnumerable<BuiltInParameter> BuiltIns() => base.BuiltIns().Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER });
+    }
+}
