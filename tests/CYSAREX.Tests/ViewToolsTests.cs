@@ -10,8 +10,12 @@ using View = Autodesk.Revit.DB.View;
 
 namespace CYSAREX.Tests
 {
-    public class ViewToolsTests
+    public class ViewToolsTests : System.IDisposable
     {
+        // ViewDuplicator writes its log under the user's application data.
+        private readonly MachineFolders _folders = new MachineFolders();
+        public void Dispose() => _folders.Dispose();
+
         private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         private static void Pick(ComboBox box, System.Func<object, bool> which) => box.SelectedIndex = box.Items.Cast<object>().ToList().FindIndex(i => which(i));
@@ -29,39 +33,36 @@ namespace CYSAREX.Tests
         [Fact]
         public void Duplicate_form_copies_the_checked_plans_with_detailing_under_built_names_and_logs_the_counts()
         {
-            using (var folders = new MachineFolders())
-            {
-                var doc = new Document();
-                var l1 = doc.Add(new View { Name = "L1" });
-                doc.Add(new View { Name = "L2" });
-                doc.Add(new TextNote { Text = "note", OwnerViewId = l1.Id });
-                var uidoc = new UIDocument(doc) { ActiveView = l1 };
-                DuplicateReport report = null;
-                var ui = new UiDriver()
-                    .Then(f => { UiDriver.Click(f, "MO"); UiDriver.Click(f, "Js"); })
-                    .Answer(DialogResult.OK)
-                    .Then(f =>
-                    {
-                        UiDriver.Click(f, "iF");
-                        Pick(Field<ComboBox>(f, "_methodComboBox"), i => ((MethodItem)i).Method == DuplicateOption.ViewWithDetailing);
-                        Field<NumericUpDown>(f, "_copiesNumeric").Value = 2;
-                        Field<TextBox>(f, "_prefixTextBox").Text = "N-";
-                        UiDriver.Click(f, "Js");
-                    });
-                ui.Run(() =>
+            var doc = new Document();
+            var l1 = doc.Add(new View { Name = "L1" });
+            doc.Add(new View { Name = "L2" });
+            doc.Add(new TextNote { Text = "note", OwnerViewId = l1.Id });
+            var uidoc = new UIDocument(doc) { ActiveView = l1 };
+            DuplicateReport report = null;
+            var ui = new UiDriver()
+                .Then(f => { UiDriver.Click(f, "MO"); UiDriver.Click(f, "Js"); })
+                .Answer(DialogResult.OK)
+                .Then(f =>
                 {
-                    using (var form = new DuplicateViewsForm(uidoc))
-                        if (form.ShowDialog() == DialogResult.OK) report = ViewDuplicator.DuplicateSelectedViews(uidoc, form.Options);
+                    UiDriver.Click(f, "iF");
+                    Pick(Field<ComboBox>(f, "_methodComboBox"), i => ((MethodItem)i).Method == DuplicateOption.ViewWithDetailing);
+                    Field<NumericUpDown>(f, "_copiesNumeric").Value = 2;
+                    Field<TextBox>(f, "_prefixTextBox").Text = "N-";
+                    UiDriver.Click(f, "Js");
                 });
+            ui.Run(() =>
+            {
+                using (var form = new DuplicateViewsForm(uidoc))
+                    if (form.ShowDialog() == DialogResult.OK) report = ViewDuplicator.DuplicateSelectedViews(uidoc, form.Options);
+            });
 
-                Assert.Equal(new[] { "ma" }, ui.Messages);
-                foreach (var name in new[] { "N-L1", "N-L1mN2", "N-L2", "N-L2mN2" }) Assert.NotNull(Named(doc, name));
-                Assert.Equal(1, new FilteredElementCollector(doc, Named(doc, "N-L1mN2").Id).OfClass(typeof(TextNote)).GetElementCount());
-                Assert.Equal(0, new FilteredElementCollector(doc, Named(doc, "N-L2").Id).OfClass(typeof(TextNote)).GetElementCount());
-                Assert.Equal((4, 0, 0), (report.Created, report.Skipped, report.Failed));
-                Assert.StartsWith(folders.UserData, report.LogPath);
-                Assert.Equal(new[] { "ML4", "lv0", "bE0" }, File.ReadAllLines(report.LogPath).Skip(2).Take(3));
-            }
+            Assert.Equal(new[] { "ma" }, ui.Messages);
+            foreach (var name in new[] { "N-L1", "N-L1mN2", "N-L2", "N-L2mN2" }) Assert.NotNull(Named(doc, name));
+            Assert.Equal(1, new FilteredElementCollector(doc, Named(doc, "N-L1mN2").Id).OfClass(typeof(TextNote)).GetElementCount());
+            Assert.Equal(0, new FilteredElementCollector(doc, Named(doc, "N-L2").Id).OfClass(typeof(TextNote)).GetElementCount());
+            Assert.Equal((4, 0, 0), (report.Created, report.Skipped, report.Failed));
+            Assert.StartsWith(_folders.UserData, report.LogPath);
+            Assert.Equal(new[] { "ML4", "lv0", "bE0" }, File.ReadAllLines(report.LogPath).Skip(2).Take(3));
         }
 
         // The three sheet methods: numbers made unique, placed views and schedules copied (detailing only with it), legends reused.
@@ -135,6 +136,62 @@ namespace CYSAREX.Tests
             report = ViewDuplicator.DuplicateSelectedViews(new UIDocument(doc), options);
             Assert.Equal((0, 1), (report.Created, report.Skipped));
             Assert.StartsWith("mi", report.Messages[0]);
+        }
+
+        // Job 2: copy the chosen filters with overrides and visibility (over one a target has already; the source itself
+        // and a view whose template holds its filters add nothing), remove one from a view, delete one from the project.
+        [Fact]
+        public void Filter_form_copies_removes_and_deletes_filters()
+        {
+            var doc = new Document();
+            var template = doc.Add(new View { Name = "T", IsTemplate = true });
+            var a = doc.Add(new View { Name = "A" });
+            var b = doc.Add(new View { Name = "B" });
+            var c = doc.Add(new View { Name = "C", ViewType = ViewType.Section });
+            var d = doc.Add(new View { Name = "D", ViewTemplateId = template.Id });
+            var f = new[] { "F1", "F2", "F3" }.Select(n => doc.Add(new ParameterFilterElement { Name = n }).Id).ToArray();
+            Run(doc, t =>
+            {
+                foreach (var id in f) a.AddFilter(id);
+                a.SetFilterOverrides(f[0], new OverrideGraphicSettings().SetCutForegroundPatternColor(new Color(255, 0, 0)));
+                a.SetFilterVisibility(f[0], false);
+                c.AddFilter(f[0]);
+                c.SetFilterOverrides(f[0], new OverrideGraphicSettings().SetCutForegroundPatternColor(new Color(0, 255, 0)));
+            });
+            var ui = new UiDriver()
+                .Then(w =>
+                {
+                    Pick(Field<ComboBox>(w, "_sourceViewComboBox"), i => i.ToString().EndsWith(" A"));
+                    Check(Field<CheckedListBox>(w, "_copyFiltersListBox"), "F1", "F2");
+                    UiDriver.Click(w, "mx");
+                })
+                .Answer(DialogResult.OK)
+                .Then(w => { Check(Field<CheckedListBox>(w, "_targetViewsListBox"), " A", " B", " C", " D"); UiDriver.Click(w, "mx"); })
+                .Answer(DialogResult.OK)
+                .Then(w =>
+                {
+                    UiDriver.Find<TabControl>(w).SelectedIndex = 1;
+                    Pick(Field<ComboBox>(w, "_removeViewComboBox"), i => i.ToString().EndsWith(" A"));
+                    Check(Field<CheckedListBox>(w, "_removeFiltersListBox"), "F1");
+                    UiDriver.Click(w, "NA");
+                })
+                .Answer(DialogResult.OK)
+                .Then(w => { Check(Field<CheckedListBox>(w, "_removeFiltersListBox"), "F2"); UiDriver.Click(w, "Nb"); })
+                .Answer(DialogResult.Yes)
+                .Answer(DialogResult.OK)
+                .Then(w => w.Close());
+            ui.Run(() => { using (var form = new ViewFilterForm(doc, new UIDocument(doc))) form.ShowDialog(); });
+
+            Assert.Equal(new[] { "LH", "ND4", "NF1", "Lg", "Ng1" }, ui.Messages);
+            Assert.Null(doc.GetElement(f[1]));
+            Assert.Equal(new[] { f[2] }, a.GetFilters());
+            Assert.Empty(d.GetFilters());
+            foreach (var v in new[] { b, c })
+            {
+                Assert.Equal(new[] { f[0] }, v.GetFilters());
+                Assert.False(v.GetFilterVisibility(f[0]));
+                Assert.Equal(255, v.GetFilterOverrides(f[0]).CutForegroundPatternColor.Red);
+            }
         }
     }
 }
