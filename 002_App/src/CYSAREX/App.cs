@@ -26,6 +26,8 @@ namespace CYSAREX
             ("Model", "PurgeParams", "Purge\nParameters", ToolCommand.PurgeParams, typeof(ParameterPurgerCommand)),
             ("Model", "Elevation", "Elevation\nCheck", ToolCommand.Elevation, typeof(ElevationCommand)),
             ("Model", "AutoWall", "Walls\nfrom CAD", ToolCommand.AutoWall, typeof(AutoWallCommand)),
+            ("Translate", "Translate", "Translate\nModel", ToolCommand.Translate, typeof(TranslateCommand)),
+            ("Translate", "TranslateEngines", "Translation\nEngines", ToolCommand.Translate, typeof(TranslationEngineCommand)),
             ("Help", "About", "About", ToolCommand.About, typeof(AboutCommand)),
             ("Help", "License", "License", ToolCommand.License, typeof(LicenseCommand)),
         };

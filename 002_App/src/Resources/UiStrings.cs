@@ -890,6 +890,7 @@ namespace Resources
         public static string Term8ChineseSimplified() => "Term8ChineseSimplified";
         public static string Term8Japanese() => "Term8Japanese";
         public static string Term8Korean() => "Term8Korean";
+        public static string Term8Vietnamese() => "Term8Vietnamese";
         public static string Term9() => "Term9";
         public static string Term9ChineseSimplified() => "Term9ChineseSimplified";
         public static string Term9Korean() => "Term9Korean";

@@ -44,7 +44,7 @@ namespace App.Translation
                     string value = line.Substring(separator + 1).Trim();
 
                     if (key == Resources.UiStrings.OH())
-                        settings.Provider = Resources.UiStrings.Oh();
+                        settings.Provider = value;
                 }
             }
             catch

@@ -316,6 +316,11 @@ namespace App.Translation
         {
             foreach (Autodesk.Revit.DB.Parameter parameter in element.Parameters)
             {
+                // A parameter already listed by its built-in id (a room's name or number) is left
+                // out: its second row would find the value changed by the first and fail.
+                Autodesk.Revit.DB.InternalDefinition definition = parameter.Definition as Autodesk.Revit.DB.InternalDefinition;
+                if (definition != null && uiInfos.Any(info => info.BuiltInParameter == definition.BuiltInParameter && info.ElementId == element.Id))
+                    continue;
                 AddParameterUiInfo(element, parameter, category, GetParameterName(parameter), UiStrings.ParameterValues(), null, uiInfos, addedUiInfoKeys);
             }
         }

@@ -498,7 +498,7 @@ namespace App.Translation
                 UiStrings.EnglishLanguageCode(), UiStrings.Term7());
 
             Add(map, UiStrings.Term8(),
-                UiStrings.VietnameseLanguageCode(), UiStrings.Term7Vietnamese(),
+                UiStrings.VietnameseLanguageCode(), UiStrings.Term8Vietnamese(),
                 UiStrings.KoreanLanguageCode(), UiStrings.Term8Korean(),
                 UiStrings.ChineseSimplifiedLanguageCode(), UiStrings.Term8ChineseSimplified(),
                 UiStrings.ChineseTraditionalLanguageCode(), UiStrings.Term8ChineseSimplified(),
