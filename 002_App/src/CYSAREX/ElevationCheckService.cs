@@ -1186,7 +1186,7 @@ namespace CYSAREX
         }
 
         /// <summary>
-        /// Builds creation options for an integer-typed definition entirely through reflection, so
+        /// Builds creation options for a text-typed definition entirely through reflection, so
         /// neither option type is referenced at compile time. The first route reads a static
         /// property of a nested type named in resources and passes its value to a matching
         /// constructor. The second parses a legacy enum by name. Returns null when neither route
@@ -1200,10 +1200,10 @@ namespace CYSAREX
                 Type specType = typeof(Element).Assembly.GetType(Resources.UiStrings.ReflectionTypeSpecTypeId);
                 if (specType != null)
                 {
-                    Type dataTypeType = specType.GetNestedType(Resources.UiStrings.ReflectionTypeNumeric);
+                    Type dataTypeType = specType.GetNestedType(Resources.UiStrings.ReflectionTypeString);
                     if (dataTypeType != null)
                     {
-                        PropertyInfo prop = dataTypeType.GetProperty(Resources.UiStrings.ReflectionPropInteger);
+                        PropertyInfo prop = dataTypeType.GetProperty(Resources.UiStrings.ReflectionPropText);
                         if (prop != null)
                         {
                             object intDataType = prop.GetValue(null, null);
@@ -1226,7 +1226,7 @@ namespace CYSAREX
                 {
                     // Enum.Parse throws when the name is not a member of the enum; the catch then
                     // leads to the null result.
-                    object intEnumVal = Enum.Parse(paramTypeEnum, Resources.UiStrings.ReflectionPropInteger);
+                    object intEnumVal = Enum.Parse(paramTypeEnum, Resources.UiStrings.ReflectionPropText);
                     ConstructorInfo ctor = typeof(ExternalDefinitionCreationOptions).GetConstructor(new Type[] { typeof(string), paramTypeEnum });
                     if (ctor != null) return (ExternalDefinitionCreationOptions)ctor.Invoke(new object[] { name, intEnumVal });
                 }

@@ -351,7 +351,7 @@ namespace CYSAREX
                     bool isShared = pe is SharedParameterElement || definition is ExternalDefinition;
                     // Global parameters are detected by a substring of the runtime type name, not
                     // by a type check.
-                    bool isGlobal = pe.GetType().Name.Contains("GlobalParameterElement");
+                    bool isGlobal = pe.GetType().Name.Contains("GlobalParameter");
 
                     string scopeDescription;
                     // Precedence is global, then shared, then plain, and the same order decides

@@ -676,11 +676,11 @@ namespace Resources
         public static string ReadOnlyParameterDetail() => "Parameter is read-only";
         public static string ReflectionMethodInsert => "Insert";
         public static string ReflectionPropData => "Data";
-        public static string ReflectionPropInteger => "Integer";
+        public static string ReflectionPropText => "Text";
         public static string ReflectionTypeGroupTypeId => "Autodesk.Revit.DB.GroupTypeId";
-        public static string ReflectionTypeNumeric => "Int";
         public static string ReflectionTypeParameterType => "Autodesk.Revit.DB.ParameterType";
         public static string ReflectionTypeSpecTypeId => "Autodesk.Revit.DB.SpecTypeId";
+        public static string ReflectionTypeString => "String";
         public static string RegexDigits() => "\\d+";
         public static string RenameOperation() => "Rename";
         public static string RevitCategoryArchitecture() => "Architecture";

@@ -895,13 +895,13 @@ namespace App.Sorting
             switch (_cboLocationLine.SelectedIndex)
             {
                 case 1:
-                    config.LocationLine = WallLocationLine.CoreCenterline;
-                    break;
-                case 2:
                     config.LocationLine = WallLocationLine.FinishFaceExterior;
                     break;
-                case 3:
+                case 2:
                     config.LocationLine = WallLocationLine.FinishFaceInterior;
+                    break;
+                case 3:
+                    config.LocationLine = WallLocationLine.CoreCenterline;
                     break;
                 default:
                     config.LocationLine = WallLocationLine.WallCenterline;
