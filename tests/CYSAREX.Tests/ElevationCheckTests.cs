@@ -104,5 +104,28 @@ namespace CYSAREX.Tests
             Assert.Equal(Tuple.Create(Resources.UiStrings.TitleCYSAREX, Resources.UiStrings.MsgElevationTemplateBlocked), TaskDialog.Shown.Single());
             Assert.Equal("3.000 m", Value(beam));
         }
+
+        [Fact]
+        public void Heights_cluster_from_the_lowest_within_2_cm_a_ref_beam_counts_by_its_top_and_a_rerun_reuses_the_filters()
+        {
+            var l0 = _doc.Add(new Level { Name = "L0", Elevation = 0 });
+            Wall[] walls;
+            FamilyInstance beam;
+            using (var t = new Transaction(_doc, "model"))
+            {
+                t.Start();
+                walls = new[] { 3.0, 3.01, 3.03 }.Select(h => AddWall(l0, 0, h, null, 0, h)).ToArray();
+                beam = _doc.Add(new FamilyInstance { Name = "Ref Beam", Category = Category.GetCategory(_doc, BuiltInCategory.OST_StructuralFraming), BoundingBox = Box(2.5, 3.01) });
+                t.Commit();
+            }
+
+            Run(ElevationCheckMode.WallTop);
+            Run(ElevationCheckMode.WallTop);
+
+            Assert.True(_done.ok, _done.msg);
+            Assert.Equal(new[] { "3.000 m", "3.000 m", "3.030 m", "3.000 m" }, walls.Concat(new Element[] { beam }).Select(Value));
+            Assert.Equal(new[] { "SMOB_Elevation_WallTop_3.000 m", "SMOB_Elevation_WallTop_3.030 m" }, ViewFilters());
+            Assert.Equal(2, new FilteredElementCollector(_doc).OfClass(typeof(ParameterFilterElement)).GetElementCount());
+        }
     }
 }
