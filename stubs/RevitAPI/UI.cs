@@ -169,12 +169,12 @@ namespace Autodesk.Revit.UI.Selection
     public partial class Selection
     {
         private readonly Document _doc;
-        private List<ElementId> _ids = new List<ElementId>();
         internal Selection(Document doc) { _doc = doc; }
         public Queue<ElementId> Picks { get; } = new Queue<ElementId>();
 
-        public ICollection<ElementId> GetElementIds() => _ids.ToList();
-        public void SetElementIds(ICollection<ElementId> ids) => _ids = ids.Where(id => _doc.GetElement(id) != null).Distinct().ToList();
+        // The selection belongs to the document, so every UIDocument of it sees the same one.
+        public ICollection<ElementId> GetElementIds() => _doc.SelectedIds.ToList();
+        public void SetElementIds(ICollection<ElementId> ids) => _doc.SelectedIds = ids.Where(id => _doc.GetElement(id) != null).Distinct().ToList();
 
         public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
         public Reference PickObject(ObjectType objectType, ISelectionFilter filter, string statusPrompt)
@@ -209,4 +209,12 @@ namespace Autodesk.Revit.UI.Events
 namespace Autodesk.Revit.DB.Events
 {
     public partial class RevitAPIEventArgs : System.EventArgs { }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public partial class Document
+    {
+        internal List<ElementId> SelectedIds = new List<ElementId>();
+    }
 }

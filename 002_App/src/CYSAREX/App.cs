@@ -26,6 +26,7 @@ namespace CYSAREX
             ("Model", "PurgeParams", "Purge\nParameters", ToolCommand.PurgeParams, typeof(ParameterPurgerCommand)),
             ("Model", "Elevation", "Elevation\nCheck", ToolCommand.Elevation, typeof(ElevationCommand)),
             ("Model", "AutoWall", "Walls\nfrom CAD", ToolCommand.AutoWall, typeof(AutoWallCommand)),
+            ("Model", "FloorSplit", "Separate\nFloors", ToolCommand.FloorSplit, typeof(FloorSplitCommand)),
             ("Help", "About", "About", ToolCommand.About, typeof(AboutCommand)),
             ("Help", "License", "License", ToolCommand.License, typeof(LicenseCommand)),
         };

@@ -1049,11 +1049,11 @@ namespace CYSAREX
             grid.CellStyle = cs;
 
             // The skipped table has six columns; the created table adds a category column and
-            // titles its last column Status instead of Estado. Both read IndexVal, ElementIdText,
+            // titles its last column Status instead of Estado. Both read Index, ElementIdText,
             // FloorTypeName, LevelName, AreaSqM and Status from FloorItemReport.
             if (isUnsplitTable)
             {
-                grid.Columns.Add(new DataGridTextColumn { Header = "#", Binding = new System.Windows.Data.Binding("IndexVal"), Width = 40 });
+                grid.Columns.Add(new DataGridTextColumn { Header = "#", Binding = new System.Windows.Data.Binding("Index"), Width = 40 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "ID Revit", Binding = new System.Windows.Data.Binding("ElementIdText"), Width = 95 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "Familia / Tipo", Binding = new System.Windows.Data.Binding("FloorTypeName"), Width = 150 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "Nivel Base", Binding = new System.Windows.Data.Binding("LevelName"), Width = 90 });
@@ -1062,7 +1062,7 @@ namespace CYSAREX
             }
             else
             {
-                grid.Columns.Add(new DataGridTextColumn { Header = "#", Binding = new System.Windows.Data.Binding("IndexVal"), Width = 40 });
+                grid.Columns.Add(new DataGridTextColumn { Header = "#", Binding = new System.Windows.Data.Binding("Index"), Width = 40 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "ID Revit", Binding = new System.Windows.Data.Binding("ElementIdText"), Width = 95 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "Categoría", Binding = new System.Windows.Data.Binding("CategoryName"), Width = 65 });
                 grid.Columns.Add(new DataGridTextColumn { Header = "Familia / Tipo", Binding = new System.Windows.Data.Binding("FloorTypeName"), Width = 140 });
