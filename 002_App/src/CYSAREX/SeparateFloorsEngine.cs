@@ -107,7 +107,7 @@ namespace CYSAREX
                                     mark = n;
                                     if (options.DeleteOriginalElements) result.SlabsDeletedCount++;
                                 }
-                                else failure = "Error: Revit rolled the split back.";
+                                else failure = "Error: Revit revirtió la separación";
                             }
                         }
                         catch (Exception ex)
