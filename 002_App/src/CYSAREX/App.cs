@@ -26,6 +26,8 @@ namespace CYSAREX
             ("Model", "PurgeParams", "Purge\nParameters", ToolCommand.PurgeParams, typeof(ParameterPurgerCommand)),
             ("Model", "Elevation", "Elevation\nCheck", ToolCommand.Elevation, typeof(ElevationCommand)),
             ("Model", "AutoWall", "Walls\nfrom CAD", ToolCommand.AutoWall, typeof(AutoWallCommand)),
+            ("Join", "AutoJoin", "Auto\nJoin", ToolCommand.AutoJoin, typeof(AutoJoinCommand)),
+            ("Join", "AutoUnjoin", "Batch\nUnjoin", ToolCommand.AutoUnjoin, typeof(AutoUnjoinCommand)),
             ("Help", "About", "About", ToolCommand.About, typeof(AboutCommand)),
             ("Help", "License", "License", ToolCommand.License, typeof(LicenseCommand)),
         };

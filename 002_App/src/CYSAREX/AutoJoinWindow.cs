@@ -294,8 +294,8 @@ namespace CYSAREX
                 RowHeaderWidth = 0
             };
 
-            // Each cell offers AutoJoinService.SupportedCategories, shows an item's Name and
-            // writes its Value into the rule's PrimaryCategory. PropertyChanged pushes the value
+            // Each cell offers AutoJoinService.SupportedCategories, shows an item's DisplayName and
+            // writes its Category into the rule's PrimaryCategory. PropertyChanged pushes the value
             // as soon as the selection changes instead of waiting for the row edit to commit.
             // These edits are not persisted until an auto-join run or another rule button saves
             // the list.
@@ -303,8 +303,8 @@ namespace CYSAREX
             {
                 Header = ModelUpKeepText.JoinPrimaryColumn,
                 SelectedValueBinding = new Binding("PrimaryCategory") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged },
-                SelectedValuePath = "Value",
-                DisplayMemberPath = "Name",
+                SelectedValuePath = "Category",
+                DisplayMemberPath = "DisplayName",
                 ItemsSource = AutoJoinService.SupportedCategories,
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star)
             };
@@ -317,8 +317,8 @@ namespace CYSAREX
             {
                 Header = ModelUpKeepText.JoinSecondaryColumn,
                 SelectedValueBinding = new Binding("SecondaryCategory") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged },
-                SelectedValuePath = "Value",
-                DisplayMemberPath = "Name",
+                SelectedValuePath = "Category",
+                DisplayMemberPath = "DisplayName",
                 ItemsSource = AutoJoinService.SupportedCategories,
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star)
             };
