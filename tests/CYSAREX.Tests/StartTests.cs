@@ -13,7 +13,7 @@ namespace CYSAREX.Tests
             Assert.Equal(Result.Succeeded, new App().OnStartup(application));
 
             var buttons = application.GetRibbonPanels("SMOB").SelectMany(p => p.GetItems()).Cast<PushButton>().ToList();
-            Assert.Equal(new[] { "Duplicate", "ViewFilter", "BatchRename", "AutoNumbering", "PurgeParams", "Elevation", "AutoWall", "FloorSplit", "Translate", "TranslateEngines", "About", "License" },
+            Assert.Equal(new[] { "Duplicate", "ViewFilter", "BatchRename", "AutoNumbering", "PurgeParams", "Elevation", "AutoWall", "FloorSplit", "Translate", "TranslateEngines", "AutoJoin", "AutoUnjoin", "About", "License" },
                 buttons.Select(b => b.Name));
             foreach (var button in buttons)
             {

@@ -29,6 +29,8 @@ namespace CYSAREX
             ("Model", "FloorSplit", "Separate\nFloors", ToolCommand.FloorSplit, typeof(FloorSplitCommand)),
             ("Translate", "Translate", "Translate\nModel", ToolCommand.Translate, typeof(TranslateCommand)),
             ("Translate", "TranslateEngines", "Translation\nEngines", ToolCommand.Translate, typeof(TranslationEngineCommand)),
+            ("Join", "AutoJoin", "Auto\nJoin", ToolCommand.AutoJoin, typeof(AutoJoinCommand)),
+            ("Join", "AutoUnjoin", "Batch\nUnjoin", ToolCommand.AutoUnjoin, typeof(AutoUnjoinCommand)),
             ("Help", "About", "About", ToolCommand.About, typeof(AboutCommand)),
             ("Help", "License", "License", ToolCommand.License, typeof(LicenseCommand)),
         };
