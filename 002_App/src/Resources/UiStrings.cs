@@ -1,7 +1,7 @@
 /*
  * The add-in's interface and resource strings. Members with meaningless names (aX, Oi, @if, ...)
- * and numbered entries whose name does not say their content (TermN, ExcludedPatternN,
- * ExcludedCategoryKeywordN) return their own name as text. Members whose name says what they hold
+ * and numbered entries whose name does not say their content (TermN, LanguageCodeN, LanguageNameN,
+ * ExcludedPatternN, ExcludedCategoryKeywordN) return their own name as text. Members whose name says what they hold
  * return that plain value.
  */
 namespace Resources
@@ -589,28 +589,28 @@ namespace Resources
         public static string JapaneseLanguageCode() => "ja";
         public static string KeySeparator() => "|";
         public static string KoreanLanguageCode() => "ko";
-        public static string LanguageCode1() => "en";
-        public static string LanguageCode10() => "pt";
-        public static string LanguageCode11() => "ru";
-        public static string LanguageCode2() => "vi";
-        public static string LanguageCode3() => "ko";
-        public static string LanguageCode4() => "ja";
-        public static string LanguageCode5() => "zh-CN";
-        public static string LanguageCode6() => "zh-TW";
-        public static string LanguageCode7() => "fr";
-        public static string LanguageCode8() => "de";
-        public static string LanguageCode9() => "es";
-        public static string LanguageName1() => "English";
-        public static string LanguageName10() => "Portuguese";
-        public static string LanguageName11() => "Russian";
-        public static string LanguageName2() => "Vietnamese";
-        public static string LanguageName3() => "Korean";
-        public static string LanguageName4() => "Japanese";
-        public static string LanguageName5() => "Chinese (Simplified)";
-        public static string LanguageName6() => "Chinese (Traditional)";
-        public static string LanguageName7() => "French";
-        public static string LanguageName8() => "German";
-        public static string LanguageName9() => "Spanish";
+        public static string LanguageCode1() => "LanguageCode1";
+        public static string LanguageCode10() => "LanguageCode10";
+        public static string LanguageCode11() => "LanguageCode11";
+        public static string LanguageCode2() => "LanguageCode2";
+        public static string LanguageCode3() => "LanguageCode3";
+        public static string LanguageCode4() => "LanguageCode4";
+        public static string LanguageCode5() => "LanguageCode5";
+        public static string LanguageCode6() => "LanguageCode6";
+        public static string LanguageCode7() => "LanguageCode7";
+        public static string LanguageCode8() => "LanguageCode8";
+        public static string LanguageCode9() => "LanguageCode9";
+        public static string LanguageName1() => "LanguageName1";
+        public static string LanguageName10() => "LanguageName10";
+        public static string LanguageName11() => "LanguageName11";
+        public static string LanguageName2() => "LanguageName2";
+        public static string LanguageName3() => "LanguageName3";
+        public static string LanguageName4() => "LanguageName4";
+        public static string LanguageName5() => "LanguageName5";
+        public static string LanguageName6() => "LanguageName6";
+        public static string LanguageName7() => "LanguageName7";
+        public static string LanguageName8() => "LanguageName8";
+        public static string LanguageName9() => "LanguageName9";
         public static string LetterPattern() => "\\p{L}";
         public static string LocalNoDictionaryDetail() => "No local dictionary entry";
         public static string MepSpaceTypeName() => "Autodesk.Revit.DB.Mechanical.Space";
