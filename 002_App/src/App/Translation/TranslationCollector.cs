@@ -319,7 +319,7 @@ namespace App.Translation
                 // A parameter already listed by its built-in id (a room's name or number) is left
                 // out: its second row would find the value changed by the first and fail.
                 Autodesk.Revit.DB.InternalDefinition definition = parameter.Definition as Autodesk.Revit.DB.InternalDefinition;
-                if (definition != null && uiInfos.Any(info => info.BuiltInParameter == definition.BuiltInParameter && info.ElementId == element.Id))
+                if (definition != null && addedUiInfoKeys.Contains(CYSAREX.RevitIdUtils.ValueText(element.Id) + UiStrings.KeySeparator() + definition.BuiltInParameter))
                     continue;
                 AddParameterUiInfo(element, parameter, category, GetParameterName(parameter), UiStrings.ParameterValues(), null, uiInfos, addedUiInfoKeys);
             }
@@ -458,6 +458,9 @@ namespace App.Translation
 
             addedUiInfoKeys.Add(key);
             uiInfos.Add(info);
+            // A row listed by its built-in id also marks that parameter as listed for its element.
+            if (info.BuiltInParameter != null)
+                addedUiInfoKeys.Add(info.ElementIdText + UiStrings.KeySeparator() + info.BuiltInParameter);
         }
 
         /// <summary>
