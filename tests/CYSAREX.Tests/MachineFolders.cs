@@ -7,7 +7,7 @@ namespace CYSAREX.Tests
     /// Points the user's application data (Mono: $XDG_CONFIG_HOME) at a temporary folder, and
     /// removes afterwards what a test wrote under the common application data (Mono: /usr/share).
     /// </summary>
-    internal sealed class MachineFolders : IDisposable
+    public sealed class MachineFolders : IDisposable
     {
         private readonly string _oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly string[] _commonRoots;

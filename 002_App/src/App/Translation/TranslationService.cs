@@ -1,7 +1,10 @@
 /*
  * Translates collected texts and decides which texts are worth translating. TranslateEntries
  * gathers the distinct originals of items still marked Success and translates each one once. The
- * lookup order is the process-wide cache, then the term table, then the TermSubstitutor composer.
+ * lookup order is the process-wide cache, then the term table, then Translator.TranslateWithLookup
+ * (custom dictionary, the target's pack file, the glossary, then the installed engine), then the
+ * TermSubstitutor composer. With no engine installed the engine step throws before any process
+ * starts, and the composer answers.
  * Each result is passed through RestoreTokens and MatchCase before being cached and written back
  * to every item with that original. IsTranslatableText is the shared filter the collector also
  * uses when deciding which rows to create.
@@ -73,8 +76,8 @@ namespace App.Translation
                 if (!Cache.TryGetValue(cacheKey, out translation))
                 {
                     translation = null;
-                    // A term-table hit is used instead of the composer; the composer is only
-                    // called when no term is found.
+                    // A term-table hit is used as it is; otherwise the translator's dictionaries
+                    // and engine are asked, and the composer is only called when they miss.
                     string term = TermSubstitutor.TranslateTerm(text, targetLanguage);
                     if (!string.IsNullOrWhiteSpace(term))
                     {
@@ -84,7 +87,18 @@ namespace App.Translation
                     {
                         try
                         {
-                            translation = translator.Compose(text, sourceLanguage, targetLanguage);
+                            TranslationResult2 found = Translator.TranslateWithLookup(text, sourceLanguage, targetLanguage);
+                            if (found.Status == UiStrings.TranslatedStatus())
+                                translation = found.Text;
+                        }
+                        catch
+                        {
+                            // No engine ready: the local sources have already missed.
+                        }
+
+                        try
+                        {
+                            translation = translation ?? translator.Compose(text, sourceLanguage, targetLanguage);
                         }
                         catch
                         {
