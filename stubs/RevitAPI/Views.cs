@@ -205,6 +205,8 @@ namespace Autodesk.Revit.DB
         public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
         public ElementId CutForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
         public Color CutForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
+        public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
+        public OverrideGraphicSettings SetProjectionLineColor(Color c) { ProjectionLineColor = c; return this; }
         public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id; return this; }
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color c) { SurfaceForegroundPatternColor = c; return this; }
         public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) { CutForegroundPatternId = id; return this; }

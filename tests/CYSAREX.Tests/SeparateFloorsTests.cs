@@ -17,6 +17,9 @@ namespace CYSAREX.Tests
             _level = _doc.Add(new Level { Name = "L1", Elevation = 0 });
             _type = _doc.Add(new FloorType { Name = "Losa 200" });
             _doc.ActiveView = _doc.Add(new View { Name = "Planta L1" });
+            var solid = new FillPatternElement();
+            solid.SetFillPattern(new FillPattern { Name = "Solid fill", IsSolidFill = true });
+            _doc.Add(solid);
         }
 
         // The options as the window sends them with its boxes left as they open: delete, join, marks with prefix "1".
@@ -77,6 +80,12 @@ namespace CYSAREX.Tests
             Assert.Equal(lone.Id.ToString(), result.UnsplitReports[0].ElementIdText);
             Assert.False(result.UnsplitReports[0].IsSuccess);
             Assert.Same(lone, _doc.GetElement(lone.Id));
+            // The unsplit slab is shaded red in the active view, the new floors are not; the rows carry the category.
+            var red = _doc.ActiveView.GetElementOverrides(lone.Id);
+            Assert.Equal((255, 0, 0, 255, 0, 0), (red.ProjectionLineColor.Red, red.ProjectionLineColor.Green, red.ProjectionLineColor.Blue, red.SurfaceForegroundPatternColor.Red, red.SurfaceForegroundPatternColor.Green, red.SurfaceForegroundPatternColor.Blue));
+            Assert.IsType<FillPatternElement>(_doc.GetElement(red.SurfaceForegroundPatternId));
+            Assert.All(pieces, f => Assert.False(_doc.ActiveView.GetElementOverrides(f.Id).ProjectionLineColor.IsValid));
+            Assert.All(result.CreatedReports, r => Assert.Equal("Floors", r.CategoryName));
         }
 
         [Fact]

@@ -5,7 +5,8 @@
  * stops short of an edge, or whose line meets an opening, does not cut. Each region becomes a new
  * floor of the same type and level with its holes, optionally marked and joined with the beams
  * along its edges; the original is then deleted if asked. One transaction per floor, all in one
- * group, so the run is one undo and a floor that fails is left as it was and reported.
+ * group, so the run is one undo and a floor that fails is left as it was, reported and shaded red
+ * in the active view.
  */
 using System;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace CYSAREX
                                             catch (Autodesk.Revit.Exceptions.ArgumentException) { }
                                         }
                                     }
-                                    created.Add(Report(piece.Id, markName, typeName, level, region, "Creado", true));
+                                    created.Add(Report(piece, markName, typeName, level, region, "Creado", true));
                                 }
                                 if (options.DeleteOriginalElements) doc.Delete(floor.Id);
                                 if (t.Commit() == TransactionStatus.Committed)
@@ -130,22 +131,46 @@ namespace CYSAREX
                     else
                     {
                         var whole = new FloorRegion { AreaSqFt = regions.Sum(r => r.AreaSqFt), InternalSamplePoint = regions.FirstOrDefault()?.InternalSamplePoint };
-                        var rep = Report(floor.Id, floor.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)?.AsString() ?? "", typeName, level, whole, failure, false);
+                        var rep = Report(floor, floor.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)?.AsString() ?? "", typeName, level, whole, failure, false);
                         rep.Index = result.UnsplitReports.Count + 1;
                         result.UnsplitReports.Add(rep);
                     }
                 }
+                if (doc.ActiveView != null && result.UnsplitReports.Count > 0) MarkUnsplit(doc, result.UnsplitReports);
                 group.Assimilate();
             }
             result.TotalAreaSqM = Math.Round(result.TotalAreaSqM, 2);
             return result;
         }
 
-        private static FloorItemReport Report(ElementId id, string mark, string typeName, Level level, FloorRegion region, string status, bool success) => new FloorItemReport
+        /// <summary>
+        /// Shades the unsplit floors red in the active view (projection lines, and the solid fill
+        /// that ElevationCheckService finds for the surface), for the report's clear button to reset.
+        /// </summary>
+        private static void MarkUnsplit(Document doc, List<FloorItemReport> unsplit)
         {
-            ElementIdText = RevitIdUtils.ValueText(id),
-            ElementIdVal = RevitIdUtils.Value(id),
+            var red = new Color(255, 0, 0);
+            var ogs = new OverrideGraphicSettings().SetProjectionLineColor(red);
+            ElementId solid = ElevationCheckService.FindSolidFillPatternId(doc);
+            if (solid != ElementId.InvalidElementId) ogs.SetSurfaceForegroundPatternId(solid).SetSurfaceForegroundPatternColor(red);
+            using (var t = new Transaction(doc, Strings.SEPARAR_PISOS_BTN_SEPARAR))
+            {
+                t.Start();
+                foreach (var rep in unsplit)
+                {
+                    try { doc.ActiveView.SetElementOverrides(RevitIdUtils.Create(rep.ElementIdVal), ogs); }
+                    catch { }
+                }
+                t.Commit();
+            }
+        }
+
+        private static FloorItemReport Report(Element floor, string mark, string typeName, Level level, FloorRegion region, string status, bool success) => new FloorItemReport
+        {
+            ElementIdText = RevitIdUtils.ValueText(floor.Id),
+            ElementIdVal = RevitIdUtils.Value(floor.Id),
             MarkName = mark,
+            CategoryName = floor.Category?.Name ?? "",
             FloorTypeName = typeName,
             LevelName = level?.Name ?? "",
             AreaSqM = Math.Round(region.AreaSqFt * SqFtToSqM, 2),

@@ -68,6 +68,9 @@ namespace CYSAREX
         /// <summary>Revit 楼板 Mark 编号</summary>
         public string MarkName { get; set; }
 
+        /// <summary>Revit 楼板类别名称</summary>
+        public string CategoryName { get; set; }
+
         /// <summary>Revit 楼板 类型/族名称</summary>
         public string FloorTypeName { get; set; }
 
