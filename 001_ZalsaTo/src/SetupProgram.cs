@@ -81,7 +81,7 @@ namespace ZalsaTo
 
                 if (!hasPayload)
                 {
-                    if (resourceNames.Any(r => r.StartsWith("Payload.") && r.EndsWith(".CYSAREX.dll")))
+                    if (resourceNames.Any(r => r.StartsWith("Payload.") && !r.StartsWith("Payload.Revit") && r.EndsWith(".CYSAREX.dll")))
                     {
                         hasPayload = true;
                     }
@@ -117,7 +117,7 @@ namespace ZalsaTo
 
             if (!resourceNames.Contains(payloadName))
             {
-                payloadName = resourceNames.FirstOrDefault(r => r.StartsWith("Payload.") && r.EndsWith(".CYSAREX.dll"));
+                payloadName = resourceNames.FirstOrDefault(r => r.StartsWith("Payload.") && !r.StartsWith("Payload.Revit") && r.EndsWith(".CYSAREX.dll"));
             }
 
             if (string.IsNullOrEmpty(payloadName))
@@ -137,14 +137,16 @@ namespace ZalsaTo
                 WriteResource("Payload.smob_logo.jpg", Path.Combine(installDir, "smob_logo.jpg"));
             }
 
-            // Write Add-in manifests in appropriate channel directories
+            // Write the Add-in manifest in one channel directory: the all-users one when the existing manifest is there, else the user's
             string primaryManifestPath = DefaultUserManifestPath(target.Version);
             string primaryDir = Path.GetDirectoryName(primaryManifestPath);
             Directory.CreateDirectory(primaryDir);
-            File.WriteAllText(primaryManifestPath, BuildManifest(dllPath), Encoding.UTF8);
-
             string pdManifestPath = DefaultProgramDataManifestPath(target.Version);
-            try
+            if (manifestPath != pdManifestPath)
+            {
+                File.WriteAllText(primaryManifestPath, BuildManifest(dllPath), Encoding.UTF8);
+            }
+            else try
             {
                 string pdManifestDir = Path.GetDirectoryName(pdManifestPath);
                 Directory.CreateDirectory(pdManifestDir);
@@ -168,7 +170,7 @@ namespace ZalsaTo
                 string assemblyPathFromManifest = ReadAssemblyPathFromManifest(manifestPath);
                 if (!string.IsNullOrWhiteSpace(assemblyPathFromManifest))
                 {
-                    return Path.GetDirectoryName(assemblyPathFromManifest);
+                    return Path.GetDirectoryName(Path.Combine(Path.GetDirectoryName(manifestPath), assemblyPathFromManifest));
                 }
             }
 

@@ -41,7 +41,7 @@ namespace CYSAREX.Tests
                     .Answer(DialogResult.OK);
                 RunSetup(ui);
 
-                Assert.Equal(SetupProgram.CandidateVersions, listed);
+                Assert.Equal(new[] { "2024" }, listed);
                 Assert.True(allChecked);
                 Assert.Contains("Revit 2024", ui.Messages.Last());
                 Assert.DoesNotContain("Revit 2023", ui.Messages.Last());
@@ -49,7 +49,8 @@ namespace CYSAREX.Tests
                 string dll = Path.Combine(dir, "CYSAREX.dll");
                 Assert.Equal(File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "CYSAREX.dll")), File.ReadAllBytes(dll));
                 Assert.True(File.Exists(Path.Combine(dir, "uninstall.exe")));
-                foreach (var manifest in new[] { MachineFolders.UserManifest("2024"), MachineFolders.CommonManifest("2024"), Path.Combine(dir, "SMOB.addin") })
+                Assert.False(File.Exists(MachineFolders.CommonManifest("2024")));
+                foreach (var manifest in new[] { MachineFolders.UserManifest("2024"), Path.Combine(dir, "SMOB.addin") })
                 {
                     var xml = new XmlDocument();
                     xml.Load(manifest);
@@ -87,7 +88,7 @@ namespace CYSAREX.Tests
             {
                 string oldDir = Path.Combine(folders.Root, "old install");
                 MachineFolders.Write(Path.Combine(oldDir, "CYSAREX.dll"), "old dll");
-                MachineFolders.Write(MachineFolders.UserManifest("2023"),
+                MachineFolders.Write(MachineFolders.CommonManifest("2024"),
                     "<RevitAddIns><AddIn><Assembly>" + Path.Combine(oldDir, "CYSAREX.dll") + "</Assembly></AddIn></RevitAddIns>");
                 string[] checkedVersions = null;
                 var ui = new UiDriver()
@@ -99,10 +100,14 @@ namespace CYSAREX.Tests
                     .Answer(DialogResult.OK);
                 RunSetup(ui);
 
-                Assert.Equal(new[] { "2023" }, checkedVersions);
+                Assert.Equal(new[] { "2024" }, checkedVersions);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "CYSAREX.dll")), File.ReadAllBytes(Path.Combine(oldDir, "CYSAREX.dll")));
                 Assert.Equal("old dll", File.ReadAllText(Directory.GetFiles(Path.Combine(oldDir, "backup"), "CYSAREX.dll", SearchOption.AllDirectories).Single()));
-                Assert.False(Directory.Exists(MachineFolders.DataDir("2023")));
+                Assert.False(Directory.Exists(MachineFolders.DataDir("2024")));
+                var xml = new XmlDocument();
+                xml.Load(MachineFolders.CommonManifest("2024"));
+                Assert.Equal(Path.Combine(oldDir, "CYSAREX.dll"), xml.SelectSingleNode("//Assembly").InnerText);
+                Assert.False(File.Exists(MachineFolders.UserManifest("2024")));
             }
         }
     }
