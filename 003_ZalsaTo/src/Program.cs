@@ -26,6 +26,7 @@ namespace ZalsaTo
             if (result != DialogResult.Yes) return;
 
             var removedVersions = new List<string>();
+            var keptDirectories = new List<string>();
 
             foreach (string version in CandidateVersions)
             {
@@ -43,11 +44,11 @@ namespace ZalsaTo
                 string dataDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), ProductName, "Revit" + version);
                 if (System.IO.Directory.Exists(dataDir))
                 {
-                    TryDeleteDirectory(dataDir);
+                    if (!TryDeleteDirectory(dataDir)) keptDirectories.Add(dataDir);
                     fileRemoved = true;
                 }
 
-                if (fileRemoved)
+                if (fileRemoved && !keptDirectories.Contains(dataDir))
                 {
                     removedVersions.Add("Revit " + version);
                 }
@@ -56,12 +57,16 @@ namespace ZalsaTo
             string message = removedVersions.Count == 0
                 ? "No installed SMOB add-in files were found in Autodesk Revit add-in directories."
                 : "SMOB add-in has been cleanly uninstalled from:\n\n• " + String.Join("\n• ", removedVersions.ToArray()) + "\n\nPlease restart Autodesk Revit if it is open.";
+            if (keptDirectories.Count > 0)
+            {
+                message = "SMOB could not remove these folders; close Autodesk Revit and run the uninstaller again:\n\n• " + String.Join("\n• ", keptDirectories.ToArray()) + (removedVersions.Count == 0 ? "" : "\n\n" + message);
+            }
 
             MessageBox.Show(
                 message,
                 "SMOB Uninstaller",
                 MessageBoxButtons.OK,
-                MessageBoxIcon.Information);
+                keptDirectories.Count > 0 ? MessageBoxIcon.Warning : MessageBoxIcon.Information);
         }
 
         private static string UserManifestPath(string version)
