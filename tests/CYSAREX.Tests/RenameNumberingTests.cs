@@ -56,6 +56,9 @@ namespace CYSAREX.Tests
             views[1].IsSelected = false;
             BatchRenamer.PreviewGeneralRename(doc, views, opts, GeneralRenameTarget.Views);
             Assert.Equal(1, BatchRenamer.ExecuteGeneralRename(doc, views, GeneralRenameTarget.Views).Updated);
+            // "Door A" would take the name "Door B" still holds when it is renamed.
+            var families = Preview(doc, GeneralRenameTarget.Families, "Doors", new GeneralRenameOptions { FindText = "A", ReplaceText = "B" });
+            Assert.Equal(new[] { "Name conflict with existing element", "OK" }, families.Select(i => i.Status));
 
             var runs = new[] { (GeneralRenameTarget.Families, "Doors"), (GeneralRenameTarget.FamilyTypes, "Doors"), (GeneralRenameTarget.Levels, "All"), (GeneralRenameTarget.Grids, "All"), (GeneralRenameTarget.Rooms, "All") };
             foreach (var (target, sub) in runs)
@@ -133,6 +136,14 @@ namespace CYSAREX.Tests
             var result = BatchRenamer.ExecuteSheetRename(doc, items);
             Assert.Equal((2, 2, 0), (result.Total, result.Updated, result.Failed));
             Assert.Equal(new[] { "X-201 PLAN A101", "X-202 PLAN A102", "X-102 Plan X-102" }, new FilteredElementCollector(doc).Cast<ViewSheet>().Select(s => s.SheetNumber + " " + s.Name));
+
+            // A sheet whose new name is refused keeps its number, so the row that would take it is flagged too.
+            doc = Sheets("A101", "A102");
+            items = BatchRenamer.CollectSheetRenameItems(doc);
+            var opts = SheetOpts("A", 102, "0", rename: true);
+            opts.NameFind = "Plan A102";
+            BatchRenamer.PreviewSheetRenumber(doc, items, opts);
+            Assert.Equal(new[] { "Sheet Number conflict with existing sheets", "Name is empty" }, items.Select(i => i.Status));
         }
 
         [Fact]

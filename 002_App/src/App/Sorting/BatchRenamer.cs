@@ -262,11 +262,13 @@ namespace App.Sorting
             // Holds names that stay in the model and that selected rows must not take. It is
             // compared ignoring case.
             var existingNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            // Current names of selected rows, each held until its row is renamed in grid order.
+            var heldNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             if (doc != null)
             {
-                // Selected rows are left out because their current names are about to change.
-                // Unselected rows keep their names, so those names stay in the set and can block a
-                // new name.
+                // Selected rows are left out because their current names are about to change; they
+                // go to heldNames instead. Unselected rows keep their names, so those names stay in
+                // the set and can block a new name.
                 var idsInGrid = new HashSet<long>(items.Where(IsSelectedWithElement).Select(GetItemElementId));
                 // Only Families and Views get an existing-name set. For the other targets, only
                 // duplicates within the plan itself are flagged.
@@ -290,6 +292,8 @@ namespace App.Sorting
                             existingNames.Add(v.Name.Trim());
                     }
                 }
+                if (target == CYSAREX.GeneralRenameTarget.Families || target == CYSAREX.GeneralRenameTarget.Views)
+                    heldNames.UnionWith(items.Where(IsSelectedWithElement).Select(x => x.OriginalName ?? string.Empty));
             }
 
             // Shared by every row in this pass, so the first selected row to produce a name claims
@@ -369,7 +373,11 @@ namespace App.Sorting
 
                 // A failed check stores the error text as the row's status and sets HasConflict.
                 // Execution then skips that row.
-                string err = ValidateName(name, target, existingNames, duplicateTracker);
+                // Execution renames in grid order, so a name still held by a later or failing
+                // selected row is taken, as an existing name is.
+                bool held = heldNames.Contains(name) && !string.Equals(name, item.OriginalName, StringComparison.OrdinalIgnoreCase);
+                string err = held ? "Name conflict with existing element" : ValidateName(name, target, existingNames, duplicateTracker);
+                if (string.IsNullOrEmpty(err)) heldNames.Remove(item.OriginalName ?? string.Empty);
                 if (!string.IsNullOrEmpty(err))
                 {
                     item.Status = err;
@@ -395,8 +403,8 @@ namespace App.Sorting
             {
                 var collector = new FilteredElementCollector(doc).OfClass(typeof(ViewSheet)).WhereElementIsNotElementType();
                 // As in the general preview, selected sheets are left out of the existing set
-                // because their numbers will change. Unselected sheets keep blocking their current
-                // numbers.
+                // because their numbers will change; those left in conflict are checked after the
+                // rows. Unselected sheets keep blocking their current numbers.
                 var idsInGrid = new HashSet<long>(items.Where(IsSelectedWithSheet).Select(GetSheetItemElementId));
                 foreach (var sheet in collector.Cast<ViewSheet>())
                 {
@@ -462,6 +470,20 @@ namespace App.Sorting
                 {
                     item.Status = "OK";
                     item.HasConflict = false;
+                }
+            }
+
+            // A selected sheet left in conflict is not renumbered and keeps its number, so a row
+            // that takes that number clashes too.
+            for (bool changed = true; changed; )
+            {
+                changed = false;
+                var kept = new HashSet<string>(items.Where(x => x.IsSelected && x.HasConflict).Select(x => x.OriginalSheetNumber ?? string.Empty), StringComparer.OrdinalIgnoreCase);
+                foreach (var item in items.Where(x => x.IsSelected && !x.HasConflict && kept.Contains(x.NewSheetNumber ?? string.Empty)))
+                {
+                    item.Status = "Sheet Number conflict with existing sheets";
+                    item.HasConflict = true;
+                    changed = true;
                 }
             }
         }
