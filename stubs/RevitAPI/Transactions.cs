@@ -33,10 +33,13 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Start(string name) { Name = name; return Start(); }
 
-        // Failures posted while it was open go to the preprocessor; errors it leaves roll the transaction back.
+        // Failures posted while it was open (and an error for each wall whose top constraint lies below its base) go to
+        // the preprocessor; errors it leaves roll the transaction back.
         public TransactionStatus Commit()
         {
             if (!HasStarted()) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            foreach (var wall in _doc.Elements.Values.OfType<Wall>().Where(w => w.TopIsBelowBase()).ToList())
+                _doc.PostFailure(new FailureMessage(FailureSeverity.Error));
             if (_doc.Failures.Count > 0 && _options.Preprocessor != null)
                 _options.Preprocessor.PreprocessFailures(new FailuresAccessor(_doc));
             bool errors = _doc.Failures.Any(f => f.GetSeverity() != FailureSeverity.Warning);

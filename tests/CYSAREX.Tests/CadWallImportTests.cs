@@ -19,7 +19,8 @@ namespace CYSAREX.Tests
             _l0 = _doc.Add(new Level { Name = "L0", Elevation = 0 });
             _l1 = _doc.Add(new Level { Name = "L1", Elevation = 3000 / 304.8 });
             _generic = new WallType { Name = "Generic - 200mm", FamilyName = "Basic Wall" };
-            _generic.SetCompoundStructure(new CompoundStructure(new[] { 200 / 304.8 }));
+            // 10 mm finishes on both sides of a 180 mm core.
+            _generic.SetCompoundStructure(new CompoundStructure(new[] { 10 / 304.8, 180 / 304.8, 10 / 304.8 }, 1));
             _doc.Add(_generic);
         }
 
@@ -68,6 +69,14 @@ namespace CYSAREX.Tests
 
             var missing = WallConverter.CreateWalls(_doc, Settings(cad, "DOOR", WallLocationLine.WallCenterline));
             Assert.False(missing.Success);
+            Assert.Empty(Walls());
+
+            // A top level below the base: the walls are refused at commit, so none is reported created.
+            var below = Settings(cad, "WALL", WallLocationLine.WallCenterline);
+            below.BaseLevel = _l1;
+            below.TopLevel = _l0;
+            var refused = WallConverter.CreateWalls(_doc, below);
+            Assert.Equal((false, 0), (refused.Success, refused.WallsCreated));
             Assert.Empty(Walls());
 
             var res = WallConverter.CreateWalls(_doc, Settings(cad, "WALL", WallLocationLine.FinishFaceExterior));

@@ -146,7 +146,12 @@ namespace App.Sorting
                         AutoJoinWalls(doc, createdWalls);
                     }
 
-                    trans.Commit();
+                    // An error left at commit rolls every wall back, so none counts as created.
+                    if (trans.Commit() != Autodesk.Revit.DB.TransactionStatus.Committed)
+                    {
+                        createdCount = 0;
+                        usedTypes.Clear();
+                    }
                 }
 
                 tg.Assimilate();

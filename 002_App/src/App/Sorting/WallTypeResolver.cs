@@ -60,7 +60,8 @@ namespace App.Sorting
                         coreIndex = 0;
 
                     double targetWidthFt = standardWidthMm / 304.8;
-                    cs.SetLayerWidth(coreIndex, targetWidthFt);
+                    // The core takes what the other layers leave, so the whole type is the target width.
+                    cs.SetLayerWidth(coreIndex, targetWidthFt - (cs.GetWidth() - cs.GetLayerWidth(coreIndex)));
                     newType.SetCompoundStructure(cs);
                 }
                 return newType;
