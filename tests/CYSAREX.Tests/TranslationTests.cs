@@ -21,6 +21,8 @@ namespace CYSAREX.Tests
         {
             string target = new TranslationOptions().TargetLanguageCode, pack = PackPaths.GetPackPath(target);
             MachineFolders.Write(pack, "Conference hall\t" + target + "\tKaigishitsu\n");
+            // A custom line for another language does not answer for this target.
+            MachineFolders.Write(PackPaths.CustomDictionaryPath, "Lobby\tko\tRobi\n");
             var doc = new Document();
             var known = doc.Add(new TextNote { Text = "rg" });
             var packed = doc.Add(new TextNote { Text = "Conference hall" });

@@ -156,7 +156,7 @@ namespace App.Translation
             MessageBox.Show(owner, Resources.UiStrings.PN() + source + Resources.UiStrings.Pd() + target, Resources.UiStrings.ox(), MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        public static void RemoveLanguagePackage(IWin32Window owner, string packagePath)
+        public static void InstallLanguagePackage(IWin32Window owner, string packagePath)
         {
             EnsureInstalled();
             var result = RunCommand(new[] { Resources.UiStrings.Pn(), packagePath }, 600000, true);
@@ -204,8 +204,9 @@ namespace App.Translation
                 int index;
                 if (!int.TryParse(parts[0], out index) || index < 0 || index >= requests.Count) continue;
                 // Results are keyed by the request's text, compared ordinally. Requests with the
-                // same text therefore share one entry, and a later line replaces an earlier one.
-                results[requests[index].Text] = new TranslationResult { Status = parts[1], Text = DecodeBase64(parts[2]), Detail = DecodeBase64(parts[3]) };
+                // same text therefore share one entry, and a later line replaces an earlier one. A
+                // null text is keyed as the empty string it was sent as.
+                results[requests[index].Text ?? string.Empty] = new TranslationResult { Status = parts[1], Text = DecodeBase64(parts[2]), Detail = DecodeBase64(parts[3]) };
             }
             return results;
         }

@@ -158,7 +158,7 @@ namespace App.Translation
         /// <summary>
         /// The user can pick several files, and each is handled by its extension. A file whose
         /// extension matches the resource value (ignoring case) is passed to
-        /// ArgosEngine.RemoveLanguagePackage. Any other file is copied into the pack folder under
+        /// ArgosEngine.InstallLanguagePackage. Any other file is copied into the pack folder under
         /// its own base name, overwriting a file with the same name.
         /// </summary>
         private void ImportPackage(object sender, EventArgs e)
@@ -177,7 +177,7 @@ namespace App.Translation
                 {
                     if (string.Equals(System.IO.Path.GetExtension(file), Resources.UiStrings.Pf(), StringComparison.OrdinalIgnoreCase))
                     {
-                        ArgosEngine.RemoveLanguagePackage(this, file);
+                        ArgosEngine.InstallLanguagePackage(this, file);
                     }
                     else
                     {

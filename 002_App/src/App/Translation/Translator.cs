@@ -397,10 +397,10 @@ namespace App.Translation
                         return parts[2].Trim();
                     }
 
-                    // In the custom file any line whose first tab column matches returns its last
-                    // column, whatever the code column holds. So "door\tX" answers for every
-                    // target, and "door\tko\tY" returns "Y" even when the target is vi.
-                    if (customDictionary && parts.Length >= 2 && string.Equals(NormalizeKey(parts[0]), key, StringComparison.OrdinalIgnoreCase))
+                    // In the custom file a two-column line whose first column matches returns its
+                    // second column for every target, so "door\tX" answers for every target, while
+                    // "door\tko\tY" answers only for ko.
+                    if (customDictionary && parts.Length == 2 && string.Equals(NormalizeKey(parts[0]), key, StringComparison.OrdinalIgnoreCase))
                     {
                         return parts[parts.Length - 1].Trim();
                     }
