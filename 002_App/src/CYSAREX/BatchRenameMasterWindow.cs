@@ -74,6 +74,9 @@ namespace CYSAREX
         /// a row's IsSelected or DisplayIndex is seen through both lists.
         /// </summary>
         private List<GeneralRenameItem> _allLoadedGenElements = new List<GeneralRenameItem>();
+        // Set while select-all ticks the rows of either tab, so the preview runs once at its end
+        // rather than once per row.
+        private bool _selectingAll;
 
         // =========================================================================
         // TAB 2: ĐÁNH SỐ LẠI BẢN VẼ & ĐỔI TÊN (SHEET NUMBERING)
@@ -302,7 +305,7 @@ namespace CYSAREX
             stackTarget.Children.Add(_cbGenSubFilter);
             stackTarget.Children.Add(lblGenSearch);
             stackTarget.Children.Add(_tbGenSearch);
-            cardTarget.Child = stackTarget;
+            ((StackPanel)cardTarget.Child).Children.Add(stackTarget);
             stackLeft.Children.Add(cardTarget);
 
             // Thay thế chuỗi (Replace)
@@ -340,7 +343,7 @@ namespace CYSAREX
 
             stackFind.Children.Add(gridFindInputs);
             stackFind.Children.Add(_chkGenMatchCase);
-            cardFindReplace.Child = stackFind;
+            ((StackPanel)cardFindReplace.Child).Children.Add(stackFind);
             stackLeft.Children.Add(cardFindReplace);
 
             // Prefix & Suffix
@@ -368,7 +371,7 @@ namespace CYSAREX
             gridPrefixInputs.Children.Add(pnlPrefix);
             gridPrefixInputs.Children.Add(pnlSuffix);
             stackPrefix.Children.Add(gridPrefixInputs);
-            cardPrefixSuffix.Child = stackPrefix;
+            ((StackPanel)cardPrefixSuffix.Child).Children.Add(stackPrefix);
             stackLeft.Children.Add(cardPrefixSuffix);
 
             // Chuyển đổi dạng Casing
@@ -382,7 +385,7 @@ namespace CYSAREX
             _cbGenCase.SelectedIndex = 0;
             _cbGenCase.SelectionChanged += (s, e) => AutoPreviewGeneral();
             stackCase.Children.Add(_cbGenCase);
-            cardCasing.Child = stackCase;
+            ((StackPanel)cardCasing.Child).Children.Add(stackCase);
             stackLeft.Children.Add(cardCasing);
 
             // Cắt chuỗi
@@ -424,7 +427,7 @@ namespace CYSAREX
             _chkGenTrimSpace = new CheckBox { Content = "Xóa khoảng trắng thừa hai đầu & trong chuỗi", IsChecked = true, Margin = new Thickness(0, 0, 0, 2), FontSize = 11 };
             _chkGenTrimSpace.Click += (s, e) => AutoPreviewGeneral();
             stackTrim.Children.Add(_chkGenTrimSpace);
-            cardTrim.Child = stackTrim;
+            ((StackPanel)cardTrim.Child).Children.Add(stackTrim);
             stackLeft.Children.Add(cardTrim);
 
             workSplitGrid.Children.Add(scrollLeft);
@@ -467,8 +470,8 @@ namespace CYSAREX
             Grid.SetRow(_gridGen, 1);
 
             // The checkbox binds TwoWay with the PropertyChanged trigger, so a tick is written to
-            // the item at once. No handler here reruns the preview on a tick, so the status counts
-            // refresh on the next option change, search or select-all.
+            // the item at once, and the item's change reruns the preview (see
+            // ReloadGeneralElements), so the status counts and apply button follow each tick.
             _gridGen.Columns.Add(new DataGridCheckBoxColumn
             {
                 Header = "Chọn",
@@ -629,6 +632,7 @@ namespace CYSAREX
                 selectedSub = _cbGenSubFilter.SelectedIndex == 0 ? (target == GeneralRenameTarget.Views ? "All Views" : "All")
                     : selectedSub.Substring(selectedSub.LastIndexOf('(') + 1).TrimEnd(')');
             _allLoadedGenElements = BatchRenamer.CollectRenameItems(_uidoc.Document, target, selectedSub);
+            foreach (var item in _allLoadedGenElements) item.PropertyChanged += (s, e) => { if (e.PropertyName == "IsSelected" && !_selectingAll) AutoPreviewGeneral(); };
             FilterGeneralItems();
         }
 
@@ -668,10 +672,12 @@ namespace CYSAREX
 
         private void SetSelectAllGeneral(bool isSelected)
         {
+            _selectingAll = true;
             foreach (var item in _genItems)
             {
                 item.IsSelected = isSelected;
             }
+            _selectingAll = false;
             AutoPreviewGeneral();
         }
 
@@ -679,7 +685,7 @@ namespace CYSAREX
         /// Collects all option controls into a GeneralRenameOptions object and hands it, with the
         /// visible items and the target, to BatchRenamer.PreviewGeneralRename. It then derives the
         /// status text and the apply button state from the items' IsSelected and HasConflict
-        /// values. It is called after every option change, search rebuild and select-all on this
+        /// values. It is called after every option change, search rebuild, tick and select-all on this
         /// tab.
         /// </summary>
         private void AutoPreviewGeneral()
@@ -834,7 +840,7 @@ namespace CYSAREX
             _tbSheetSearch.TextChanged += (s, e) => FilterSheetItems();
             stackTarget.Children.Add(lblSheetSearch);
             stackTarget.Children.Add(_tbSheetSearch);
-            cardTarget.Child = stackTarget;
+            ((StackPanel)cardTarget.Child).Children.Add(stackTarget);
             stackLeft.Children.Add(cardTarget);
 
             // Đánh lại số liên tục Automatic Renumbering
@@ -905,7 +911,7 @@ namespace CYSAREX
             stackNumber.Children.Add(gridNums);
             stackNumber.Children.Add(lblPad);
             stackNumber.Children.Add(_cbSheetPadding);
-            cardNumber.Child = stackNumber;
+            ((StackPanel)cardNumber.Child).Children.Add(stackNumber);
             stackLeft.Children.Add(cardNumber);
 
             // Tên gọi & Thay thế (Rename)
@@ -983,7 +989,7 @@ namespace CYSAREX
             stackName.Children.Add(gridPreSufInputs);
             stackName.Children.Add(lblSheetCase);
             stackName.Children.Add(_cbSheetCase);
-            cardName.Child = stackName;
+            ((StackPanel)cardName.Child).Children.Add(stackName);
             stackLeft.Children.Add(cardName);
 
             workSplitGrid.Children.Add(scrollLeft);
@@ -1037,8 +1043,7 @@ namespace CYSAREX
             };
             Grid.SetRow(_gridSheet, 1);
 
-            // As in the general tab, ticks are written straight to IsSelected without rerunning
-            // the preview.
+            // As in the general tab, ticks are written straight to IsSelected and rerun the preview.
             _gridSheet.Columns.Add(new DataGridCheckBoxColumn
             {
                 Header = "Chọn",
@@ -1122,6 +1127,7 @@ namespace CYSAREX
         private void ReloadSheetElements()
         {
             _allLoadedSheets = BatchRenamer.CollectSheetRenameItems(_uidoc.Document);
+            foreach (var item in _allLoadedSheets) item.PropertyChanged += (s, e) => { if (e.PropertyName == "IsSelected" && !_selectingAll) AutoPreviewSheets(); };
             FilterSheetItems();
         }
 
@@ -1159,10 +1165,12 @@ namespace CYSAREX
         /// </summary>
         private void SetSelectAllSheets(bool isSelected)
         {
+            _selectingAll = true;
             foreach (var item in _sheetItems)
             {
                 item.IsSelected = isSelected;
             }
+            _selectingAll = false;
             AutoPreviewSheets();
         }
 
@@ -1367,8 +1375,8 @@ namespace CYSAREX
         private Border CreateCard(string headerTitle)
         {
             // Returns a white rounded card with 10 pixels of space below it, so cards stacked in
-            // the options column stay apart. Its Child starts as a StackPanel that holds the bold
-            // title.
+            // the options column stay apart. Its Child is a StackPanel that holds the bold title;
+            // callers add their content below it.
             var border = new Border
             {
                 Background = Brushes.White,
