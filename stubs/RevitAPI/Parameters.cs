@@ -155,6 +155,7 @@ namespace Autodesk.Revit.DB
     {
         public InternalDefinition(string name, StorageType storageType) : base(name, storageType) { }
         public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
+        public ElementId Id { get; internal set; }
     }
 
     public partial class ExternalDefinition : Definition
@@ -309,7 +310,7 @@ namespace Autodesk.Revit.DB
                 : new ParameterElement();
             pe.B.D["Definition"] = def;
             pe.B.D["Name"] = key.Name;
-            _doc.Create(pe);
+            def.Id = _doc.Create(pe).Id;
             B.Set("Entries", Entries.Concat(new[] { Tuple.Create(pe, Copy(eb)) }).ToList());
             return true;
         }

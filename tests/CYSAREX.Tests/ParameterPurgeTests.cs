@@ -48,6 +48,21 @@ namespace CYSAREX.Tests
             Assert.False(doc.ParameterBindings.ForwardIterator().MoveNext());
             Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(ParameterElement)));
             Assert.Empty(ParameterPurgerService.CollectPurgeItems(doc));
+
+            // An unbound element with the name of a bound parameter is not the one the bound row deletes.
+            doc = new Document();
+            using (var t = new Transaction(doc, "model"))
+            {
+                t.Start();
+                var unbound = new InternalDefinition("Width", StorageType.Double);
+                doc.ParameterBindings.Insert(unbound, new InstanceBinding(Cats(doc, BuiltInCategory.OST_Walls)));
+                doc.ParameterBindings.Remove(unbound);
+                doc.ParameterBindings.Insert(new InternalDefinition("Width", StorageType.Double), new InstanceBinding(Cats(doc, BuiltInCategory.OST_Doors)));
+                t.Commit();
+            }
+            var kept = new FilteredElementCollector(doc).OfClass(typeof(ParameterElement)).First().Id;
+            ParameterPurgerService.PurgeParameters(doc, ParameterPurgerService.CollectPurgeItems(doc));
+            Assert.Equal(kept, new FilteredElementCollector(doc).OfClass(typeof(ParameterElement)).Single().Id);
         }
 
         [Fact]

@@ -238,8 +238,9 @@ namespace CYSAREX
                                 .FirstOrDefault(f => string.Equals(f.Name, filterName, StringComparison.OrdinalIgnoreCase));
 
                             // Creation needs the parameter id and at least one category. If Create
-                            // or the rule setup throws, filter is reset to null and the cluster is
-                            // coloured only through element overrides.
+                            // or the rule setup throws, a filter already created is deleted, so no
+                            // rule-less filter stays to be reused by name, filter is reset to null
+                            // and the cluster is coloured only through element overrides.
                             if (filter == null && paramId != ElementId.InvalidElementId && categoryIds.Count > 0)
                             {
                                 try
@@ -254,6 +255,7 @@ namespace CYSAREX
                                 }
                                 catch
                                 {
+                                    if (filter != null) doc.Delete(filter.Id);
                                     filter = null;
                                 }
                             }

@@ -294,10 +294,13 @@ namespace CYSAREX
                     categoriesDisplay = string.Format("{0}、{1}、{2} 等 {3} 個類別",
                         catNames[0], catNames[1], catNames[2], catNames.Count);
 
-                ElementId parameterElementId;
-                // When no element matched, TryGetValue leaves the id null, and PurgeParameters
-                // then skips the element deletion for this item.
-                elementIdsByName.TryGetValue(paramName, out parameterElementId);
+                // The bound definition's own element id comes first, since two parameter elements
+                // can share a name. Otherwise the name is looked up; when no element matched,
+                // TryGetValue leaves the id null, and PurgeParameters then skips the element
+                // deletion for this item.
+                ElementId parameterElementId = (definition as InternalDefinition)?.Id;
+                if (parameterElementId == null || parameterElementId == ElementId.InvalidElementId)
+                    elementIdsByName.TryGetValue(paramName, out parameterElementId);
 
                 var item = new ParameterPurgeItem
                 {
