@@ -1164,7 +1164,7 @@ namespace CYSAREX
         /// Gathers ids exactly as SelectReportElements does, then isolates them temporarily in the
         /// active view inside a transaction of its own, and finally selects them and zooms to the
         /// first. A null active view skips the isolation, but the transaction is still committed
-        /// and the selection still made.
+        /// and the selection still made. An error is shown in a message box.
         /// </summary>
         private void IsolateReportElements()
         {
@@ -1209,18 +1209,22 @@ namespace CYSAREX
                 _txtReportTip.Text = $"👁 Vista aislada temporalmente con {ids.Count} elementos seleccionados.";
                 _txtReportTip.Foreground = new SolidColorBrush(Color.FromRgb(48, 209, 88));
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, $"Error al aislar: {ex.Message}", "SEPARAR PISOS", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         /// <summary>
         /// Resets the graphic overrides in the active view for every id in the skipped list, inside
-        /// one transaction. Created floors are not reset, and the tip line turns green only when
-        /// the whole transaction completes.
+        /// one transaction. Created floors are not reset; the tip line turns green when every reset
+        /// succeeds and otherwise gives the count that could not be reset.
         /// </summary>
         private void ClearReportOverridesInView()
         {
             try
             {
+                int failed = 0;
                 using (var t = new Transaction(_doc, "Limpiar Colores de Vista"))
                 {
                     t.Start();
@@ -1239,14 +1243,14 @@ namespace CYSAREX
                             {
                                 _doc.ActiveView.SetElementOverrides(RevitIdUtils.Create(rep.ElementIdVal), clearOverride);
                             }
-                            catch { }
+                            catch { failed++; }
                         }
                     }
                     t.Commit();
                 }
                 _uidoc.RefreshActiveView();
-                _txtReportTip.Text = $"🎨 Colores y material sombreado en rojo de la vista restablecidos con éxito.";
-                _txtReportTip.Foreground = new SolidColorBrush(Color.FromRgb(48, 209, 88));
+                _txtReportTip.Text = failed == 0 ? $"🎨 Colores y material sombreado en rojo de la vista restablecidos con éxito." : $"⚠ {failed} pisos no se pudieron restablecer en la vista activa.";
+                _txtReportTip.Foreground = new SolidColorBrush(failed == 0 ? Color.FromRgb(48, 209, 88) : Color.FromRgb(255, 159, 10));
             }
             catch { }
         }
@@ -1314,23 +1318,24 @@ namespace CYSAREX
                     sb.AppendLine($"Pisos Procesados Totales: {report.SlabsProcessedCount}");
                     sb.AppendLine($"Pisos Generados Exitosamente: {_createdList.Count}");
                     sb.AppendLine($"Pisos Fallidos / Sin Viga Soporte: {_unsplitList.Count}");
-                    sb.AppendLine($"Área Total Separada: {report.TotalAreaSqM} m²");
+                    sb.AppendLine($"Área Total Separada: {report.TotalAreaSqM.ToString(System.Globalization.CultureInfo.InvariantCulture)} m²");
                     sb.AppendLine();
                     sb.AppendLine($"=== PISOS CREADOS EXITOSAMENTE ({_createdList.Count}) ===");
                     // Text fields pass through EscapeCsvField, while index and area are written
-                    // unquoted as they format in the current culture. The created section has a
+                    // unquoted, the area with the invariant decimal point so that a comma culture
+                    // does not split it into two fields. The created section has a
                     // mark column that the skipped section lacks, so the two column lines differ.
                     sb.AppendLine("#,ID Revit,Marca,Tipo de Piso,Nivel Base,Área (m²),Estado");
                     foreach (var rep in _createdList)
                     {
-                        sb.AppendLine($"{rep.Index},{EscapeCsvField(rep.ElementIdText)},{EscapeCsvField(rep.MarkName)},{EscapeCsvField(rep.FloorTypeName)},{EscapeCsvField(rep.LevelName)},{rep.AreaSqM},{EscapeCsvField(rep.Status)}");
+                        sb.AppendLine($"{rep.Index},{EscapeCsvField(rep.ElementIdText)},{EscapeCsvField(rep.MarkName)},{EscapeCsvField(rep.FloorTypeName)},{EscapeCsvField(rep.LevelName)},{rep.AreaSqM.ToString(System.Globalization.CultureInfo.InvariantCulture)},{EscapeCsvField(rep.Status)}");
                     }
                     sb.AppendLine();
                     sb.AppendLine($"=== PISOS NO PROCESADOS / OMITIDOS ({_unsplitList.Count}) ===");
                     sb.AppendLine("#,ID Revit,Familia / Tipo,Nivel Base,Área (m²),Razón de Omisión");
                     foreach (var rep in _unsplitList)
                     {
-                        sb.AppendLine($"{rep.Index},{EscapeCsvField(rep.ElementIdText)},{EscapeCsvField(rep.FloorTypeName)},{EscapeCsvField(rep.LevelName)},{rep.AreaSqM},{EscapeCsvField(rep.Status)}");
+                        sb.AppendLine($"{rep.Index},{EscapeCsvField(rep.ElementIdText)},{EscapeCsvField(rep.FloorTypeName)},{EscapeCsvField(rep.LevelName)},{rep.AreaSqM.ToString(System.Globalization.CultureInfo.InvariantCulture)},{EscapeCsvField(rep.Status)}");
                     }
 
                     // UTF8Encoding(true) writes a byte-order mark before the text, which lets
