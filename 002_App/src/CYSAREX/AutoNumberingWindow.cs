@@ -879,7 +879,7 @@ namespace CYSAREX
             if (catName.Contains("doors") || catName.Contains("cửa đi")) _tbPrefix.Text = "G";
             else if (catName.Contains("windows") || catName.Contains("cửa sổ")) _tbPrefix.Text = "S";
             else if (catName.Contains("curtain wall") || catName.Contains("tường rèm")) _tbPrefix.Text = "W";
-            else if (catName.Contains("columns") || catName.Contains("cột nhà")) _tbPrefix.Text = "CN";
+            else if ((catName.Contains("columns") && !catName.Contains("structural columns")) || catName.Contains("cột nhà")) _tbPrefix.Text = "CN";
             else if (catName.Contains("structural columns") || catName.Contains("cột thép")) _tbPrefix.Text = "CS";
             else if (catName.Contains("walls") || catName.Contains("tường")) _tbPrefix.Text = "T";
             else if (catName.Contains("nhóm tường") || catName.Contains("wall groups")) _tbPrefix.Text = "NT";
@@ -887,7 +887,7 @@ namespace CYSAREX
             else if (catName.Contains("pipe curves") || catName.Contains("ống nước")) _tbPrefix.Text = "OD";
             else if (catName.Contains("ống mềm") || catName.Contains("flexible pipes")) _tbPrefix.Text = "OM";
             else if (catName.Contains("electrical circuits") || catName.Contains("mạch điện")) _tbPrefix.Text = "C";
-            else if (catName.Contains("ducts") || catName.Contains("ống gió")) _tbPrefix.Text = "HV";
+            else if ((catName.Contains("ducts") && !catName.Contains("flex ducts")) || catName.Contains("ống gió")) _tbPrefix.Text = "HV";
             else if (catName.Contains("phụ kiện gió") || catName.Contains("duct fittings")) _tbPrefix.Text = "PKHV";
             else if (catName.Contains("flex ducts") || catName.Contains("gió mềm")) _tbPrefix.Text = "GM";
             else if (catName.Contains("pipe fittings") || catName.Contains("phụ kiện nước")) _tbPrefix.Text = "CS";

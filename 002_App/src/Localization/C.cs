@@ -71,7 +71,7 @@ namespace Localization
             // back to that row's key and to its sibling values.
             AddEntry(table, Resources.UiStrings.ru(), new string[] { Resources.UiStrings.jp(), Resources.UiStrings.rU(), Resources.UiStrings.nt(), Resources.UiStrings.rV(), Resources.UiStrings.nu(), Resources.UiStrings.rv(), Resources.UiStrings.nv(), Resources.UiStrings.rW() });
             AddEntry(table, Resources.UiStrings.rV(), new string[] { Resources.UiStrings.jp(), Resources.UiStrings.rU(), Resources.UiStrings.nT(), Resources.UiStrings.ru(), Resources.UiStrings.nu(), Resources.UiStrings.rv(), Resources.UiStrings.nv(), Resources.UiStrings.rW() });
-            AddEntry(table, Resources.UiStrings.rv(), new string[] { Resources.UiStrings.jp(), Resources.UiStrings.rU(), Resources.UiStrings.nT(), Resources.UiStrings.ru(), Resources.UiStrings.nt(), Resources.UiStrings.rV() });
+            AddEntry(table, Resources.UiStrings.rv(), new string[] { Resources.UiStrings.jp(), Resources.UiStrings.rU(), Resources.UiStrings.nT(), Resources.UiStrings.ru(), Resources.UiStrings.nt(), Resources.UiStrings.rV(), Resources.UiStrings.nv(), Resources.UiStrings.rW() });
             return table;
         }
 

@@ -320,10 +320,11 @@ namespace App.Sorting
                 XYZ p2 = line.GetEndPoint(1);
                 XYZ safeP1 = new XYZ(p1.X, p1.Y, 0.0);
                 XYZ safeP2 = new XYZ(p2.X, p2.Y, 0.0);
-                // A line that collapses under projection, such as a vertical one, returns null
-                // rather than throwing in CreateBound.
+                // A line that collapses under projection, such as a vertical one, or that ends
+                // shorter than the host's short-curve tolerance, returns null rather than throwing
+                // in CreateBound.
                 if (safeP1.DistanceTo(safeP2) < 0.001) return null;
-                return Line.CreateBound(safeP1, safeP2);
+                try { return Line.CreateBound(safeP1, safeP2); } catch { return null; }
             }
 
             Arc arc = c as Arc;

@@ -5,7 +5,7 @@
  * handle. Every Draw method lays out its shapes on a 32-unit grid and multiplies each coordinate
  * by size/32, so the same picture fills any requested size. RoundedRect is the shared helper that
  * builds the rounded panels and bars. No state survives a call: each call creates and disposes its
- * own bitmap, brushes, pens and fonts.
+ * own bitmap, brushes, pens, fonts, paths and string formats.
  */
 using System;
 using System.Drawing;
@@ -157,7 +157,7 @@ namespace App.Translation
 								// The badge is inset 2 units on every side, from 2 to 30, leaving
 								// room for the outline stroke so it isn't clipped at the bitmap
 								// edge.
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The disc spans 6.5 to 25.5, so its center is (16,16), the middle
@@ -166,7 +166,7 @@ namespace App.Translation
 								graphics.FillEllipse(solidBrush2, 6.5f * num, 6.5f * num, 19f * num, 19f * num);
 								graphics.DrawEllipse(pen2, 6.5f * num, 6.5f * num, 19f * num, 19f * num);
 								graphics.FillEllipse(solidBrush3, 14f * num, 9.5f * num, 4f * num, 4f * num);
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(14f * num, 15f * num, 4f * num, 8.5f * num, 1.5f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(14f * num, 15f * num, 4f * num, 8.5f * num, 1.5f * num);
 								graphics.FillPath(solidBrush3, graphicsPath2);
 							}
 						}
@@ -199,7 +199,7 @@ namespace App.Translation
 								{
 									using (Pen pen3 = new Pen(Color.White, Math.Max(1.2f, 1.8f * num)))
 									{
-										GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
 										graphics.FillEllipse(solidBrush2, 6f * num, 6f * num, 11f * num, 11f * num);
@@ -325,13 +325,13 @@ namespace App.Translation
 								{
 									using (Pen pen4 = new Pen(Color.FromArgb(251, 146, 60), Math.Max(1f, 1.6f * num)))
 									{
-										GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 20f * num, 24f * num, 3f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 20f * num, 24f * num, 3f * num);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
 										// The front sheet is offset 3 units right and down from
 										// the back sheet. Being drawn second, it covers most of
 										// the back one, leaving an L-shaped rim visible.
-										GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6f * num, 6f * num, 20f * num, 22f * num, 3f * num);
+										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6f * num, 6f * num, 20f * num, 22f * num, 3f * num);
 										graphics.FillPath(solidBrush2, graphicsPath2);
 										graphics.DrawPath(pen, graphicsPath2);
 										// The three lines are 5 units apart vertically at y=11, 16
@@ -387,7 +387,7 @@ namespace App.Translation
 									{
 										using (Pen pen4 = new Pen(Color.White, Math.Max(1.4f, 2.2f * num)))
 										{
-											GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 18f * num, 22f * num, 3f * num);
+											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 18f * num, 22f * num, 3f * num);
 											graphics.FillPath(solidBrush, graphicsPath);
 											graphics.DrawPath(pen, graphicsPath);
 											graphics.DrawLine(pen2, 6f * num, 8f * num, 18f * num, 8f * num);
@@ -395,7 +395,7 @@ namespace App.Translation
 											// The front document is offset 5 units right and 4
 											// down from the back one and drawn after it, so it
 											// hides most of the back sheet and its lines.
-											GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(8f * num, 7f * num, 18f * num, 22f * num, 3f * num);
+											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(8f * num, 7f * num, 18f * num, 22f * num, 3f * num);
 											graphics.FillPath(solidBrush2, graphicsPath2);
 											graphics.DrawPath(pen, graphicsPath2);
 											// The header band is inset half a unit inside the
@@ -445,14 +445,14 @@ namespace App.Translation
 								{
 									using (new Pen(Color.FromArgb(239, 68, 68), Math.Max(1.2f, 1.6f * num)))
 									{
-										GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 26f * num, 24f * num, 4f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 26f * num, 24f * num, 4f * num);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
 										// The title band is inset half a unit from the frame on
 										// the top and sides, so the frame's outline stays visible
 										// around it.
 										graphics.FillRectangle(solidBrush2, 3.5f * num, 3.5f * num, 25f * num, 5.5f * num);
-										GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(5f * num, 10.5f * num, 22f * num, 15f * num, 2f * num);
+										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(5f * num, 10.5f * num, 22f * num, 15f * num, 2f * num);
 										graphics.FillPath(solidBrush3, graphicsPath2);
 										// Only the start of the arc gets a round cap, because the
 										// triangle drawn afterwards forms the arrow's other end.
@@ -498,12 +498,12 @@ namespace App.Translation
 							{
 								using (Pen pen2 = new Pen(Color.White, Math.Max(1.2f, 1.8f * num)))
 								{
-									GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 12f * num, 28f * num, 8f * num, 2f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 12f * num, 28f * num, 8f * num, 2f * num);
 									graphics.FillPath(solidBrush, graphicsPath);
 									graphics.DrawPath(pen, graphicsPath);
 									// The vertical bar is drawn after the horizontal one, so it
 									// lies on top where they cross at the center.
-									GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(12f * num, 4f * num, 8f * num, 24f * num, 2f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(12f * num, 4f * num, 8f * num, 24f * num, 2f * num);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.DrawPath(pen, graphicsPath2);
 									// The left badge spans 3 to 12 across and 10 to 19 down,
@@ -546,7 +546,7 @@ namespace App.Translation
 						{
 							using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 							{
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								graphics.FillEllipse(solidBrush3, 5f * num, 5f * num, 5f * num, 5f * num);
@@ -554,7 +554,7 @@ namespace App.Translation
 								// Center alignment on both axes places each label in the middle of
 								// the rectangle passed to DrawString, whatever the string's
 								// length.
-								StringFormat format = new StringFormat
+								using StringFormat format = new StringFormat
 								{
 									Alignment = StringAlignment.Center,
 									LineAlignment = StringAlignment.Center
@@ -569,7 +569,7 @@ namespace App.Translation
 								}
 								// The strip and the second label use the same rectangle, 4,20 with
 								// size 24 by 8, so the text is centered inside the strip.
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 20f * num, 24f * num, 8f * num, 2f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 20f * num, 24f * num, 8f * num, 2f * num);
 								graphics.FillPath(solidBrush4, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
 								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(5f, 6.5f * num), FontStyle.Bold, GraphicsUnit.Pixel))
@@ -601,18 +601,18 @@ namespace App.Translation
 						{
 							using (Pen pen2 = new Pen(Color.FromArgb(16, 185, 129), Math.Max(1.5f, 2f * num)))
 							{
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The cards span x 4 to 14 and 18 to 28, both from y 6 to 20,
 								// leaving a 4-unit gap for the arrow.
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 6f * num, 10f * num, 14f * num, 2f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 6f * num, 10f * num, 14f * num, 2f * num);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
-								GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(18f * num, 6f * num, 10f * num, 14f * num, 2f * num);
+								using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(18f * num, 6f * num, 10f * num, 14f * num, 2f * num);
 								graphics.FillPath(solidBrush2, graphicsPath3);
 								graphics.DrawPath(pen, graphicsPath3);
-								StringFormat format = new StringFormat
+								using StringFormat format = new StringFormat
 								{
 									Alignment = StringAlignment.Center,
 									LineAlignment = StringAlignment.Center
@@ -635,7 +635,7 @@ namespace App.Translation
 								graphics.DrawLine(pen2, 16f * num, 15f * num, 17.5f * num, 13f * num);
 								// The bottom band spans y 21 to 28, just below the cards, and its
 								// label is centered in the same rectangle.
-								GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(3f * num, 21f * num, 26f * num, 7f * num, 2f * num);
+								using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(3f * num, 21f * num, 26f * num, 7f * num, 2f * num);
 								graphics.FillPath(solidBrush3, graphicsPath4);
 								graphics.DrawPath(pen, graphicsPath4);
 								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(4.5f, 6f * num), FontStyle.Bold, GraphicsUnit.Pixel))
@@ -669,13 +669,13 @@ namespace App.Translation
 						{
 							using (Pen pen2 = new Pen(Color.White, Math.Max(1.4f, 2f * num)))
 							{
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(5f * num, 3f * num, 10f * num, 26f * num, 3f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(5f * num, 3f * num, 10f * num, 26f * num, 3f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The horizontal bar starts at x=11, inside the tall bar's span of
 								// 5 to 15, and is drawn second, so the two overlap rather than
 								// touch.
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(11f * num, 11f * num, 17f * num, 10f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(11f * num, 11f * num, 17f * num, 10f * num, 3f * num);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
 								// The badge spans 10 to 20 across and 11 to 21 down, centered at
@@ -716,13 +716,13 @@ namespace App.Translation
 						{
 							using (new SolidBrush(Color.FromArgb(254, 202, 202)))
 							{
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 10f * num, 26f * num, 3f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 10f * num, 26f * num, 3f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The block starts at x=19 and the tall bar ends at x=13, which
 								// leaves a 6-unit gap centered on x=16, where the divider is
 								// drawn.
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(19f * num, 11f * num, 10f * num, 10f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(19f * num, 11f * num, 10f * num, 10f * num, 3f * num);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
 								pen2.StartCap = LineCap.Round;
@@ -767,13 +767,13 @@ namespace App.Translation
 								{
 									// The strips start at y 5, 13.5 and 22, a spacing of 8.5
 									// units, and each is 5 units tall.
-									GraphicsPath graphicsPath = IconRenderer.RoundedRect(7f * num, 5f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(7f * num, 5f * num, 16f * num, 5f * num, 1.5f * num);
 									graphics.FillPath(solidBrush, graphicsPath);
 									graphics.DrawPath(pen, graphicsPath);
-									GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(7f * num, 13.5f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(7f * num, 13.5f * num, 16f * num, 5f * num, 1.5f * num);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.DrawPath(pen, graphicsPath2);
-									GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(7f * num, 22f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(7f * num, 22f * num, 16f * num, 5f * num, 1.5f * num);
 									graphics.FillPath(solidBrush3, graphicsPath3);
 									graphics.DrawPath(pen, graphicsPath3);
 									// The triangle's tip at (6,16) is level with the middle
@@ -835,7 +835,7 @@ namespace App.Translation
 										// so it lies over the shared region.
 										graphics.FillEllipse(solidBrush2, 16f * num, 13f * num, 14f * num, 14f * num);
 										graphics.DrawEllipse(pen, 16f * num, 13f * num, 14f * num, 14f * num);
-										StringFormat format = new StringFormat
+										using StringFormat format = new StringFormat
 										{
 											Alignment = StringAlignment.Center,
 											LineAlignment = StringAlignment.Center
@@ -884,7 +884,7 @@ namespace App.Translation
 									{
 										using (new Pen(Color.White, Math.Max(1.2f, 1.6f * num)))
 										{
-											GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
 											graphics.FillPath(solidBrush, graphicsPath);
 											graphics.DrawPath(pen, graphicsPath);
 											// The dash style must be set before the two guide
@@ -893,7 +893,7 @@ namespace App.Translation
 											pen2.DashStyle = DashStyle.Dash;
 											graphics.DrawLine(pen2, 4f * num, 6f * num, 24f * num, 6f * num);
 											graphics.DrawLine(pen2, 4f * num, 14f * num, 24f * num, 14f * num);
-											GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 16f * num, 24f * num, 11f * num, 2.5f * num);
+											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 16f * num, 24f * num, 11f * num, 2.5f * num);
 											graphics.FillPath(solidBrush2, graphicsPath2);
 											graphics.DrawPath(pen, graphicsPath2);
 											// This mortar pen's width is num itself, floored at 1
@@ -956,12 +956,12 @@ namespace App.Translation
 						{
 							using (Pen pen3 = new Pen(Color.White, Math.Max(2f, 2.4f * num)))
 							{
-								GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The sheet is inset 4.5 units inside the badge on every side,
 								// from 6.5 to 25.5, and has no outline, only a fill.
-								GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6.5f * num, 6.5f * num, 19f * num, 19f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6.5f * num, 6.5f * num, 19f * num, 19f * num, 3f * num);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawLine(pen2, 9.5f * num, 11f * num, 22.5f * num, 11f * num);
 								graphics.DrawLine(pen2, 9.5f * num, 15.5f * num, 22.5f * num, 15.5f * num);
@@ -1002,14 +1002,14 @@ namespace App.Translation
 								// pixels at size 16 and 1.8 at size 32.
 								using (Pen pen = new Pen(Color.FromArgb(248, 250, 252), 1.8f * num))
 								{
-									GraphicsPath graphicsPath = IconRenderer.RoundedRect(2.5f * num, 2.5f * num, 27f * num, 27f * num, 4f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2.5f * num, 2.5f * num, 27f * num, 27f * num, 4f * num);
 									graphics.FillPath(solidBrush, graphicsPath);
 									// Each tile is 10.5 units square. They start at 4.5 and 17,
 									// leaving a gap from 15 to 17 on each axis whose middle is 16.
-									GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4.5f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
-									GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(17f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
-									GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(4.5f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
-									GraphicsPath graphicsPath5 = IconRenderer.RoundedRect(17f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4.5f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
+									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(17f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
+									using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(4.5f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
+									using GraphicsPath graphicsPath5 = IconRenderer.RoundedRect(17f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.FillPath(solidBrush3, graphicsPath3);
 									graphics.FillPath(solidBrush4, graphicsPath4);

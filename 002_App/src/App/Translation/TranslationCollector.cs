@@ -419,6 +419,8 @@ namespace App.Translation
             foreach (Autodesk.Revit.DB.Family family in new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Family)).Cast<Autodesk.Revit.DB.Family>())
             {
                 TranslationItem info = CreateUiInfo(family, UiStrings.FamilyParameters(), family.Name, UiStrings.SkippedStatus(), UiStrings.FamilyParameterNotSupportedDetail());
+                // Its own operation keeps its key apart from the family-name row of the same family.
+                info.Operation = UiStrings.FamilyParameters();
                 AddUiInfoIfNeeded(info, uiInfos, addedUiInfoKeys);
             }
         }
