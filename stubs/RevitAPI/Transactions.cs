@@ -112,7 +112,7 @@ namespace Autodesk.Revit.DB
         FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
     }
 
-    // A warning or error raised in a transaction; Document.PostFailure adds one (the stand-in raises none itself).
+    // A warning or error raised in a transaction; Document.PostFailure adds one (the stand-in raises only the wall-top error at commit).
     public partial class FailureMessage
     {
         public FailureMessage(FailureSeverity severity) { Severity = severity; }
