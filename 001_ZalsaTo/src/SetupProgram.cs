@@ -137,7 +137,8 @@ namespace ZalsaTo
                 WriteResource("Payload.smob_logo.jpg", Path.Combine(installDir, "smob_logo.jpg"));
             }
 
-            // Write the Add-in manifest in one channel directory: the all-users one when the existing manifest is there, else the user's
+            // Write the Add-in manifest in one channel directory: the all-users one when the existing manifest is there, else the
+            // user's, removing an all-users copy that an earlier install left beside it
             string primaryManifestPath = DefaultUserManifestPath(target.Version);
             string primaryDir = Path.GetDirectoryName(primaryManifestPath);
             Directory.CreateDirectory(primaryDir);
@@ -145,6 +146,7 @@ namespace ZalsaTo
             if (manifestPath != pdManifestPath)
             {
                 File.WriteAllText(primaryManifestPath, BuildManifest(dllPath), Encoding.UTF8);
+                TryDelete(pdManifestPath);
             }
             else try
             {

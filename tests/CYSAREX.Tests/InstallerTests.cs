@@ -28,6 +28,10 @@ namespace CYSAREX.Tests
                 string addins = Path.GetDirectoryName(MachineFolders.UserManifest("2024"));
                 MachineFolders.Write(Path.Combine(addins, "LANDERO_Family_Category_Saver.addin"), "<old/>");
                 MachineFolders.Write(Path.Combine(addins, "LANDERO_Family_Category_Saver", "x.dll"), "old");
+                // An earlier install wrote the same manifest for this user and for all users.
+                string earlier = "<RevitAddIns><AddIn><Assembly>" + Path.Combine(MachineFolders.DataDir("2024"), "CYSAREX.dll") + "</Assembly></AddIn></RevitAddIns>";
+                MachineFolders.Write(MachineFolders.UserManifest("2024"), earlier);
+                MachineFolders.Write(MachineFolders.CommonManifest("2024"), earlier);
                 string[] listed = null;
                 bool allChecked = false;
                 var ui = new UiDriver()
