@@ -81,7 +81,7 @@ namespace ZalsaTo
 
                 if (!hasPayload)
                 {
-                    if (resourceNames.Any(r => r.StartsWith("Payload.") && !r.StartsWith("Payload.Revit") && r.EndsWith(".CYSAREX.dll")))
+                    if (resourceNames.Any(IsUnversionedPayload))
                     {
                         hasPayload = true;
                     }
@@ -117,7 +117,7 @@ namespace ZalsaTo
 
             if (!resourceNames.Contains(payloadName))
             {
-                payloadName = resourceNames.FirstOrDefault(r => r.StartsWith("Payload.") && !r.StartsWith("Payload.Revit") && r.EndsWith(".CYSAREX.dll"));
+                payloadName = resourceNames.FirstOrDefault(IsUnversionedPayload);
             }
 
             if (string.IsNullOrEmpty(payloadName))
@@ -183,6 +183,12 @@ namespace ZalsaTo
         private static string PayloadName(string version)
         {
             return "Payload.Revit" + version + ".CYSAREX.dll";
+        }
+
+        // The fallback payload carries no Revit version, so it never stands in for a versioned build.
+        private static bool IsUnversionedPayload(string resourceName)
+        {
+            return resourceName.StartsWith("Payload.") && !resourceName.StartsWith("Payload.Revit") && resourceName.EndsWith(".CYSAREX.dll");
         }
 
         private static string RevitInstallDir(string version)
