@@ -54,7 +54,7 @@ namespace ZalsaTo
                     }
 
                     MessageBox.Show(
-                        "Successfully installed/updated SMOB for:\n\n• " + string.Join("\n• ", installedVersions.ToArray()) + "\n\nPlease launch Revit to use SMOB add-in.",
+                        "Successfully installed/updated SMOB for:\n\n• " + string.Join("\n• ", installedVersions) + "\n\nPlease launch Revit to use SMOB add-in.",
                         ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
             }
@@ -148,15 +148,18 @@ namespace ZalsaTo
                 File.WriteAllText(primaryManifestPath, BuildManifest(dllPath), Encoding.UTF8);
                 TryDelete(pdManifestPath);
             }
-            else try
+            else
             {
-                string pdManifestDir = Path.GetDirectoryName(pdManifestPath);
-                Directory.CreateDirectory(pdManifestDir);
-                File.WriteAllText(pdManifestPath, BuildManifest(dllPath), Encoding.UTF8);
-            }
-            catch
-            {
-                // Best effort only
+                try
+                {
+                    string pdManifestDir = Path.GetDirectoryName(pdManifestPath);
+                    Directory.CreateDirectory(pdManifestDir);
+                    File.WriteAllText(pdManifestPath, BuildManifest(dllPath), Encoding.UTF8);
+                }
+                catch
+                {
+                    // Best effort only
+                }
             }
 
             File.WriteAllText(Path.Combine(installDir, "SMOB.addin"), BuildManifest(dllPath), Encoding.UTF8);
@@ -176,8 +179,7 @@ namespace ZalsaTo
                 }
             }
 
-            string shared = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SMOB", "Revit" + target.Version);
-            return shared;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SMOB", "Revit" + target.Version);
         }
 
         private static string PayloadName(string version)
