@@ -41,8 +41,8 @@ namespace ZalsaTo
                 if (TryDelete(programDataManifest)) fileRemoved = true;
 
                 // 3. ProgramData application directory
-                string dataDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), ProductName, "Revit" + version);
-                if (System.IO.Directory.Exists(dataDir))
+                string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ProductName, "Revit" + version);
+                if (Directory.Exists(dataDir))
                 {
                     if (!TryDeleteDirectory(dataDir)) keptDirectories.Add(dataDir);
                     fileRemoved = true;
@@ -56,10 +56,10 @@ namespace ZalsaTo
 
             string message = removedVersions.Count == 0
                 ? "No installed SMOB add-in files were found in Autodesk Revit add-in directories."
-                : "SMOB add-in has been cleanly uninstalled from:\n\n• " + String.Join("\n• ", removedVersions.ToArray()) + "\n\nPlease restart Autodesk Revit if it is open.";
+                : "SMOB add-in has been cleanly uninstalled from:\n\n• " + String.Join("\n• ", removedVersions) + "\n\nPlease restart Autodesk Revit if it is open.";
             if (keptDirectories.Count > 0)
             {
-                message = "SMOB could not remove these folders; close Autodesk Revit and run the uninstaller again:\n\n• " + String.Join("\n• ", keptDirectories.ToArray()) + (removedVersions.Count == 0 ? "" : "\n\n" + message);
+                message = "SMOB could not remove these folders; close Autodesk Revit and run the uninstaller again:\n\n• " + String.Join("\n• ", keptDirectories) + (removedVersions.Count == 0 ? "" : "\n\n" + message);
             }
 
             MessageBox.Show(
@@ -71,15 +71,15 @@ namespace ZalsaTo
 
         private static string UserManifestPath(string version)
         {
-            return System.IO.Path.Combine(
-                System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+            return Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 "Autodesk", "Revit", "Addins", version, "SMOB.addin");
         }
 
         private static string ProgramDataManifestPath(string version)
         {
-            return System.IO.Path.Combine(
-                System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
+            return Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 "Autodesk", "Revit", "Addins", version, "SMOB.addin");
         }
 
@@ -87,9 +87,9 @@ namespace ZalsaTo
         {
             try
             {
-                if (System.IO.File.Exists(path))
+                if (File.Exists(path))
                 {
-                    System.IO.File.Delete(path);
+                    File.Delete(path);
                     return true;
                 }
             }
@@ -101,9 +101,9 @@ namespace ZalsaTo
         {
             try
             {
-                if (System.IO.Directory.Exists(dirPath))
+                if (Directory.Exists(dirPath))
                 {
-                    System.IO.Directory.Delete(dirPath, true);
+                    Directory.Delete(dirPath, true);
                     return true;
                 }
             }
