@@ -69,7 +69,7 @@ namespace CYSAREX
             };
             Grid.SetRow(hdr, 0);
 
-            var hdrSP = new DockPanel();
+            var hdrDock = new DockPanel();
 
             var logoStack = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
 
@@ -136,8 +136,8 @@ namespace CYSAREX
 
             logoStack.Children.Add(nameStack);
 
-            hdrSP.Children.Add(logoStack);
-            hdr.Child = hdrSP;
+            hdrDock.Children.Add(logoStack);
+            hdr.Child = hdrDock;
             root.Children.Add(hdr);
 
             // Body
@@ -233,7 +233,7 @@ namespace CYSAREX
             };
             Grid.SetRow(footer, 2);
 
-            var footerSP = new DockPanel();
+            var footerDock = new DockPanel();
 
             var footerText = new TextBlock
             {
@@ -243,7 +243,7 @@ namespace CYSAREX
                 VerticalAlignment = VerticalAlignment.Center
             };
             DockPanel.SetDock(footerText, Dock.Left);
-            footerSP.Children.Add(footerText);
+            footerDock.Children.Add(footerText);
 
             var btnGrp = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             var visitBtn = MakeBtn(UiStrings.R(), Color.FromRgb(41, 151, 255), Brushes.White, 11);
@@ -255,8 +255,8 @@ namespace CYSAREX
             closeBtn.Click += (s, e) => Close();
             btnGrp.Children.Add(closeBtn);
 
-            footerSP.Children.Add(btnGrp);
-            footer.Child = footerSP;
+            footerDock.Children.Add(btnGrp);
+            footer.Child = footerDock;
             root.Children.Add(footer);
 
             Content = root;

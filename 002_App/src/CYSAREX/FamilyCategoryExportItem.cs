@@ -4,29 +4,6 @@
  * actually differs, so bound WPF controls refresh without redundant notifications.
  */
 using System.ComponentModel;
-using System.Runtime.Serialization.Json;
-using System.Security.Cryptography;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Threading;
-using Autodesk.Revit;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using Microsoft.Win32;
-using WpfBrush = System.Windows.Media.Brush;
-using WpfBrushes = System.Windows.Media.Brushes;
-using WpfColor = System.Windows.Media.Color;
-using WpfColors = System.Windows.Media.Colors;
-using WpfFontFamily = System.Windows.Media.FontFamily;
-using WpfMouse = System.Windows.Input.Mouse;
-using WpfPoint = System.Windows.Point;
-using WpfSolidColorBrush = System.Windows.Media.SolidColorBrush;
-using Autodesk.Revit.DB.Events;
-using Autodesk.Revit.UI.Events;
-using WinForms = System.Windows.Forms;
-using DrawingColor = System.Drawing.Color;
-
 
 namespace CYSAREX
 {
