@@ -30,12 +30,12 @@ namespace CYSAREX
             {
                 // 使用動態查找方法，支持新舊版本 Revit API
                 // 首先嘗試獲取 ForgeTypeId (Revit 2022+)
-                var groupTypeIdProperty = definition.GetType().GetMethod("GetGroupTypeId");
+                var groupTypeIdMethod = definition.GetType().GetMethod("GetGroupTypeId");
                 // GetMethod returns null when the loaded API has no such method, so this path is
                 // skipped without binding to the method at compile time.
-                if (groupTypeIdProperty != null)
+                if (groupTypeIdMethod != null)
                 {
-                    var forgeId = groupTypeIdProperty.Invoke(definition, null);
+                    var forgeId = groupTypeIdMethod.Invoke(definition, null);
                     if (forgeId != null)
                     {
                         // 使用反射調用新版本 API
@@ -270,7 +270,7 @@ namespace CYSAREX
 
                 bool isInstanceBinding = binding is InstanceBinding;
                 // Only ExternalDefinition counts as shared; every other definition is reported as
-                // ProjectFamily.
+                // Project.
                 bool isShared = definition is ExternalDefinition;
 
                 List<string> catNames = new List<string>();
