@@ -932,10 +932,10 @@ namespace CYSAREX
         private void LoadData()
         {
             if (_doc == null) return;
-            var elements = SeparateFloorsEngine.CollectFloors(_doc, _options);
+            var floors = SeparateFloorsEngine.CollectFloors(_doc, _options);
             string scopeName = _options.Scope == SelectionScope.ActiveView ? "Vista Activa (Selección)" : "Todo el Proyecto";
-            _txtTargetSummary.Text = $"✅ {elements.Count} pisos compatibles encontrados en {scopeName}..";
-            _btnApply.IsEnabled = elements.Count > 0;
+            _txtTargetSummary.Text = $"✅ {floors.Count} pisos compatibles encontrados en {scopeName}..";
+            _btnApply.IsEnabled = floors.Count > 0;
         }
 
         /// <summary>
@@ -1013,40 +1013,40 @@ namespace CYSAREX
                 HeadersVisibility = DataGridHeadersVisibility.Column
             };
 
-            var hs = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(30, 41, 59))));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.FontSizeProperty, 11.5));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.PaddingProperty, new Thickness(8, 6, 8, 6)));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(51, 65, 85))));
-            hs.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
-            grid.ColumnHeaderStyle = hs;
+            var headerStyle = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(30, 41, 59))));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.FontSizeProperty, 11.5));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.PaddingProperty, new Thickness(8, 6, 8, 6)));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(51, 65, 85))));
+            headerStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
+            grid.ColumnHeaderStyle = headerStyle;
 
             // Row and cell styles both turn blue, white and bold when selected. The cell
             // background is otherwise transparent, so the row background shows through the cells.
-            var rs = new Style(typeof(DataGridRow));
-            rs.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(17, 18, 26))));
-            rs.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(241, 245, 249))));
+            var rowStyle = new Style(typeof(DataGridRow));
+            rowStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(17, 18, 26))));
+            rowStyle.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(241, 245, 249))));
 
-            var rTrigger = new Trigger { Property = DataGridRow.IsSelectedProperty, Value = true };
-            rTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(37, 99, 235))));
-            rTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
-            rTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
-            rs.Triggers.Add(rTrigger);
-            grid.RowStyle = rs;
+            var rowSelectedTrigger = new Trigger { Property = DataGridRow.IsSelectedProperty, Value = true };
+            rowSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(37, 99, 235))));
+            rowSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
+            rowSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
+            rowStyle.Triggers.Add(rowSelectedTrigger);
+            grid.RowStyle = rowStyle;
 
-            var cs = new Style(typeof(DataGridCell));
-            cs.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(241, 245, 249))));
-            cs.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
-            cs.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
-            cs.Setters.Add(new Setter(System.Windows.Controls.Control.PaddingProperty, new Thickness(8, 2, 8, 2)));
-            var cTrigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-            cTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(37, 99, 235))));
-            cTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
-            cTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
-            cs.Triggers.Add(cTrigger);
-            grid.CellStyle = cs;
+            var cellStyle = new Style(typeof(DataGridCell));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, new SolidColorBrush(Color.FromRgb(241, 245, 249))));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, Brushes.Transparent));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.BorderThicknessProperty, new Thickness(0)));
+            cellStyle.Setters.Add(new Setter(System.Windows.Controls.Control.PaddingProperty, new Thickness(8, 2, 8, 2)));
+            var cellSelectedTrigger = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
+            cellSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, new SolidColorBrush(Color.FromRgb(37, 99, 235))));
+            cellSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.ForegroundProperty, Brushes.White));
+            cellSelectedTrigger.Setters.Add(new Setter(System.Windows.Controls.Control.FontWeightProperty, FontWeights.Bold));
+            cellStyle.Triggers.Add(cellSelectedTrigger);
+            grid.CellStyle = cellStyle;
 
             // The skipped table has six columns; the created table adds a category column and
             // titles its last column Status instead of Estado. Both read Index, ElementIdText,
