@@ -7,7 +7,6 @@ using System.Windows;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using CYSAREX;
 
 namespace CYSAREX
 {

@@ -19,7 +19,6 @@ using App.Sorting;
 using Document = Autodesk.Revit.DB.Document;
 using UIDocument = Autodesk.Revit.UI.UIDocument;
 using UiStrings = Resources.UiStrings;
-using SystemBrush = System.Windows.Media.Brush;
 using SystemBrushes = System.Windows.Media.Brushes;
 using SystemColor = System.Windows.Media.Color;
 using SystemFontFamily = System.Windows.Media.FontFamily;

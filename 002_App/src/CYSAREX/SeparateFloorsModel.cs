@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows;
 using Autodesk.Revit.DB;
 
 namespace CYSAREX
