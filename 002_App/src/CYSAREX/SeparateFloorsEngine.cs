@@ -79,7 +79,7 @@ namespace CYSAREX
                             {
                                 t.SetFailureHandlingOptions(t.GetFailureHandlingOptions().SetFailuresPreprocessor(new WarningSuppressor()));
                                 t.Start();
-                                int n = mark;
+                                int nextMark = mark;
                                 double z = level?.Elevation ?? 0;
                                 foreach (var region in regions)
                                 {
@@ -88,9 +88,9 @@ namespace CYSAREX
                                     string markName = piece.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)?.AsString() ?? "";
                                     if (options.AutoAssignMark)
                                     {
-                                        markName = string.IsNullOrEmpty(options.MarkPrefix) ? n.ToString() : options.MarkPrefix + "-" + n;
+                                        markName = string.IsNullOrEmpty(options.MarkPrefix) ? nextMark.ToString() : options.MarkPrefix + "-" + nextMark;
                                         piece.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)?.Set(markName);
-                                        n++;
+                                        nextMark++;
                                     }
                                     if (options.AutoJoinWithFraming)
                                     {
@@ -105,7 +105,7 @@ namespace CYSAREX
                                 if (options.DeleteOriginalElements) doc.Delete(floor.Id);
                                 if (t.Commit() == TransactionStatus.Committed)
                                 {
-                                    mark = n;
+                                    mark = nextMark;
                                     if (options.DeleteOriginalElements) result.SlabsDeletedCount++;
                                 }
                                 else failure = "Error: Revit revirtió la separación";
