@@ -184,15 +184,15 @@ namespace App.Sorting
                             // The shown name comes from the room-name parameter, with Element.Name
                             // used only when that parameter is absent. Execution writes back
                             // through the same parameter.
-                            string n = nameParam != null ? nameParam.AsString() : r.Name;
+                            string roomName = nameParam != null ? nameParam.AsString() : r.Name;
                             items.Add(new CYSAREX.GeneralRenameItem
                             {
                                 DisplayIndex = i++,
                                 Element = r,
                                 ElementId = r.Id,
                                 CategoryOrType = "Room",
-                                OriginalName = n,
-                                NewName = n,
+                                OriginalName = roomName,
+                                NewName = roomName,
                                 Status = "OK"
                             });
                         }
@@ -493,17 +493,17 @@ namespace App.Sorting
         /// A null name becomes empty, and the match flag governs both find/replace and token
         /// removal.
         /// </summary>
-        private static string TransformSheetName(string s, string find, string rep, bool match, string remove, string prefix, string suffix, CYSAREX.TextCaseMode caseMode)
+        private static string TransformSheetName(string s, string find, string replace, bool matchCase, string remove, string prefix, string suffix, CYSAREX.TextCaseMode caseMode)
         {
             if (s == null) s = string.Empty;
             string res = s;
 
             if (!string.IsNullOrEmpty(find))
             {
-                if (match)
-                    res = res.Replace(find, rep ?? string.Empty);
+                if (matchCase)
+                    res = res.Replace(find, replace ?? string.Empty);
                 else
-                    res = Regex.Replace(res, Regex.Escape(find), (rep ?? string.Empty).Replace("$", "$$"), RegexOptions.IgnoreCase);
+                    res = Regex.Replace(res, Regex.Escape(find), (replace ?? string.Empty).Replace("$", "$$"), RegexOptions.IgnoreCase);
             }
 
             if (!string.IsNullOrEmpty(remove))
@@ -513,7 +513,7 @@ namespace App.Sorting
                 {
                     var tok = p.Trim();
                     if (string.IsNullOrEmpty(tok)) continue;
-                    if (match)
+                    if (matchCase)
                         res = res.Replace(tok, string.Empty);
                     else
                         res = Regex.Replace(res, Regex.Escape(tok), string.Empty, RegexOptions.IgnoreCase);
@@ -554,49 +554,49 @@ namespace App.Sorting
         /// Checks run in order: blank, forbidden character, clash with an existing name, then clash
         /// with an earlier row. Only the first failure is returned, and null means valid.
         /// </summary>
-        private static string ValidateName(string n, CYSAREX.GeneralRenameTarget t, HashSet<string> ex, Dictionary<string, int> trk)
+        private static string ValidateName(string name, CYSAREX.GeneralRenameTarget target, HashSet<string> existingNames, Dictionary<string, int> duplicateTracker)
         {
-            if (string.IsNullOrWhiteSpace(n)) return "Name is empty";
+            if (string.IsNullOrWhiteSpace(name)) return "Name is empty";
             foreach (char c in RevitForbiddenChars)
             {
-                if (n.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
+                if (name.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
             }
             // The lookup uses the exact string, with no trimming.
-            if (ex.Contains(n)) return "Name conflict with existing element";
+            if (existingNames.Contains(name)) return "Name conflict with existing element";
             int prev;
             // A repeated name increments its count and fails. A new name is recorded with count 1
             // and passes.
-            if (trk.TryGetValue(n, out prev)){ trk[n] = prev + 1; return "Name conflict in current rename plan"; }
-            trk[n] = 1; return null;
+            if (duplicateTracker.TryGetValue(name, out prev)){ duplicateTracker[name] = prev + 1; return "Name conflict in current rename plan"; }
+            duplicateTracker[name] = 1; return null;
         }
 
         /// <summary>
         /// Same sequence as ValidateName, applied to sheet numbers against existing sheets and the
         /// current plan.
         /// </summary>
-        private static string ValidateSheetNumber(string n, HashSet<string> ex, Dictionary<string, int> trk)
+        private static string ValidateSheetNumber(string number, HashSet<string> existingNumbers, Dictionary<string, int> duplicateTracker)
         {
-            if (string.IsNullOrWhiteSpace(n)) return "Sheet number is empty";
+            if (string.IsNullOrWhiteSpace(number)) return "Sheet number is empty";
             foreach (char c in RevitForbiddenChars)
             {
-                if (n.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
+                if (number.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
             }
-            if (ex.Contains(n)) return "Sheet Number conflict with existing sheets";
+            if (existingNumbers.Contains(number)) return "Sheet Number conflict with existing sheets";
             int prev;
-            if (trk.TryGetValue(n, out prev)){ trk[n] = prev + 1; return "Sheet Number conflict in current rename plan"; }
-            trk[n] = 1; return null;
+            if (duplicateTracker.TryGetValue(number, out prev)){ duplicateTracker[number] = prev + 1; return "Sheet Number conflict in current rename plan"; }
+            duplicateTracker[number] = 1; return null;
         }
 
         /// <summary>
         /// Sheet names are only checked for blanks and forbidden characters, because duplicate
         /// sheet names are never tested here.
         /// </summary>
-        private static string ValidateSheetName(string n)
+        private static string ValidateSheetName(string name)
         {
-            if (string.IsNullOrWhiteSpace(n)) return "Name is empty";
+            if (string.IsNullOrWhiteSpace(name)) return "Name is empty";
             foreach (char c in RevitForbiddenChars)
             {
-                if (n.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
+                if (name.IndexOf(c) >= 0) return string.Format(CultureInfo.InvariantCulture, "Forbidden character '{0}'", c);
             }
             return null;
         }
