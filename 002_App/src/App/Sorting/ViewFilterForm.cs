@@ -224,10 +224,10 @@ namespace App.Sorting
             var btnInvertTargets = new Button { Left = 361, Top = 478, Width = 120, Text = Resources.UiStrings.iG() };
             btnInvertTargets.Click += (sender, e) => InvertCheckedState();
 
-            var btnSelSheets = new Button { Left = 489, Top = 478, Width = 140, Text = Resources.UiStrings.kZ() };
+            var btnSelTargets = new Button { Left = 489, Top = 478, Width = 140, Text = Resources.UiStrings.kZ() };
             // Only the target list has this button, and it always passes true, so it adds the
             // selected views to the checked set and never removes any.
-            btnSelSheets.Click += (sender, e) => SelectCurrentSelection(_targetViewsListBox, true);
+            btnSelTargets.Click += (sender, e) => SelectCurrentSelection(_targetViewsListBox, true);
 
             var btnCopy = new Button
             {
@@ -239,8 +239,8 @@ namespace App.Sorting
             // click time. Nothing is cached between clicks.
             btnCopy.Click += BtnCopy_Click;
 
-            var btnClose1 = new Button { Left = 715, Top = 535, Width = 110, Height = 32, Text = Resources.UiStrings.r() };
-            btnClose1.Click += (sender, e) => Close();
+            var btnClose = new Button { Left = 715, Top = 535, Width = 110, Height = 32, Text = Resources.UiStrings.r() };
+            btnClose.Click += (sender, e) => Close();
 
             tab.Controls.Add(lblSrcType);
             tab.Controls.Add(_sourceTypeComboBox);
@@ -259,9 +259,9 @@ namespace App.Sorting
             tab.Controls.Add(btnAllTargets);
             tab.Controls.Add(btnNoneTargets);
             tab.Controls.Add(btnInvertTargets);
-            tab.Controls.Add(btnSelSheets);
+            tab.Controls.Add(btnSelTargets);
             tab.Controls.Add(btnCopy);
-            tab.Controls.Add(btnClose1);
+            tab.Controls.Add(btnClose);
 
             return tab;
         }
@@ -336,8 +336,8 @@ namespace App.Sorting
             var btnDeleteFilters = new Button { Left = 575, Top = 530, Width = 135, Height = 32, Text = Resources.UiStrings.Nb() };
             btnDeleteFilters.Click += BtnDeleteFilters_Click;
 
-            var btnClose2 = new Button { Left = 720, Top = 530, Width = 105, Height = 32, Text = Resources.UiStrings.r() };
-            btnClose2.Click += (sender, e) => Close();
+            var btnClose = new Button { Left = 720, Top = 530, Width = 105, Height = 32, Text = Resources.UiStrings.r() };
+            btnClose.Click += (sender, e) => Close();
 
             tab.Controls.Add(lblRmType);
             tab.Controls.Add(_removeTypeComboBox);
@@ -350,7 +350,7 @@ namespace App.Sorting
             tab.Controls.Add(btnRmNoneFilters);
             tab.Controls.Add(btnRemove);
             tab.Controls.Add(btnDeleteFilters);
-            tab.Controls.Add(btnClose2);
+            tab.Controls.Add(btnClose);
 
             return tab;
         }
