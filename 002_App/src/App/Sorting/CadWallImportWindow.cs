@@ -195,9 +195,9 @@ namespace App.Sorting
             StackPanel spSource = new StackPanel();
             spSource.Children.Add(CreateSectionHeader("1. Source CAD Profile & Wall Layer"));
 
-            Grid grid1 = new Grid();
-            grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            Grid cadFileGrid = new Grid();
+            cadFileGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            cadFileGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
             StackPanel pnlCadDropdown = new StackPanel { Margin = new Thickness(0, 0, 8, 0) };
             pnlCadDropdown.Children.Add(CreateFieldLabel("1a. Select Imported DWG/DXF File:"));
@@ -207,7 +207,7 @@ namespace App.Sorting
             _cboCadFiles.SelectionChanged += CboCadFiles_SelectionChanged;
             pnlCadDropdown.Children.Add(_cboCadFiles);
             Grid.SetColumn(pnlCadDropdown, 0);
-            grid1.Children.Add(pnlCadDropdown);
+            cadFileGrid.Children.Add(pnlCadDropdown);
 
             // Bottom alignment plus a 4 px bottom margin lines the pick button up with the combo
             // beside it, which is also 34 px high with a 4 px bottom margin.
@@ -218,8 +218,8 @@ namespace App.Sorting
             _btnPickCad.Click += BtnPickCad_Click;
             btnPickStack.Children.Add(_btnPickCad);
             Grid.SetColumn(btnPickStack, 1);
-            grid1.Children.Add(btnPickStack);
-            spSource.Children.Add(grid1);
+            cadFileGrid.Children.Add(btnPickStack);
+            spSource.Children.Add(cadFileGrid);
 
             StackPanel pnlLayerDropdown = new StackPanel { Margin = new Thickness(0, 6, 0, 0) };
             pnlLayerDropdown.Children.Add(CreateFieldLabel("1b. Select CAD Layer Containing Main Walls:"));
