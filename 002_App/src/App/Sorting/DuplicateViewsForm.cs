@@ -308,7 +308,7 @@ namespace App.Sorting
             this._allItems = byName.Select(delegate(View view)
             {
                 return new ViewListItem(view);
-            }).ToList<ViewListItem>();
+            }).ToList();
             // Changing SelectedIndex raises OnCategoryChanged when the index differs, which
             // rebuilds rows and methods from _allItems, already set above.
             this.SelectActiveViewCategory();
@@ -414,7 +414,7 @@ namespace App.Sorting
             }).ThenBy(delegate(ViewListItem item)
             {
                 return item.SecondaryText;
-            }).ToList<ViewListItem>();
+            }).ToList();
 
             // The flag and BeginUpdate are reset in the finally block, so an exception while
             // building rows cannot leave check tracking suppressed or painting frozen.
