@@ -325,7 +325,7 @@ namespace App.Sorting
             double minT = Math.Max(Math.Min(start1, end1), Math.Min(start2, end2));
             double maxT = Math.Min(Math.Max(start1, end1), Math.Max(start2, end2));
 
-            if (maxT - minT < (0.05)) return null;
+            if (maxT - minT < 0.05) return null;
 
             var vec12 = p2A - p1A;
             var perpOffset = 0.5 * (vec12 - vec12.DotProduct(dir1) * dir1);
@@ -338,7 +338,7 @@ namespace App.Sorting
             mid1 = new XYZ(mid1.X, mid1.Y, 0);
             mid2 = new XYZ(mid2.X, mid2.Y, 0);
 
-            if (mid1.DistanceTo(mid2) < (0.05)) return null;
+            if (mid1.DistanceTo(mid2) < 0.05) return null;
 
             return Line.CreateBound(mid1, mid2);
         }
@@ -415,7 +415,7 @@ namespace App.Sorting
                 mergedIndices.Add(i);
 
                 // A merged span of 0.05 ft or less is dropped.
-                if (p1A.DistanceTo(p1B) > (0.05))
+                if (p1A.DistanceTo(p1B) > 0.05)
                 {
                     result.Add(new WallCandidate 
                     { 
@@ -452,7 +452,7 @@ namespace App.Sorting
                         if (bboxJ == null) continue;
                         // The 0.5 ft tolerance (about 152 mm) lets walls that end near, but not
                         // on, each other be tried.
-                        double tol = (0.5);
+                        double tol = 0.5;
 
                         if (bboxI.Max.X + tol < bboxJ.Min.X || bboxJ.Max.X + tol < bboxI.Min.X) continue;
                         if (bboxI.Max.Y + tol < bboxJ.Min.Y || bboxJ.Max.Y + tol < bboxI.Min.Y) continue;
