@@ -299,7 +299,7 @@ namespace CYSAREX
             // as soon as the selection changes instead of waiting for the row edit to commit.
             // These edits are not persisted until an auto-join run or another rule button saves
             // the list.
-            var col1 = new DataGridComboBoxColumn
+            var primaryColumn = new DataGridComboBoxColumn
             {
                 Header = ModelUpKeepText.JoinPrimaryColumn,
                 SelectedValueBinding = new Binding("PrimaryCategory") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged },
@@ -308,12 +308,12 @@ namespace CYSAREX
                 ItemsSource = AutoJoinService.SupportedCategories,
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star)
             };
-            _rulesGrid.Columns.Add(col1);
+            _rulesGrid.Columns.Add(primaryColumn);
 
             // Bound to SecondaryCategory, otherwise the same as the primary column; both columns
             // draw on one category source and nothing stops a rule from pairing a category with
             // itself.
-            var col2 = new DataGridComboBoxColumn
+            var secondaryColumn = new DataGridComboBoxColumn
             {
                 Header = ModelUpKeepText.JoinSecondaryColumn,
                 SelectedValueBinding = new Binding("SecondaryCategory") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged },
@@ -322,7 +322,7 @@ namespace CYSAREX
                 ItemsSource = AutoJoinService.SupportedCategories,
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star)
             };
-            _rulesGrid.Columns.Add(col2);
+            _rulesGrid.Columns.Add(secondaryColumn);
 
             contentStack.Children.Add(_rulesGrid);
 
@@ -634,8 +634,8 @@ namespace CYSAREX
             try
             {
                 var scope = GetSelectedScope();
-                var stats = AutoJoinService.CollectElementsByCategory(_uidoc, scope);
-                int total = AutoJoinService.CountElements(stats);
+                var elementsByCategory = AutoJoinService.CollectElementsByCategory(_uidoc, scope);
+                int total = AutoJoinService.CountElements(elementsByCategory);
 
                 if (_txtStatus != null)
                 {
