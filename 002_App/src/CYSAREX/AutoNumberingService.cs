@@ -252,7 +252,7 @@ namespace CYSAREX
             // BuiltInCategory.INVALID is -1, so a table category is filtered by its built-in value
             // and a sampled one by its category id. If neither applies, the sample comes from all
             // non-type elements.
-            if ((long)category.BuiltInCat != -1)
+            if (category.BuiltInCat != BuiltInCategory.INVALID)
             {
                 collector.OfCategory(category.BuiltInCat);
             }
@@ -490,7 +490,7 @@ namespace CYSAREX
             {
                 // A collector bound to the view id returns only elements visible in that view.
                 var collector = new FilteredElementCollector(doc, view.Id);
-                if ((long)options.Category.BuiltInCat != -1)
+                if (options.Category.BuiltInCat != BuiltInCategory.INVALID)
                 {
                     collector.OfCategory(options.Category.BuiltInCat);
                 }
@@ -507,7 +507,7 @@ namespace CYSAREX
                 // chosen but there is no active view or it is a template, so those cases number
                 // the whole project.
                 var collector = new FilteredElementCollector(doc);
-                if ((long)options.Category.BuiltInCat != -1)
+                if (options.Category.BuiltInCat != BuiltInCategory.INVALID)
                 {
                     collector.OfCategory(options.Category.BuiltInCat);
                 }
@@ -809,7 +809,7 @@ namespace CYSAREX
             {
                 // -1 is BuiltInParameter.INVALID, so parameters recorded without a built-in id
                 // skip the built-in lookup and go straight to the name.
-                if ((long)paramItem.BuiltInParam != -1)
+                if (paramItem.BuiltInParam != BuiltInParameter.INVALID)
                 {
                     Parameter p = elementType.get_Parameter(paramItem.BuiltInParam);
                     if (p != null) return p;
@@ -821,7 +821,7 @@ namespace CYSAREX
             }
             else if (element != null)
             {
-                if ((long)paramItem.BuiltInParam != -1)
+                if (paramItem.BuiltInParam != BuiltInParameter.INVALID)
                 {
                     Parameter p = element.get_Parameter(paramItem.BuiltInParam);
                     if (p != null) return p;
