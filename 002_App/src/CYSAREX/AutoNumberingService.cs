@@ -535,9 +535,9 @@ namespace CYSAREX
             {
                 // Positions are taken in the active view's frame even for the selection and
                 // whole-project scopes.
-                var pair = GetViewCoordinates(element, view);
+                var position = GetViewCoordinates(element, view);
                 double vx = 0, vy = 0;
-                GetViewXY(pair, view, out vx, out vy);
+                GetViewXY(position, view, out vx, out vy);
 
                 ElementType elementType = null;
                 var typeId = element.GetTypeId();
