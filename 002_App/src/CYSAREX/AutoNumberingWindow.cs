@@ -255,10 +255,10 @@ namespace CYSAREX
             leftScroll.Content = leftStack;
 
             // --- CARD 1: DANH MỤC & ĐỐI TƯỢNG ---
-            System.Windows.Controls.StackPanel card1Panel;
+            System.Windows.Controls.StackPanel categoryCardPanel;
             // CreateCard returns the outer bordered card and hands back, through the out
             // parameter, the inner panel where this section's controls must be added.
-            System.Windows.Controls.Border card1 = CreateCard("PHẠM VI & DANH MỤC ĐỐI TƯỢNG", out card1Panel);
+            System.Windows.Controls.Border categoryCard = CreateCard("PHẠM VI & DANH MỤC ĐỐI TƯỢNG", out categoryCardPanel);
 
             System.Windows.Controls.TextBlock lblCat = new System.Windows.Controls.TextBlock
             {
@@ -305,15 +305,15 @@ namespace CYSAREX
             scopePanel.Children.Add(_rbScopeModel);
             scopePanel.Children.Add(_rbScopeSelection);
 
-            card1Panel.Children.Add(lblCat);
-            card1Panel.Children.Add(_cbCategory);
-            card1Panel.Children.Add(lblScope);
-            card1Panel.Children.Add(scopePanel);
-            leftStack.Children.Add(card1);
+            categoryCardPanel.Children.Add(lblCat);
+            categoryCardPanel.Children.Add(_cbCategory);
+            categoryCardPanel.Children.Add(lblScope);
+            categoryCardPanel.Children.Add(scopePanel);
+            leftStack.Children.Add(categoryCard);
 
             // --- CARD 2: DANH SÁCH THAM SỐ ---
-            System.Windows.Controls.StackPanel card2Panel;
-            System.Windows.Controls.Border card2 = CreateCard("THAM SỐ MỤC TIÊU", out card2Panel);
+            System.Windows.Controls.StackPanel parameterCardPanel;
+            System.Windows.Controls.Border parameterCard = CreateCard("THAM SỐ MỤC TIÊU", out parameterCardPanel);
 
             // The three parameter kind radios sit in their own WrapPanel so that they do not form
             // one group with the scope radios.
@@ -355,16 +355,16 @@ namespace CYSAREX
             // Each row is built from a code-made template with a checkbox, a scope label and a
             // name; see CreateParameterDataTemplate.
             _lbParameters.ItemTemplate = CreateParameterDataTemplate();
-            card2Panel.Children.Add(pTypePanel);
-            card2Panel.Children.Add(_tbParamSearch);
-            card2Panel.Children.Add(_lbParameters);
-            leftStack.Children.Add(card2);
+            parameterCardPanel.Children.Add(pTypePanel);
+            parameterCardPanel.Children.Add(_tbParamSearch);
+            parameterCardPanel.Children.Add(_lbParameters);
+            leftStack.Children.Add(parameterCard);
 
             // --- CARD 3: QUY TẮC ĐÁNH SỐ ---
-            System.Windows.Controls.StackPanel card3Panel;
+            System.Windows.Controls.StackPanel rulesCardPanel;
             // Card 3 holds the sort direction cards, prefix and suffix, start and step, grouping
             // mode and the duplicate-handling choice.
-            System.Windows.Controls.Border card3 = CreateCard("QUY TẮC ĐÁNH SỐ", out card3Panel);
+            System.Windows.Controls.Border rulesCard = CreateCard("QUY TẮC ĐÁNH SỐ", out rulesCardPanel);
 
             // --- Tiền tố / Hậu tố ---
             System.Windows.Controls.TextBlock lblNaming = new System.Windows.Controls.TextBlock
@@ -374,7 +374,7 @@ namespace CYSAREX
                 Margin = new System.Windows.Thickness(0, 0, 0, 6),
                 FontSize = 12
             };
-            card3Panel.Children.Add(lblNaming);
+            rulesCardPanel.Children.Add(lblNaming);
 
             // Hướng đánh số: 6 card sơ đồ (2 hàng × 3 cột)
             System.Windows.Controls.Grid sortGrid = new System.Windows.Controls.Grid
@@ -435,7 +435,7 @@ namespace CYSAREX
             // Runs once after all six cards exist, so the card for the default _selectedSortMethod
             // (LeftToRightTopToBottom) starts highlighted.
             UpdateSortCardVisuals();
-            card3Panel.Children.Add(sortGrid);
+            rulesCardPanel.Children.Add(sortGrid);
 
             // Hàng 1: Prefix | Suffix (chiếm trọn 1 hàng, 2 cột bằng nhau)
             System.Windows.Controls.Grid rowPrefixSuffix = new System.Windows.Controls.Grid
@@ -467,7 +467,7 @@ namespace CYSAREX
 
             rowPrefixSuffix.Children.Add(pnlPrefix);
             rowPrefixSuffix.Children.Add(pnlSuffix);
-            card3Panel.Children.Add(rowPrefixSuffix);
+            rulesCardPanel.Children.Add(rowPrefixSuffix);
 
             // Hàng 2: Bắt đầu | Bước nhảy (chiếm trọn 1 hàng, 2 cột bằng nhau)
             System.Windows.Controls.Grid rowStartStep = new System.Windows.Controls.Grid
@@ -496,7 +496,7 @@ namespace CYSAREX
 
             rowStartStep.Children.Add(pnlStart);
             rowStartStep.Children.Add(pnlStep);
-            card3Panel.Children.Add(rowStartStep);
+            rulesCardPanel.Children.Add(rowStartStep);
 
             // --- Nhóm số ---
             System.Windows.Controls.TextBlock lblFormat = new System.Windows.Controls.TextBlock
@@ -515,8 +515,8 @@ namespace CYSAREX
             // preview during construction.
             _cbNumberFormat.SelectedIndex = 1;
             _cbNumberFormat.SelectionChanged += (s, e) => { AutoPreview(); };
-            card3Panel.Children.Add(lblFormat);
-            card3Panel.Children.Add(_cbNumberFormat);
+            rulesCardPanel.Children.Add(lblFormat);
+            rulesCardPanel.Children.Add(_cbNumberFormat);
 
             // --- Xử lý số trùng ---
             System.Windows.Controls.TextBlock lblConflict = new System.Windows.Controls.TextBlock
@@ -537,10 +537,10 @@ namespace CYSAREX
             _rbSkip.Checked += (s, e) => AutoPreview();
             conflictPanel.Children.Add(_rbOverwrite);
             conflictPanel.Children.Add(_rbSkip);
-            card3Panel.Children.Add(lblConflict);
-            card3Panel.Children.Add(conflictPanel);
+            rulesCardPanel.Children.Add(lblConflict);
+            rulesCardPanel.Children.Add(conflictPanel);
 
-            leftStack.Children.Add(card3);
+            leftStack.Children.Add(rulesCard);
             bodyGrid.Children.Add(leftScroll);
 
             // --- RIGHT PANEL: Preview DataGrid ---
@@ -1215,21 +1215,21 @@ namespace CYSAREX
         /// </summary>
         private void UpdateSortCardVisuals()
         {
-            foreach (System.Windows.Controls.Border b in _sortMethodCards)
+            foreach (System.Windows.Controls.Border card in _sortMethodCards)
             {
                 // Cards without a sort method in their Tag are left unchanged.
-                if (!(b.Tag is AutoNumberingSortMethod)) continue;
-                AutoNumberingSortMethod m = (AutoNumberingSortMethod)b.Tag;
+                if (!(card.Tag is AutoNumberingSortMethod)) continue;
+                AutoNumberingSortMethod cardMethod = (AutoNumberingSortMethod)card.Tag;
                 // Exactly one card matches, because every card in the list holds a different
                 // method.
-                bool selected = (m == _selectedSortMethod);
-                b.Background = selected
+                bool selected = (cardMethod == _selectedSortMethod);
+                card.Background = selected
                     ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(235,245,255))
                     : System.Windows.Media.Brushes.White;
-                b.BorderBrush = selected
+                card.BorderBrush = selected
                     ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(41,151,255))
                     : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(220,224,230));
-                b.BorderThickness = selected
+                card.BorderThickness = selected
                     ? new System.Windows.Thickness(2)
                     : new System.Windows.Thickness(1.5);
             }
