@@ -705,7 +705,7 @@ namespace CYSAREX
         /// </summary>
         private System.Windows.Controls.Button CreateModernButton(string text, System.Windows.Media.Brush bg, System.Windows.Media.Brush fg, double width)
         {
-            System.Windows.Controls.Button btn = new System.Windows.Controls.Button
+            return new System.Windows.Controls.Button
             {
                 Content = text,
                 Background = bg,
@@ -716,7 +716,6 @@ namespace CYSAREX
                 FontSize = 12,
                 Cursor = System.Windows.Input.Cursors.Hand
             };
-            return btn;
         }
 
         /// <summary>
@@ -986,7 +985,7 @@ namespace CYSAREX
             // TargetParameters is taken from the full _allLoadedParams, not the filtered
             // _parameters. A parameter hidden by the search but still checked is therefore still
             // written. Null text boxes fall back to empty strings.
-            AutoNumberingOptions opt = new AutoNumberingOptions
+            return new AutoNumberingOptions
             {
                 Category = cat,
                 Scope = scope,
@@ -999,7 +998,6 @@ namespace CYSAREX
                 FormatString = null, // the grouping mode is no number format: the service uses its default
                 SkipExisting = _rbSkip.IsChecked == true
             };
-            return opt;
         }
 
         /// <summary>
