@@ -197,9 +197,9 @@ namespace CYSAREX
                     }
 
                     // 4. Limpar filtros SMOB antigos da vista ativa
-                    using (Transaction t2 = new Transaction(doc, Resources.UiStrings.TxnElevationClearOldFilters))
+                    using (Transaction tFilters = new Transaction(doc, Resources.UiStrings.TxnElevationClearOldFilters))
                     {
-                        t2.Start();
+                        tFilters.Start();
 
                         // Remover filtros anteriores criados pelo CYSAREX, para não acumular milhares de filtros inúteis
                         var viewFilters = view.GetFilters();
@@ -305,7 +305,7 @@ namespace CYSAREX
                             }
                         }
 
-                        t2.Commit();
+                        tFilters.Commit();
                     }
                     // Assimilate merges the committed parameter and filter transactions into a
                     // single undo step.
@@ -1208,11 +1208,11 @@ namespace CYSAREX
                         PropertyInfo prop = dataTypeType.GetProperty(Resources.UiStrings.ReflectionPropText);
                         if (prop != null)
                         {
-                            object intDataType = prop.GetValue(null, null);
-                            if (intDataType != null)
+                            object textDataType = prop.GetValue(null, null);
+                            if (textDataType != null)
                             {
-                                ConstructorInfo ctor = typeof(ExternalDefinitionCreationOptions).GetConstructor(new Type[] { typeof(string), intDataType.GetType() });
-                                if (ctor != null) return (ExternalDefinitionCreationOptions)ctor.Invoke(new object[] { name, intDataType });
+                                ConstructorInfo ctor = typeof(ExternalDefinitionCreationOptions).GetConstructor(new Type[] { typeof(string), textDataType.GetType() });
+                                if (ctor != null) return (ExternalDefinitionCreationOptions)ctor.Invoke(new object[] { name, textDataType });
                             }
                         }
                     }
@@ -1228,9 +1228,9 @@ namespace CYSAREX
                 {
                     // Enum.Parse throws when the name is not a member of the enum; the catch then
                     // leads to the null result.
-                    object intEnumVal = Enum.Parse(paramTypeEnum, Resources.UiStrings.ReflectionPropText);
+                    object textEnumValue = Enum.Parse(paramTypeEnum, Resources.UiStrings.ReflectionPropText);
                     ConstructorInfo ctor = typeof(ExternalDefinitionCreationOptions).GetConstructor(new Type[] { typeof(string), paramTypeEnum });
-                    if (ctor != null) return (ExternalDefinitionCreationOptions)ctor.Invoke(new object[] { name, intEnumVal });
+                    if (ctor != null) return (ExternalDefinitionCreationOptions)ctor.Invoke(new object[] { name, textEnumValue });
                 }
             }
             catch { }
