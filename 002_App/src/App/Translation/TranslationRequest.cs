@@ -11,11 +11,11 @@ namespace App.Translation
         public string SourceLanguage;
         public string TargetLanguage;
         public string Text;
-        public TranslationRequest(string p, string q, string r)
+        public TranslationRequest(string sourceLanguage, string targetLanguage, string text)
         {
-            SourceLanguage = p;
-            TargetLanguage = q;
-            Text = r;
+            SourceLanguage = sourceLanguage;
+            TargetLanguage = targetLanguage;
+            Text = text;
         }
     }
 }
