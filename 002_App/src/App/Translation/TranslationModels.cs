@@ -88,14 +88,14 @@ namespace App.Translation
         }
     }
 
-    internal sealed class TranslationResult2
+    internal sealed class TranslationOutcome
     {
         public string Text { get; }
         public string Status { get; }
         public string Detail { get; }
         public string SourceLanguage { get; }
 
-        public TranslationResult2(string text, string status, string detail, string sourceLanguage)
+        public TranslationOutcome(string text, string status, string detail, string sourceLanguage)
         {
             Text = text;
             Status = status;

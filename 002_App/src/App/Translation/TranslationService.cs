@@ -87,7 +87,7 @@ namespace App.Translation
                     {
                         try
                         {
-                            TranslationResult2 found = Translator.TranslateWithLookup(text, sourceLanguage, targetLanguage);
+                            TranslationOutcome found = Translator.TranslateWithLookup(text, sourceLanguage, targetLanguage);
                             if (found.Status == UiStrings.TranslatedStatus())
                                 translation = found.Text;
                         }

@@ -55,14 +55,14 @@ namespace App.Translation
             return true;
         }
 
-        public static TranslationResult2 Translate(string value, string sourceCode, string targetCode)
+        public static TranslationOutcome Translate(string value, string sourceCode, string targetCode)
         {
             // Null, empty and whitespace-only values come back unchanged, with the skipped status
             // used as both status and detail and the default language code as source; no
             // dictionary file is opened.
             if (string.IsNullOrWhiteSpace(value))
             {
-                return new TranslationResult2(value, UiStrings.SkippedEmptyStatus(), UiStrings.SkippedEmptyStatus(), UiStrings.DefaultLanguageCode());
+                return new TranslationOutcome(value, UiStrings.SkippedEmptyStatus(), UiStrings.SkippedEmptyStatus(), UiStrings.DefaultLanguageCode());
             }
 
             // With the auto code the value itself decides the source through DetectLanguage; any
@@ -77,7 +77,7 @@ namespace App.Translation
             // the resolved source's display name in the detail.
             if (AreSameCode(resolvedSource, normalizedTarget))
             {
-                return new TranslationResult2(value, UiStrings.SameLanguageStatus(), UiStrings.SameLanguageDetailPrefix() + LanguageDisplayName(resolvedSource) + UiStrings.SameLanguageDetailSuffix(), resolvedSource);
+                return new TranslationOutcome(value, UiStrings.SameLanguageStatus(), UiStrings.SameLanguageDetailPrefix() + LanguageDisplayName(resolvedSource) + UiStrings.SameLanguageDetailSuffix(), resolvedSource);
             }
 
             // The custom file is tried before the pack, so user entries win over bundled ones.
@@ -86,13 +86,13 @@ namespace App.Translation
             var customExact = FindCustomExact(value, targetCode);
             if (!string.IsNullOrWhiteSpace(customExact))
             {
-                return new TranslationResult2(ApplyCase(value, customExact), UiStrings.TranslatedStatus(), UiStrings.CustomDictionaryTranslatedDetail(), resolvedSource);
+                return new TranslationOutcome(ApplyCase(value, customExact), UiStrings.TranslatedStatus(), UiStrings.CustomDictionaryTranslatedDetail(), resolvedSource);
             }
 
             var packExact = FindDictionaryExact(value, targetCode);
             if (!string.IsNullOrWhiteSpace(packExact))
             {
-                return new TranslationResult2(ApplyCase(value, packExact), UiStrings.TranslatedStatus(), UiStrings.PhraseDictionaryTranslatedDetail(), resolvedSource);
+                return new TranslationOutcome(ApplyCase(value, packExact), UiStrings.TranslatedStatus(), UiStrings.PhraseDictionaryTranslatedDetail(), resolvedSource);
             }
 
             // The glossary is only reached after both files missed; its key uses the same
@@ -104,7 +104,7 @@ namespace App.Translation
                 string translated;
                 if (targetMap.TryGetValue(targetCode, out translated))
                 {
-                    return new TranslationResult2(ApplyCase(value, translated), UiStrings.TranslatedStatus(), UiStrings.TranslatedDetail(), resolvedSource);
+                    return new TranslationOutcome(ApplyCase(value, translated), UiStrings.TranslatedStatus(), UiStrings.TranslatedDetail(), resolvedSource);
                 }
 
                 // The normalized code differs from the raw one only for Chinese variant codes or
@@ -113,7 +113,7 @@ namespace App.Translation
                 var normalizedTargetKey = NormalizeCode(targetCode);
                 if (targetMap.TryGetValue(normalizedTargetKey, out translated))
                 {
-                    return new TranslationResult2(ApplyCase(value, translated), UiStrings.TranslatedStatus(), UiStrings.TranslatedDetail(), resolvedSource);
+                    return new TranslationOutcome(ApplyCase(value, translated), UiStrings.TranslatedStatus(), UiStrings.TranslatedDetail(), resolvedSource);
                 }
             }
 
@@ -121,7 +121,7 @@ namespace App.Translation
             // TranslateWithLookup treats this exact status as its cue to call the engine. The
             // source is passed through ArgosEngine.NormalizeLanguageCode so it can be handed
             // straight to the engine.
-            return new TranslationResult2(value, UiStrings.NoTranslationRuleStatus(), UiStrings.LocalNoDictionaryDetail(), ArgosEngine.NormalizeLanguageCode(resolvedSource));
+            return new TranslationOutcome(value, UiStrings.NoTranslationRuleStatus(), UiStrings.LocalNoDictionaryDetail(), ArgosEngine.NormalizeLanguageCode(resolvedSource));
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace App.Translation
         /// status with non-blank text counts as a translation, and the engine's detail text is kept
         /// in every engine outcome.
         /// </summary>
-        public static TranslationResult2 TranslateWithLookup(string value, string sourceCode, string targetCode)
+        public static TranslationOutcome TranslateWithLookup(string value, string sourceCode, string targetCode)
         {
             var local = Translate(value, sourceCode, targetCode);
             if (local.Status != UiStrings.NoTranslationRuleStatus())
@@ -155,26 +155,26 @@ namespace App.Translation
             // detail to copy.
             if (!remote.TryGetValue(value, out result))
             {
-                return new TranslationResult2(value, UiStrings.NoResultStatus(), UiStrings.EngineNoResultDetail(), local.SourceLanguage);
+                return new TranslationOutcome(value, UiStrings.NoResultStatus(), UiStrings.EngineNoResultDetail(), local.SourceLanguage);
             }
 
             // Engine text goes through ApplyCase just like dictionary hits, so the source's
             // affixes are reapplied to engine output too.
             if (result.Status == UiStrings.EngineTranslatedStatus() && !string.IsNullOrWhiteSpace(result.Text))
             {
-                return new TranslationResult2(ApplyCase(value, result.Text), UiStrings.TranslatedStatus(), result.Detail, local.SourceLanguage);
+                return new TranslationOutcome(ApplyCase(value, result.Text), UiStrings.TranslatedStatus(), result.Detail, local.SourceLanguage);
             }
 
             // The engine's own same-language status is reported as a distinct skipped status
             // rather than the local same-language status.
             if (result.Status == UiStrings.EngineSameLanguageStatus())
             {
-                return new TranslationResult2(value, UiStrings.SkippedSameLanguageStatus(), result.Detail, local.SourceLanguage);
+                return new TranslationOutcome(value, UiStrings.SkippedSameLanguageStatus(), result.Detail, local.SourceLanguage);
             }
 
             // Any other engine status, or a translated status with blank text, falls back to the
             // unchanged value.
-            return new TranslationResult2(value, UiStrings.NoResultStatus(), result.Detail, local.SourceLanguage);
+            return new TranslationOutcome(value, UiStrings.NoResultStatus(), result.Detail, local.SourceLanguage);
         }
 
         /// <summary>
