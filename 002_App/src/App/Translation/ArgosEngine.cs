@@ -67,9 +67,9 @@ namespace App.Translation
         /// <summary>
         /// A code counts as available when it is the source or the target of any installed pair.
         /// </summary>
-        public static bool IsLanguageAvailable(string fromCode)
+        public static bool IsLanguageAvailable(string languageCode)
         {
-            string normalized = NormalizeLanguageCode(fromCode);
+            string normalized = NormalizeLanguageCode(languageCode);
             return LoadInstalledPackages().Values.Any(package => string.Equals(package.FromCode, normalized, StringComparison.OrdinalIgnoreCase) || string.Equals(package.ToCode, normalized, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -78,16 +78,16 @@ namespace App.Translation
         /// separator. Duplicates are removed ignoring case and the list is sorted; with no match
         /// the result is an empty string.
         /// </summary>
-        public static string ListPackageNames(string fromCode)
+        public static string ListPackageNames(string languageCode)
         {
-            string normalized = NormalizeLanguageCode(fromCode);
-            var values = LoadInstalledPackages().Values
+            string normalized = NormalizeLanguageCode(languageCode);
+            var pairNames = LoadInstalledPackages().Values
                 .Where(package => string.Equals(package.FromCode, normalized, StringComparison.OrdinalIgnoreCase) || string.Equals(package.ToCode, normalized, StringComparison.OrdinalIgnoreCase))
                 .Select(package => package.FromCode + Resources.UiStrings.pF() + package.ToCode)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .OrderBy(code => code)
                 .ToList();
-            return string.Join(Resources.UiStrings.hA(), values.ToArray());
+            return string.Join(Resources.UiStrings.hA(), pairNames.ToArray());
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace App.Translation
         /// 1024 = 5371 and then 5371 / 1024 = 5. 300,000 bytes gives 0, which is shown as 1. Zero
         /// bytes, from no match or missing folders, gives a separate text.
         /// </summary>
-        public static string GetInstalledPackageSize(string fromCode)
+        public static string GetInstalledPackageSize(string languageCode)
         {
-            string normalized = NormalizeLanguageCode(fromCode);
+            string normalized = NormalizeLanguageCode(languageCode);
             var packages = LoadInstalledPackages().Values
                 .Where(package => string.Equals(package.FromCode, normalized, StringComparison.OrdinalIgnoreCase) || string.Equals(package.ToCode, normalized, StringComparison.OrdinalIgnoreCase))
                 .Select(package => package.Path)
@@ -184,12 +184,12 @@ namespace App.Translation
             var lines = new List<string>();
             for (int i = 0; i < requests.Count; i++)
             {
-                var item = requests[i];
+                var request = requests[i];
                 // Each line holds the index, the source code, the target code and the text as
                 // Base64 of its UTF-8 bytes. Base64 keeps tabs and line breaks inside a text from
                 // breaking the line format; for example, "Wall" becomes "V2FsbA==". A null text is
                 // sent as an empty string.
-                lines.Add(i.ToString() + Resources.UiStrings.Pq() + item.SourceLanguage + Resources.UiStrings.Pq() + item.TargetLanguage + Resources.UiStrings.Pq() + Convert.ToBase64String(Encoding.UTF8.GetBytes(item.Text ?? string.Empty)));
+                lines.Add(i.ToString() + Resources.UiStrings.Pq() + request.SourceLanguage + Resources.UiStrings.Pq() + request.TargetLanguage + Resources.UiStrings.Pq() + Convert.ToBase64String(Encoding.UTF8.GetBytes(request.Text ?? string.Empty)));
             }
             File.WriteAllLines(inputPath, lines.ToArray(), new UTF8Encoding(false));
             var result = RunCommand(new[] { Resources.UiStrings.PR(), inputPath, outputPath }, 600000, true);
@@ -313,9 +313,9 @@ namespace App.Translation
         private static ProcessResult RunCommand(string[] bridgeArgs, int timeoutMs, bool throwOnError)
         {
             WriteBridgeScript();
-            string values = Quote(BridgePath);
-            for (int i = 0; i < bridgeArgs.Length; i++) values += Resources.UiStrings.FA() + Quote(bridgeArgs[i]);
-            return RunCommand(VenvPython, values, EngineDirectory, timeoutMs, throwOnError);
+            string arguments = Quote(BridgePath);
+            for (int i = 0; i < bridgeArgs.Length; i++) arguments += Resources.UiStrings.FA() + Quote(bridgeArgs[i]);
+            return RunCommand(VenvPython, arguments, EngineDirectory, timeoutMs, throwOnError);
         }
 
         /// <summary>
