@@ -46,7 +46,7 @@ namespace App.Translation
         /// </summary>
         public static void TranslateEntries(IList<TranslationItem> items, string sourceLanguage, string targetLanguage, Action<string, int, int> progress)
         {
-            IStringComposer translator = new TermSubstitutor();
+            IStringComposer composer = new TermSubstitutor();
             Dictionary<string, string> translations = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (TranslationItem item in items)
             {
@@ -98,7 +98,7 @@ namespace App.Translation
 
                         try
                         {
-                            translation = translation ?? translator.Compose(text, sourceLanguage, targetLanguage);
+                            translation = translation ?? composer.Compose(text, sourceLanguage, targetLanguage);
                         }
                         catch
                         {
