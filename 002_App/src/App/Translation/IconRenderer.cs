@@ -54,8 +54,7 @@ namespace App.Translation
 					// transparent, so the ribbon background shows through around the rounded
 					// corners.
 					graphics.Clear(Color.Transparent);
-					ToolCommand value = command;
-					switch (value)
+					switch (command)
 					{
 					case ToolCommand.About:
 						IconRenderer.DrawAbout(graphics, size);
