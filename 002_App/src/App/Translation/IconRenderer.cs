@@ -46,7 +46,7 @@ namespace App.Translation
 				using (Graphics graphics = Graphics.FromImage(bitmap))
 				{
 					// These three settings smooth the edges of fractional coordinates such as
-					// 6.5*num. Without them, small icons would show jagged diagonals and arcs.
+					// 6.5*scale. Without them, small icons would show jagged diagonals and arcs.
 					graphics.SmoothingMode = SmoothingMode.AntiAlias;
 					graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 					graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
@@ -135,12 +135,12 @@ namespace App.Translation
 
 		/// <summary>
 		/// Draws a rounded square badge holding a dark disc with a ringed outline, a dot, and a
-		/// short rounded bar below it. The scale factor num maps the 32-unit design grid to pixels:
+		/// short rounded bar below it. The factor scale maps the 32-unit design grid to pixels:
 		/// at size 16 it is 0.5, at size 32 it is 1.
 		/// </summary>
 		private static void DrawAbout(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(2, 132, 199)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(12, 74, 110)))
@@ -149,23 +149,23 @@ namespace App.Translation
 					{
 						// The Math.Max floor keeps outlines at least one pixel wide. At size 16,
 						// 1.2*0.5 gives 0.6, which is raised to 1; at size 64 the width is 2.4.
-						using (Pen pen = new Pen(Color.FromArgb(7, 89, 133), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(7, 89, 133), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(186, 230, 253), Math.Max(1f, 1.4f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(186, 230, 253), Math.Max(1f, 1.4f * scale)))
 							{
 								// The badge is inset 2 units on every side, from 2 to 30, leaving
 								// room for the outline stroke so it isn't clipped at the bitmap
 								// edge.
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 6f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The disc spans 6.5 to 25.5, so its center is (16,16), the middle
 								// of the grid. The dot and bar below are both 4 units wide
 								// starting at x=14, which centers them on x=16 as well.
-								graphics.FillEllipse(solidBrush2, 6.5f * num, 6.5f * num, 19f * num, 19f * num);
-								graphics.DrawEllipse(pen2, 6.5f * num, 6.5f * num, 19f * num, 19f * num);
-								graphics.FillEllipse(solidBrush3, 14f * num, 9.5f * num, 4f * num, 4f * num);
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(14f * num, 15f * num, 4f * num, 8.5f * num, 1.5f * num);
+								graphics.FillEllipse(solidBrush2, 6.5f * scale, 6.5f * scale, 19f * scale, 19f * scale);
+								graphics.DrawEllipse(pen2, 6.5f * scale, 6.5f * scale, 19f * scale, 19f * scale);
+								graphics.FillEllipse(solidBrush3, 14f * scale, 9.5f * scale, 4f * scale, 4f * scale);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(14f * scale, 15f * scale, 4f * scale, 8.5f * scale, 1.5f * scale);
 								graphics.FillPath(solidBrush3, graphicsPath2);
 							}
 						}
@@ -181,14 +181,14 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawLicense(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(245, 158, 11)))
 			{
-				using (Pen pen = new Pen(Color.FromArgb(180, 83, 9), Math.Max(1f, 1.2f * num)))
+				using (Pen pen = new Pen(Color.FromArgb(180, 83, 9), Math.Max(1f, 1.2f * scale)))
 				{
 					// The shaft pen has a floor of 2 pixels, higher than the outline pen, so the
 					// key still reads as a solid bar at small sizes.
-					using (Pen pen2 = new Pen(Color.White, Math.Max(2f, 2.8f * num)))
+					using (Pen pen2 = new Pen(Color.White, Math.Max(2f, 2.8f * scale)))
 					{
 						using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(254, 243, 199)))
 						{
@@ -196,14 +196,14 @@ namespace App.Translation
 							{
 								using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 								{
-									using (Pen pen3 = new Pen(Color.White, Math.Max(1.2f, 1.8f * num)))
+									using (Pen pen3 = new Pen(Color.White, Math.Max(1.2f, 1.8f * scale)))
 									{
-										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 6f * scale);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
-										graphics.FillEllipse(solidBrush2, 6f * num, 6f * num, 11f * num, 11f * num);
-										graphics.DrawEllipse(pen, 6f * num, 6f * num, 11f * num, 11f * num);
-										graphics.FillEllipse(solidBrush3, 9.5f * num, 9.5f * num, 4f * num, 4f * num);
+										graphics.FillEllipse(solidBrush2, 6f * scale, 6f * scale, 11f * scale, 11f * scale);
+										graphics.DrawEllipse(pen, 6f * scale, 6f * scale, 11f * scale, 11f * scale);
+										graphics.FillEllipse(solidBrush3, 9.5f * scale, 9.5f * scale, 4f * scale, 4f * scale);
 										// Caps must be set before the DrawLine calls; a pen's
 										// properties only affect strokes drawn after they change.
 										pen2.StartCap = LineCap.Round;
@@ -211,18 +211,18 @@ namespace App.Translation
 										// The shaft runs diagonally from (15,15) to (24,24). The
 										// two shorter strokes start on that diagonal and go up and
 										// to the right, forming the teeth.
-										graphics.DrawLine(pen2, 15f * num, 15f * num, 24f * num, 24f * num);
-										graphics.DrawLine(pen2, 20f * num, 20f * num, 23f * num, 17f * num);
-										graphics.DrawLine(pen2, 23f * num, 23f * num, 25.5f * num, 20.5f * num);
+										graphics.DrawLine(pen2, 15f * scale, 15f * scale, 24f * scale, 24f * scale);
+										graphics.DrawLine(pen2, 20f * scale, 20f * scale, 23f * scale, 17f * scale);
+										graphics.DrawLine(pen2, 23f * scale, 23f * scale, 25.5f * scale, 20.5f * scale);
 										// The seal is drawn after the shaft so it covers the
 										// shaft's end. Its center is 17.5 + 11.5/2 = 23.25 on both
 										// axes.
-										graphics.FillEllipse(solidBrush4, 17.5f * num, 17.5f * num, 11.5f * num, 11.5f * num);
-										graphics.DrawEllipse(pen, 17.5f * num, 17.5f * num, 11.5f * num, 11.5f * num);
+										graphics.FillEllipse(solidBrush4, 17.5f * scale, 17.5f * scale, 11.5f * scale, 11.5f * scale);
+										graphics.DrawEllipse(pen, 17.5f * scale, 17.5f * scale, 11.5f * scale, 11.5f * scale);
 										// The two check strokes share the point (22.5,26), forming
 										// a V that leans right inside the seal.
-										graphics.DrawLine(pen3, 20f * num, 23.5f * num, 22.5f * num, 26f * num);
-										graphics.DrawLine(pen3, 22.5f * num, 26f * num, 26.5f * num, 20.5f * num);
+										graphics.DrawLine(pen3, 20f * scale, 23.5f * scale, 22.5f * scale, 26f * scale);
+										graphics.DrawLine(pen3, 22.5f * scale, 26f * scale, 26.5f * scale, 20.5f * scale);
 									}
 								}
 							}
@@ -239,18 +239,18 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawFamily(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(56, 189, 248)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(2, 132, 199)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(3, 105, 161)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(7, 89, 133), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(7, 89, 133), Math.Max(1f, 1.2f * scale)))
 						{
 							using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 							{
-								using (Pen pen2 = new Pen(Color.White, Math.Max(1.4f, 2f * num)))
+								using (Pen pen2 = new Pen(Color.White, Math.Max(1.4f, 2f * scale)))
 								{
 									// The top face is a diamond with corners at (15,3), (25,8.5),
 									// (15,14) and (5,8.5). The side faces below reuse its lower
@@ -258,43 +258,43 @@ namespace App.Translation
 									// overlap.
 									PointF[] points = new PointF[]
 									{
-										new PointF(15f * num, 3f * num),
-										new PointF(25f * num, 8.5f * num),
-										new PointF(15f * num, 14f * num),
-										new PointF(5f * num, 8.5f * num)
+										new PointF(15f * scale, 3f * scale),
+										new PointF(25f * scale, 8.5f * scale),
+										new PointF(15f * scale, 14f * scale),
+										new PointF(5f * scale, 8.5f * scale)
 									};
 									graphics.FillPolygon(solidBrush, points);
 									graphics.DrawPolygon(pen, points);
 									PointF[] points2 = new PointF[]
 									{
-										new PointF(5f * num, 8.5f * num),
-										new PointF(15f * num, 14f * num),
-										new PointF(15f * num, 25f * num),
-										new PointF(5f * num, 19.5f * num)
+										new PointF(5f * scale, 8.5f * scale),
+										new PointF(15f * scale, 14f * scale),
+										new PointF(15f * scale, 25f * scale),
+										new PointF(5f * scale, 19.5f * scale)
 									};
 									graphics.FillPolygon(solidBrush2, points2);
 									graphics.DrawPolygon(pen, points2);
 									PointF[] points3 = new PointF[]
 									{
-										new PointF(15f * num, 14f * num),
-										new PointF(25f * num, 8.5f * num),
-										new PointF(25f * num, 19.5f * num),
-										new PointF(15f * num, 25f * num)
+										new PointF(15f * scale, 14f * scale),
+										new PointF(25f * scale, 8.5f * scale),
+										new PointF(25f * scale, 19.5f * scale),
+										new PointF(15f * scale, 25f * scale)
 									};
 									graphics.FillPolygon(solidBrush3, points3);
 									graphics.DrawPolygon(pen, points3);
 									// The badge spans 17 to 29.5, so its center is at 23.25 on
 									// both axes. The arrow below is built around that x.
-									graphics.FillEllipse(solidBrush4, 17f * num, 17f * num, 12.5f * num, 12.5f * num);
-									graphics.DrawEllipse(pen, 17f * num, 17f * num, 12.5f * num, 12.5f * num);
+									graphics.FillEllipse(solidBrush4, 17f * scale, 17f * scale, 12.5f * scale, 12.5f * scale);
+									graphics.DrawEllipse(pen, 17f * scale, 17f * scale, 12.5f * scale, 12.5f * scale);
 									pen2.StartCap = LineCap.Round;
 									pen2.EndCap = LineCap.Round;
 									// The vertical stroke lies on the badge's center line,
 									// x=23.25. The two diagonals both end at its lower end
 									// (23.25,26.5), forming the arrowhead.
-									graphics.DrawLine(pen2, 23.25f * num, 20f * num, 23.25f * num, 26.5f * num);
-									graphics.DrawLine(pen2, 20.5f * num, 24f * num, 23.25f * num, 26.5f * num);
-									graphics.DrawLine(pen2, 26f * num, 24f * num, 23.25f * num, 26.5f * num);
+									graphics.DrawLine(pen2, 23.25f * scale, 20f * scale, 23.25f * scale, 26.5f * scale);
+									graphics.DrawLine(pen2, 20.5f * scale, 24f * scale, 23.25f * scale, 26.5f * scale);
+									graphics.DrawLine(pen2, 26f * scale, 24f * scale, 23.25f * scale, 26.5f * scale);
 								}
 							}
 						}
@@ -309,48 +309,48 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawViewFilter(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(51, 65, 85)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(15, 23, 42)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(245, 158, 11)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(56, 189, 248), Math.Max(1f, 1.6f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(56, 189, 248), Math.Max(1f, 1.6f * scale)))
 							{
-								using (Pen pen3 = new Pen(Color.FromArgb(52, 211, 153), Math.Max(1f, 1.6f * num)))
+								using (Pen pen3 = new Pen(Color.FromArgb(52, 211, 153), Math.Max(1f, 1.6f * scale)))
 								{
-									using (Pen pen4 = new Pen(Color.FromArgb(251, 146, 60), Math.Max(1f, 1.6f * num)))
+									using (Pen pen4 = new Pen(Color.FromArgb(251, 146, 60), Math.Max(1f, 1.6f * scale)))
 									{
-										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 20f * num, 24f * num, 3f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * scale, 3f * scale, 20f * scale, 24f * scale, 3f * scale);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
 										// The front sheet is offset 3 units right and down from
 										// the back sheet. Being drawn second, it covers most of
 										// the back one, leaving an L-shaped rim visible.
-										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6f * num, 6f * num, 20f * num, 22f * num, 3f * num);
+										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6f * scale, 6f * scale, 20f * scale, 22f * scale, 3f * scale);
 										graphics.FillPath(solidBrush2, graphicsPath2);
 										graphics.DrawPath(pen, graphicsPath2);
 										// The three lines are 5 units apart vertically at y=11, 16
 										// and 21. They end at 18, 16 and 14, so each is 2 units
 										// shorter than the one above.
-										graphics.DrawLine(pen2, 9f * num, 11f * num, 18f * num, 11f * num);
-										graphics.DrawLine(pen3, 9f * num, 16f * num, 16f * num, 16f * num);
-										graphics.DrawLine(pen4, 9f * num, 21f * num, 14f * num, 21f * num);
+										graphics.DrawLine(pen2, 9f * scale, 11f * scale, 18f * scale, 11f * scale);
+										graphics.DrawLine(pen3, 9f * scale, 16f * scale, 16f * scale, 16f * scale);
+										graphics.DrawLine(pen4, 9f * scale, 21f * scale, 14f * scale, 21f * scale);
 										// The funnel's six points trace a wide top from x=17 to
 										// x=29 that narrows to a stem between x=21 and x=25,
 										// ending at y=27. It is drawn last so it lies over the
 										// sheets.
 										PointF[] points = new PointF[]
 										{
-											new PointF(17f * num, 9f * num),
-											new PointF(29f * num, 9f * num),
-											new PointF(25f * num, 17f * num),
-											new PointF(25f * num, 25f * num),
-											new PointF(21f * num, 27f * num),
-											new PointF(21f * num, 17f * num)
+											new PointF(17f * scale, 9f * scale),
+											new PointF(29f * scale, 9f * scale),
+											new PointF(25f * scale, 17f * scale),
+											new PointF(25f * scale, 25f * scale),
+											new PointF(21f * scale, 27f * scale),
+											new PointF(21f * scale, 17f * scale)
 										};
 										graphics.FillPolygon(solidBrush3, points);
 										graphics.DrawPolygon(pen, points);
@@ -369,50 +369,50 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawDuplicate(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(37, 99, 235)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.White))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(15, 23, 42)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(147, 197, 253), Math.Max(1f, 1.2f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(147, 197, 253), Math.Max(1f, 1.2f * scale)))
 							{
-								using (Pen pen3 = new Pen(Color.FromArgb(203, 213, 225), Math.Max(1f, 1.2f * num)))
+								using (Pen pen3 = new Pen(Color.FromArgb(203, 213, 225), Math.Max(1f, 1.2f * scale)))
 								{
 									using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 									{
-										using (Pen pen4 = new Pen(Color.White, Math.Max(1.4f, 2.2f * num)))
+										using (Pen pen4 = new Pen(Color.White, Math.Max(1.4f, 2.2f * scale)))
 										{
-											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 18f * num, 22f * num, 3f * num);
+											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * scale, 3f * scale, 18f * scale, 22f * scale, 3f * scale);
 											graphics.FillPath(solidBrush, graphicsPath);
 											graphics.DrawPath(pen, graphicsPath);
-											graphics.DrawLine(pen2, 6f * num, 8f * num, 18f * num, 8f * num);
-											graphics.DrawLine(pen2, 6f * num, 13f * num, 15f * num, 13f * num);
+											graphics.DrawLine(pen2, 6f * scale, 8f * scale, 18f * scale, 8f * scale);
+											graphics.DrawLine(pen2, 6f * scale, 13f * scale, 15f * scale, 13f * scale);
 											// The front document is offset 5 units right and 4
 											// down from the back one and drawn after it, so it
 											// hides most of the back sheet and its lines.
-											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(8f * num, 7f * num, 18f * num, 22f * num, 3f * num);
+											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(8f * scale, 7f * scale, 18f * scale, 22f * scale, 3f * scale);
 											graphics.FillPath(solidBrush2, graphicsPath2);
 											graphics.DrawPath(pen, graphicsPath2);
 											// The header band is inset half a unit inside the
 											// front sheet: x 8.5 with width 17 against 8 with
 											// width 18. This keeps the band from painting over the
 											// sheet's outline.
-											graphics.FillRectangle(solidBrush3, 8.5f * num, 7.5f * num, 17f * num, 5f * num);
-											graphics.DrawLine(pen3, 11f * num, 16f * num, 20f * num, 16f * num);
-											graphics.DrawLine(pen3, 11f * num, 20f * num, 17f * num, 20f * num);
+											graphics.FillRectangle(solidBrush3, 8.5f * scale, 7.5f * scale, 17f * scale, 5f * scale);
+											graphics.DrawLine(pen3, 11f * scale, 16f * scale, 20f * scale, 16f * scale);
+											graphics.DrawLine(pen3, 11f * scale, 20f * scale, 17f * scale, 20f * scale);
 											// The badge spans 17 to 29.5, so its center is
 											// (23.25,23.25). The plus strokes below each extend 3
 											// units on either side of that center.
-											graphics.FillEllipse(solidBrush4, 17f * num, 17f * num, 12.5f * num, 12.5f * num);
-											graphics.DrawEllipse(pen, 17f * num, 17f * num, 12.5f * num, 12.5f * num);
+											graphics.FillEllipse(solidBrush4, 17f * scale, 17f * scale, 12.5f * scale, 12.5f * scale);
+											graphics.DrawEllipse(pen, 17f * scale, 17f * scale, 12.5f * scale, 12.5f * scale);
 											pen4.StartCap = LineCap.Round;
 											pen4.EndCap = LineCap.Round;
-											graphics.DrawLine(pen4, 23.25f * num, 20.25f * num, 23.25f * num, 26.25f * num);
-											graphics.DrawLine(pen4, 20.25f * num, 23.25f * num, 26.25f * num, 23.25f * num);
+											graphics.DrawLine(pen4, 23.25f * scale, 20.25f * scale, 23.25f * scale, 26.25f * scale);
+											graphics.DrawLine(pen4, 20.25f * scale, 23.25f * scale, 26.25f * scale, 23.25f * scale);
 										}
 									}
 								}
@@ -429,29 +429,29 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawResetView(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(15, 23, 42)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(51, 65, 85)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(241, 245, 249)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(16, 185, 129), Math.Max(1.8f, 2.5f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(16, 185, 129), Math.Max(1.8f, 2.5f * scale)))
 							{
 								using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 								{
-									using (new Pen(Color.FromArgb(239, 68, 68), Math.Max(1.2f, 1.6f * num)))
+									using (new Pen(Color.FromArgb(239, 68, 68), Math.Max(1.2f, 1.6f * scale)))
 									{
-										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 26f * num, 24f * num, 4f * num);
+										using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * scale, 3f * scale, 26f * scale, 24f * scale, 4f * scale);
 										graphics.FillPath(solidBrush, graphicsPath);
 										graphics.DrawPath(pen, graphicsPath);
 										// The title band is inset half a unit from the frame on
 										// the top and sides, so the frame's outline stays visible
 										// around it.
-										graphics.FillRectangle(solidBrush2, 3.5f * num, 3.5f * num, 25f * num, 5.5f * num);
-										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(5f * num, 10.5f * num, 22f * num, 15f * num, 2f * num);
+										graphics.FillRectangle(solidBrush2, 3.5f * scale, 3.5f * scale, 25f * scale, 5.5f * scale);
+										using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(5f * scale, 10.5f * scale, 22f * scale, 15f * scale, 2f * scale);
 										graphics.FillPath(solidBrush3, graphicsPath2);
 										// Only the start of the arc gets a round cap, because the
 										// triangle drawn afterwards forms the arrow's other end.
@@ -461,12 +461,12 @@ namespace App.Translation
 										// (16,18), and sweeps 270 degrees clockwise to 310
 										// degrees, upper right. This leaves a 90-degree gap on the
 										// right where the arrowhead sits.
-										graphics.DrawArc(pen2, 10f * num, 12.5f * num, 12f * num, 11f * num, 40f, 270f);
+										graphics.DrawArc(pen2, 10f * scale, 12.5f * scale, 12f * scale, 11f * scale, 40f, 270f);
 										PointF[] points = new PointF[]
 										{
-											new PointF(21.5f * num, 13f * num),
-											new PointF(21.5f * num, 18.5f * num),
-											new PointF(17f * num, 15.5f * num)
+											new PointF(21.5f * scale, 13f * scale),
+											new PointF(21.5f * scale, 18.5f * scale),
+											new PointF(17f * scale, 15.5f * scale)
 										};
 										graphics.FillPolygon(solidBrush4, points);
 									}
@@ -484,41 +484,41 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawEndJoin(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(51, 65, 85)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(2, 132, 199)))
 				{
-					using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+					using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 					{
 						using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 						{
 							using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(239, 68, 68)))
 							{
-								using (Pen pen2 = new Pen(Color.White, Math.Max(1.2f, 1.8f * num)))
+								using (Pen pen2 = new Pen(Color.White, Math.Max(1.2f, 1.8f * scale)))
 								{
-									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 12f * num, 28f * num, 8f * num, 2f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 12f * scale, 28f * scale, 8f * scale, 2f * scale);
 									graphics.FillPath(solidBrush, graphicsPath);
 									graphics.DrawPath(pen, graphicsPath);
 									// The vertical bar is drawn after the horizontal one, so it
 									// lies on top where they cross at the center.
-									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(12f * num, 4f * num, 8f * num, 24f * num, 2f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(12f * scale, 4f * scale, 8f * scale, 24f * scale, 2f * scale);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.DrawPath(pen, graphicsPath2);
 									// The left badge spans 3 to 12 across and 10 to 19 down,
 									// centered at (7.5,14.5). The two check strokes meet at
 									// (7,16.5) just below that center.
-									graphics.FillEllipse(solidBrush3, 3f * num, 10f * num, 9f * num, 9f * num);
-									graphics.DrawEllipse(pen, 3f * num, 10f * num, 9f * num, 9f * num);
-									graphics.DrawLine(pen2, 5.5f * num, 14.5f * num, 7f * num, 16.5f * num);
-									graphics.DrawLine(pen2, 7f * num, 16.5f * num, 10f * num, 12.5f * num);
+									graphics.FillEllipse(solidBrush3, 3f * scale, 10f * scale, 9f * scale, 9f * scale);
+									graphics.DrawEllipse(pen, 3f * scale, 10f * scale, 9f * scale, 9f * scale);
+									graphics.DrawLine(pen2, 5.5f * scale, 14.5f * scale, 7f * scale, 16.5f * scale);
+									graphics.DrawLine(pen2, 7f * scale, 16.5f * scale, 10f * scale, 12.5f * scale);
 									// The right badge is centered at (24.5,14.5). The two X
 									// strokes run corner to corner across a 4-unit square around
 									// that point.
-									graphics.FillEllipse(solidBrush4, 20f * num, 10f * num, 9f * num, 9f * num);
-									graphics.DrawEllipse(pen, 20f * num, 10f * num, 9f * num, 9f * num);
-									graphics.DrawLine(pen2, 22.5f * num, 12.5f * num, 26.5f * num, 16.5f * num);
-									graphics.DrawLine(pen2, 26.5f * num, 12.5f * num, 22.5f * num, 16.5f * num);
+									graphics.FillEllipse(solidBrush4, 20f * scale, 10f * scale, 9f * scale, 9f * scale);
+									graphics.DrawEllipse(pen, 20f * scale, 10f * scale, 9f * scale, 9f * scale);
+									graphics.DrawLine(pen2, 22.5f * scale, 12.5f * scale, 26.5f * scale, 16.5f * scale);
+									graphics.DrawLine(pen2, 26.5f * scale, 12.5f * scale, 22.5f * scale, 16.5f * scale);
 								}
 							}
 						}
@@ -534,22 +534,22 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawNumbering(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(15, 76, 129)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.White))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(245, 158, 11)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 						{
 							using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 							{
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 5f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
-								graphics.FillEllipse(solidBrush3, 5f * num, 5f * num, 5f * num, 5f * num);
-								graphics.DrawEllipse(pen, 5f * num, 5f * num, 5f * num, 5f * num);
+								graphics.FillEllipse(solidBrush3, 5f * scale, 5f * scale, 5f * scale, 5f * scale);
+								graphics.DrawEllipse(pen, 5f * scale, 5f * scale, 5f * scale, 5f * scale);
 								// Center alignment on both axes places each label in the middle of
 								// the rectangle passed to DrawString, whatever the string's
 								// length.
@@ -559,21 +559,21 @@ namespace App.Translation
 									LineAlignment = StringAlignment.Center
 								};
 								// GraphicsUnit.Pixel makes the font size a pixel count, so it
-								// scales with num like the shapes. At size 32 the size is 10.5
+								// follows scale like the shapes. At size 32 the size is 10.5
 								// pixels. At size 16, 10.5*0.5 gives 5.25, which the floor raises
 								// to 7.5, so the label then takes a larger share of the icon.
-								using (Font font = new Font(Resources.UiStrings.ay(), Math.Max(7.5f, 10.5f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+								using (Font font = new Font(Resources.UiStrings.ay(), Math.Max(7.5f, 10.5f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 								{
-									graphics.DrawString(Resources.UiStrings.Rw(), font, solidBrush2, new RectangleF(2f * num, 6f * num, 28f * num, 14f * num), format);
+									graphics.DrawString(Resources.UiStrings.Rw(), font, solidBrush2, new RectangleF(2f * scale, 6f * scale, 28f * scale, 14f * scale), format);
 								}
 								// The strip and the second label use the same rectangle, 4,20 with
 								// size 24 by 8, so the text is centered inside the strip.
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 20f * num, 24f * num, 8f * num, 2f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * scale, 20f * scale, 24f * scale, 8f * scale, 2f * scale);
 								graphics.FillPath(solidBrush4, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
-								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(5f, 6.5f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(5f, 6.5f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 								{
-									graphics.DrawString(Resources.UiStrings.RX(), font2, solidBrush2, new RectangleF(4f * num, 20f * num, 24f * num, 8f * num), format);
+									graphics.DrawString(Resources.UiStrings.RX(), font2, solidBrush2, new RectangleF(4f * scale, 20f * scale, 24f * scale, 8f * scale), format);
 								}
 							}
 						}
@@ -589,26 +589,26 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawBatchRename(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(79, 70, 229)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.White))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(245, 158, 11)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(16, 185, 129), Math.Max(1.5f, 2f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(16, 185, 129), Math.Max(1.5f, 2f * scale)))
 							{
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 5f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The cards span x 4 to 14 and 18 to 28, both from y 6 to 20,
 								// leaving a 4-unit gap for the arrow.
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 6f * num, 10f * num, 14f * num, 2f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * scale, 6f * scale, 10f * scale, 14f * scale, 2f * scale);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
-								using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(18f * num, 6f * num, 10f * num, 14f * num, 2f * num);
+								using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(18f * scale, 6f * scale, 10f * scale, 14f * scale, 2f * scale);
 								graphics.FillPath(solidBrush2, graphicsPath3);
 								graphics.DrawPath(pen, graphicsPath3);
 								using StringFormat format = new StringFormat
@@ -618,30 +618,30 @@ namespace App.Translation
 								};
 								// Both card labels share this font, with a 6-pixel floor, so at
 								// size 16 the size becomes 6 instead of 4.
-								using (Font font = new Font(Resources.UiStrings.ay(), Math.Max(6f, 8f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+								using (Font font = new Font(Resources.UiStrings.ay(), Math.Max(6f, 8f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 								{
 									using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(30, 41, 59)))
 									{
-										graphics.DrawString(Resources.UiStrings.Rx(), font, solidBrush4, new RectangleF(4f * num, 6f * num, 10f * num, 14f * num), format);
-										graphics.DrawString(Resources.UiStrings.RY(), font, solidBrush4, new RectangleF(18f * num, 6f * num, 10f * num, 14f * num), format);
+										graphics.DrawString(Resources.UiStrings.Rx(), font, solidBrush4, new RectangleF(4f * scale, 6f * scale, 10f * scale, 14f * scale), format);
+										graphics.DrawString(Resources.UiStrings.RY(), font, solidBrush4, new RectangleF(18f * scale, 6f * scale, 10f * scale, 14f * scale), format);
 									}
 								}
 								// The arrow shaft runs from the left card's edge at x=14 to x=17.5
 								// at y=13, the cards' vertical middle (6 + 14/2). The two head
 								// strokes converge on the shaft's end.
-								graphics.DrawLine(pen2, 14f * num, 13f * num, 17.5f * num, 13f * num);
-								graphics.DrawLine(pen2, 16f * num, 11f * num, 17.5f * num, 13f * num);
-								graphics.DrawLine(pen2, 16f * num, 15f * num, 17.5f * num, 13f * num);
+								graphics.DrawLine(pen2, 14f * scale, 13f * scale, 17.5f * scale, 13f * scale);
+								graphics.DrawLine(pen2, 16f * scale, 11f * scale, 17.5f * scale, 13f * scale);
+								graphics.DrawLine(pen2, 16f * scale, 15f * scale, 17.5f * scale, 13f * scale);
 								// The bottom band spans y 21 to 28, just below the cards, and its
 								// label is centered in the same rectangle.
-								using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(3f * num, 21f * num, 26f * num, 7f * num, 2f * num);
+								using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(3f * scale, 21f * scale, 26f * scale, 7f * scale, 2f * scale);
 								graphics.FillPath(solidBrush3, graphicsPath4);
 								graphics.DrawPath(pen, graphicsPath4);
-								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(4.5f, 6f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+								using (Font font2 = new Font(Resources.UiStrings.ay(), Math.Max(4.5f, 6f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 								{
 									using (SolidBrush solidBrush5 = new SolidBrush(Color.White))
 									{
-										graphics.DrawString(Resources.UiStrings.Ry(), font2, solidBrush5, new RectangleF(3f * num, 21f * num, 26f * num, 7f * num), format);
+										graphics.DrawString(Resources.UiStrings.Ry(), font2, solidBrush5, new RectangleF(3f * scale, 21f * scale, 26f * scale, 7f * scale), format);
 									}
 								}
 							}
@@ -657,31 +657,31 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawAutoJoin(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(29, 78, 216)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(2, 132, 199)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.White, Math.Max(1.4f, 2f * num)))
+							using (Pen pen2 = new Pen(Color.White, Math.Max(1.4f, 2f * scale)))
 							{
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(5f * num, 3f * num, 10f * num, 26f * num, 3f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(5f * scale, 3f * scale, 10f * scale, 26f * scale, 3f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The horizontal bar starts at x=11, inside the tall bar's span of
 								// 5 to 15, and is drawn second, so the two overlap rather than
 								// touch.
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(11f * num, 11f * num, 17f * num, 10f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(11f * scale, 11f * scale, 17f * scale, 10f * scale, 3f * scale);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
 								// The badge spans 10 to 20 across and 11 to 21 down, centered at
 								// (15,16). This is also the horizontal bar's vertical center, 11 +
 								// 10/2, so the badge sits over the joint.
-								graphics.FillEllipse(solidBrush3, 10f * num, 11f * num, 10f * num, 10f * num);
-								graphics.DrawEllipse(pen, 10f * num, 11f * num, 10f * num, 10f * num);
+								graphics.FillEllipse(solidBrush3, 10f * scale, 11f * scale, 10f * scale, 10f * scale);
+								graphics.DrawEllipse(pen, 10f * scale, 11f * scale, 10f * scale, 10f * scale);
 								pen2.StartCap = LineCap.Round;
 								pen2.EndCap = LineCap.Round;
 								// The two 5-unit arcs are offset 2 units horizontally. The first
@@ -689,8 +689,8 @@ namespace App.Translation
 								// clockwise through the left side. The second starts at the top,
 								// 270 degrees, and sweeps through the right side. Their ends
 								// overlap, giving two linked loops.
-								graphics.DrawArc(pen2, 11.5f * num, 13.5f * num, 5f * num, 5f * num, 90f, 200f);
-								graphics.DrawArc(pen2, 13.5f * num, 13.5f * num, 5f * num, 5f * num, 270f, 200f);
+								graphics.DrawArc(pen2, 11.5f * scale, 13.5f * scale, 5f * scale, 5f * scale, 90f, 200f);
+								graphics.DrawArc(pen2, 13.5f * scale, 13.5f * scale, 5f * scale, 5f * scale, 270f, 200f);
 							}
 						}
 					}
@@ -704,24 +704,24 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawAutoUnjoin(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(30, 64, 175)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(71, 85, 105)))
 				{
-					using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+					using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 					{
-						using (Pen pen2 = new Pen(Color.FromArgb(239, 68, 68), Math.Max(1.8f, 2.6f * num)))
+						using (Pen pen2 = new Pen(Color.FromArgb(239, 68, 68), Math.Max(1.8f, 2.6f * scale)))
 						{
 							using (new SolidBrush(Color.FromArgb(254, 202, 202)))
 							{
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * num, 3f * num, 10f * num, 26f * num, 3f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(3f * scale, 3f * scale, 10f * scale, 26f * scale, 3f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The block starts at x=19 and the tall bar ends at x=13, which
 								// leaves a 6-unit gap centered on x=16, where the divider is
 								// drawn.
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(19f * num, 11f * num, 10f * num, 10f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(19f * scale, 11f * scale, 10f * scale, 10f * scale, 3f * scale);
 								graphics.FillPath(solidBrush2, graphicsPath2);
 								graphics.DrawPath(pen, graphicsPath2);
 								pen2.StartCap = LineCap.Round;
@@ -730,13 +730,13 @@ namespace App.Translation
 								// at y=12 points left, with its tip at x=13 on the bar's edge. The
 								// arrow at y=20 points right, with its tip at x=19 on the block's
 								// edge.
-								graphics.DrawLine(pen2, 16f * num, 4f * num, 16f * num, 28f * num);
-								graphics.DrawLine(pen2, 16f * num, 12f * num, 13f * num, 12f * num);
-								graphics.DrawLine(pen2, 14f * num, 10f * num, 13f * num, 12f * num);
-								graphics.DrawLine(pen2, 14f * num, 14f * num, 13f * num, 12f * num);
-								graphics.DrawLine(pen2, 16f * num, 20f * num, 19f * num, 20f * num);
-								graphics.DrawLine(pen2, 18f * num, 18f * num, 19f * num, 20f * num);
-								graphics.DrawLine(pen2, 18f * num, 22f * num, 19f * num, 20f * num);
+								graphics.DrawLine(pen2, 16f * scale, 4f * scale, 16f * scale, 28f * scale);
+								graphics.DrawLine(pen2, 16f * scale, 12f * scale, 13f * scale, 12f * scale);
+								graphics.DrawLine(pen2, 14f * scale, 10f * scale, 13f * scale, 12f * scale);
+								graphics.DrawLine(pen2, 14f * scale, 14f * scale, 13f * scale, 12f * scale);
+								graphics.DrawLine(pen2, 16f * scale, 20f * scale, 19f * scale, 20f * scale);
+								graphics.DrawLine(pen2, 18f * scale, 18f * scale, 19f * scale, 20f * scale);
+								graphics.DrawLine(pen2, 18f * scale, 22f * scale, 19f * scale, 20f * scale);
 							}
 						}
 					}
@@ -751,37 +751,37 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawElevation(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(239, 68, 68)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(245, 158, 11)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 						{
-							using (Pen pen2 = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1.4f, 2f * num)))
+							using (Pen pen2 = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1.4f, 2f * scale)))
 							{
 								using (SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(2, 132, 199)))
 								{
 									// The strips start at y 5, 13.5 and 22, a spacing of 8.5
 									// units, and each is 5 units tall.
-									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(7f * num, 5f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(7f * scale, 5f * scale, 16f * scale, 5f * scale, 1.5f * scale);
 									graphics.FillPath(solidBrush, graphicsPath);
 									graphics.DrawPath(pen, graphicsPath);
-									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(7f * num, 13.5f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(7f * scale, 13.5f * scale, 16f * scale, 5f * scale, 1.5f * scale);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.DrawPath(pen, graphicsPath2);
-									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(7f * num, 22f * num, 16f * num, 5f * num, 1.5f * num);
+									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(7f * scale, 22f * scale, 16f * scale, 5f * scale, 1.5f * scale);
 									graphics.FillPath(solidBrush3, graphicsPath3);
 									graphics.DrawPath(pen, graphicsPath3);
 									// The triangle's tip at (6,16) is level with the middle
 									// strip's center, 13.5 + 5/2, and points at that strip.
 									PointF[] points = new PointF[]
 									{
-										new PointF(2f * num, 13.5f * num),
-										new PointF(6f * num, 16f * num),
-										new PointF(2f * num, 18.5f * num)
+										new PointF(2f * scale, 13.5f * scale),
+										new PointF(6f * scale, 16f * scale),
+										new PointF(2f * scale, 18.5f * scale)
 									};
 									graphics.FillPolygon(solidBrush4, points);
 									graphics.DrawPolygon(pen, points);
@@ -790,10 +790,10 @@ namespace App.Translation
 									// The ticks sit at y 5, 16 and 27. These are the top strip's
 									// top edge, the middle strip's center and the bottom strip's
 									// bottom edge (22+5).
-									graphics.DrawLine(pen2, 27f * num, 4f * num, 27f * num, 28f * num);
-									graphics.DrawLine(pen2, 25f * num, 5f * num, 29f * num, 5f * num);
-									graphics.DrawLine(pen2, 25f * num, 16f * num, 29f * num, 16f * num);
-									graphics.DrawLine(pen2, 25f * num, 27f * num, 29f * num, 27f * num);
+									graphics.DrawLine(pen2, 27f * scale, 4f * scale, 27f * scale, 28f * scale);
+									graphics.DrawLine(pen2, 25f * scale, 5f * scale, 29f * scale, 5f * scale);
+									graphics.DrawLine(pen2, 25f * scale, 16f * scale, 29f * scale, 16f * scale);
+									graphics.DrawLine(pen2, 25f * scale, 27f * scale, 29f * scale, 27f * scale);
 								}
 							}
 						}
@@ -809,47 +809,47 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawTranslate(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(2, 132, 199)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(16, 185, 129)))
 				{
 					using (SolidBrush solidBrush3 = new SolidBrush(Color.White))
 					{
-						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * num)))
+						using (Pen pen = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1f, 1.2f * scale)))
 						{
 							// Two fonts with different families and sizes, 12 and 11 units, each
 							// floored at 8 pixels. At size 16 both labels are therefore drawn at 8
 							// pixels.
-							using (Font font = new Font(Resources.UiStrings.RZ(), Math.Max(8f, 12f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+							using (Font font = new Font(Resources.UiStrings.RZ(), Math.Max(8f, 12f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 							{
-								using (Font font2 = new Font(Resources.UiStrings.Rz(), Math.Max(8f, 11f * num), FontStyle.Bold, GraphicsUnit.Pixel))
+								using (Font font2 = new Font(Resources.UiStrings.Rz(), Math.Max(8f, 11f * scale), FontStyle.Bold, GraphicsUnit.Pixel))
 								{
-									using (Pen pen2 = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1.4f, 1.8f * num)))
+									using (Pen pen2 = new Pen(Color.FromArgb(15, 23, 42), Math.Max(1.4f, 1.8f * scale)))
 									{
-										graphics.FillEllipse(solidBrush, 2f * num, 5f * num, 14f * num, 14f * num);
-										graphics.DrawEllipse(pen, 2f * num, 5f * num, 14f * num, 14f * num);
+										graphics.FillEllipse(solidBrush, 2f * scale, 5f * scale, 14f * scale, 14f * scale);
+										graphics.DrawEllipse(pen, 2f * scale, 5f * scale, 14f * scale, 14f * scale);
 										// The second badge spans 16 to 30 and 13 to 27. It touches
 										// the first badge's right edge at x=16 and is drawn later,
 										// so it lies over the shared region.
-										graphics.FillEllipse(solidBrush2, 16f * num, 13f * num, 14f * num, 14f * num);
-										graphics.DrawEllipse(pen, 16f * num, 13f * num, 14f * num, 14f * num);
+										graphics.FillEllipse(solidBrush2, 16f * scale, 13f * scale, 14f * scale, 14f * scale);
+										graphics.DrawEllipse(pen, 16f * scale, 13f * scale, 14f * scale, 14f * scale);
 										using StringFormat format = new StringFormat
 										{
 											Alignment = StringAlignment.Center,
 											LineAlignment = StringAlignment.Center
 										};
-										graphics.DrawString(Resources.UiStrings.Rx(), font, solidBrush3, new RectangleF(2f * num, 5f * num, 14f * num, 14f * num), format);
-										graphics.DrawString(Resources.UiStrings.rA(), font2, solidBrush3, new RectangleF(16f * num, 13f * num, 14f * num, 14f * num), format);
+										graphics.DrawString(Resources.UiStrings.Rx(), font, solidBrush3, new RectangleF(2f * scale, 5f * scale, 14f * scale, 14f * scale), format);
+										graphics.DrawString(Resources.UiStrings.rA(), font2, solidBrush3, new RectangleF(16f * scale, 13f * scale, 14f * scale, 14f * scale), format);
 										pen2.StartCap = LineCap.Round;
 										pen2.EndCap = LineCap.Round;
 										// The upper arrow runs right along y=9 from 14 to 24, with
 										// a single head stroke arriving from (21,6). The lower
 										// arrow mirrors it, running left along y=23 from 18 to 8.
-										graphics.DrawLine(pen2, 14f * num, 9f * num, 24f * num, 9f * num);
-										graphics.DrawLine(pen2, 21f * num, 6f * num, 24f * num, 9f * num);
-										graphics.DrawLine(pen2, 18f * num, 23f * num, 8f * num, 23f * num);
-										graphics.DrawLine(pen2, 11f * num, 26f * num, 8f * num, 23f * num);
+										graphics.DrawLine(pen2, 14f * scale, 9f * scale, 24f * scale, 9f * scale);
+										graphics.DrawLine(pen2, 21f * scale, 6f * scale, 24f * scale, 9f * scale);
+										graphics.DrawLine(pen2, 18f * scale, 23f * scale, 8f * scale, 23f * scale);
+										graphics.DrawLine(pen2, 11f * scale, 26f * scale, 8f * scale, 23f * scale);
 									}
 								}
 							}
@@ -866,7 +866,7 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawAutoWall(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(15, 23, 42)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(41, 151, 255)))
@@ -875,54 +875,54 @@ namespace App.Translation
 					{
 						using (new SolidBrush(Color.FromArgb(186, 230, 253)))
 						{
-							using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * num)))
+							using (Pen pen = new Pen(Color.FromArgb(30, 41, 59), Math.Max(1f, 1.2f * scale)))
 							{
-								using (Pen pen2 = new Pen(Color.FromArgb(245, 158, 11), Math.Max(1.4f, 2f * num)))
+								using (Pen pen2 = new Pen(Color.FromArgb(245, 158, 11), Math.Max(1.4f, 2f * scale)))
 								{
 									using (SolidBrush solidBrush5 = new SolidBrush(Color.FromArgb(48, 209, 88)))
 									{
-										using (new Pen(Color.White, Math.Max(1.2f, 1.6f * num)))
+										using (new Pen(Color.White, Math.Max(1.2f, 1.6f * scale)))
 										{
-											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 5f * num);
+											using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 5f * scale);
 											graphics.FillPath(solidBrush, graphicsPath);
 											graphics.DrawPath(pen, graphicsPath);
 											// The dash style must be set before the two guide
 											// lines are drawn. It stays on this pen, which is used
 											// for nothing else.
 											pen2.DashStyle = DashStyle.Dash;
-											graphics.DrawLine(pen2, 4f * num, 6f * num, 24f * num, 6f * num);
-											graphics.DrawLine(pen2, 4f * num, 14f * num, 24f * num, 14f * num);
-											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * num, 16f * num, 24f * num, 11f * num, 2.5f * num);
+											graphics.DrawLine(pen2, 4f * scale, 6f * scale, 24f * scale, 6f * scale);
+											graphics.DrawLine(pen2, 4f * scale, 14f * scale, 24f * scale, 14f * scale);
+											using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4f * scale, 16f * scale, 24f * scale, 11f * scale, 2.5f * scale);
 											graphics.FillPath(solidBrush2, graphicsPath2);
 											graphics.DrawPath(pen, graphicsPath2);
-											// This mortar pen's width is num itself, floored at 1
+											// This mortar pen's width is scale itself, floored at 1
 											// pixel, so at size 16 the lines are 1 pixel and at
 											// size 64 they are 2.
-											using (Pen pen3 = new Pen(Color.FromArgb(191, 219, 254), Math.Max(1f, 1f * num)))
+											using (Pen pen3 = new Pen(Color.FromArgb(191, 219, 254), Math.Max(1f, 1f * scale)))
 											{
 												// The horizontal joint at 21.5 splits the block,
 												// which spans 16 to 27, into two courses. The
 												// vertical joints are at 10 and 22 in the upper
 												// course and at 16 in the lower one, so the joints
 												// are staggered between courses.
-												graphics.DrawLine(pen3, 4f * num, 21.5f * num, 28f * num, 21.5f * num);
-												graphics.DrawLine(pen3, 10f * num, 16f * num, 10f * num, 21.5f * num);
-												graphics.DrawLine(pen3, 22f * num, 16f * num, 22f * num, 21.5f * num);
-												graphics.DrawLine(pen3, 16f * num, 21.5f * num, 16f * num, 27f * num);
+												graphics.DrawLine(pen3, 4f * scale, 21.5f * scale, 28f * scale, 21.5f * scale);
+												graphics.DrawLine(pen3, 10f * scale, 16f * scale, 10f * scale, 21.5f * scale);
+												graphics.DrawLine(pen3, 22f * scale, 16f * scale, 22f * scale, 21.5f * scale);
+												graphics.DrawLine(pen3, 16f * scale, 21.5f * scale, 16f * scale, 27f * scale);
 											}
 											// The badge is centered at (24,8) and drawn after the
 											// guide lines, so it covers the right end of the upper
 											// line, which stops at x=24.
-											graphics.FillEllipse(solidBrush5, 18f * num, 2f * num, 12f * num, 12f * num);
-											graphics.DrawEllipse(pen, 18f * num, 2f * num, 12f * num, 12f * num);
+											graphics.FillEllipse(solidBrush5, 18f * scale, 2f * scale, 12f * scale, 12f * scale);
+											graphics.DrawEllipse(pen, 18f * scale, 2f * scale, 12f * scale, 12f * scale);
 											PointF[] points = new PointF[]
 											{
-												new PointF(25f * num, 3.5f * num),
-												new PointF(21.5f * num, 8f * num),
-												new PointF(24.5f * num, 8f * num),
-												new PointF(23f * num, 12.5f * num),
-												new PointF(26.5f * num, 7.5f * num),
-												new PointF(23.5f * num, 7.5f * num)
+												new PointF(25f * scale, 3.5f * scale),
+												new PointF(21.5f * scale, 8f * scale),
+												new PointF(24.5f * scale, 8f * scale),
+												new PointF(23f * scale, 12.5f * scale),
+												new PointF(26.5f * scale, 7.5f * scale),
+												new PointF(23.5f * scale, 7.5f * scale)
 											};
 											using (SolidBrush solidBrush6 = new SolidBrush(Color.White))
 											{
@@ -944,34 +944,34 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawPurgeParams(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(239, 68, 68)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(254, 242, 242)))
 				{
-					using (Pen pen = new Pen(Color.FromArgb(185, 28, 28), Math.Max(1f, 1.2f * num)))
+					using (Pen pen = new Pen(Color.FromArgb(185, 28, 28), Math.Max(1f, 1.2f * scale)))
 					{
-						using (Pen pen2 = new Pen(Color.FromArgb(220, 38, 38), Math.Max(1f, 1.4f * num)))
+						using (Pen pen2 = new Pen(Color.FromArgb(220, 38, 38), Math.Max(1f, 1.4f * scale)))
 						{
-							using (Pen pen3 = new Pen(Color.White, Math.Max(2f, 2.4f * num)))
+							using (Pen pen3 = new Pen(Color.White, Math.Max(2f, 2.4f * scale)))
 							{
-								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * num, 2f * num, 28f * num, 28f * num, 6f * num);
+								using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2f * scale, 2f * scale, 28f * scale, 28f * scale, 6f * scale);
 								graphics.FillPath(solidBrush, graphicsPath);
 								graphics.DrawPath(pen, graphicsPath);
 								// The sheet is inset 4.5 units inside the badge on every side,
 								// from 6.5 to 25.5, and has no outline, only a fill.
-								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6.5f * num, 6.5f * num, 19f * num, 19f * num, 3f * num);
+								using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(6.5f * scale, 6.5f * scale, 19f * scale, 19f * scale, 3f * scale);
 								graphics.FillPath(solidBrush2, graphicsPath2);
-								graphics.DrawLine(pen2, 9.5f * num, 11f * num, 22.5f * num, 11f * num);
-								graphics.DrawLine(pen2, 9.5f * num, 15.5f * num, 22.5f * num, 15.5f * num);
-								graphics.DrawLine(pen2, 9.5f * num, 20f * num, 17f * num, 20f * num);
+								graphics.DrawLine(pen2, 9.5f * scale, 11f * scale, 22.5f * scale, 11f * scale);
+								graphics.DrawLine(pen2, 9.5f * scale, 15.5f * scale, 22.5f * scale, 15.5f * scale);
+								graphics.DrawLine(pen2, 9.5f * scale, 20f * scale, 17f * scale, 20f * scale);
 								using (SolidBrush solidBrush3 = new SolidBrush(Color.FromArgb(185, 28, 28)))
 								{
 									// The circle spans 17 to 28, centered at (22.5,22.5). Each X
 									// stroke runs 3 units either side of that center on both axes.
-									graphics.FillEllipse(solidBrush3, 17f * num, 17f * num, 11f * num, 11f * num);
-									graphics.DrawLine(pen3, 19.5f * num, 19.5f * num, 25.5f * num, 25.5f * num);
-									graphics.DrawLine(pen3, 25.5f * num, 19.5f * num, 19.5f * num, 25.5f * num);
+									graphics.FillEllipse(solidBrush3, 17f * scale, 17f * scale, 11f * scale, 11f * scale);
+									graphics.DrawLine(pen3, 19.5f * scale, 19.5f * scale, 25.5f * scale, 25.5f * scale);
+									graphics.DrawLine(pen3, 25.5f * scale, 19.5f * scale, 19.5f * scale, 25.5f * scale);
 								}
 							}
 						}
@@ -986,7 +986,7 @@ namespace App.Translation
 		/// </summary>
 		private static void DrawFloorSplit(Graphics graphics, int size)
 		{
-			float num = (float)size / 32f;
+			float scale = size / 32f;
 			using (SolidBrush solidBrush = new SolidBrush(Color.FromArgb(15, 23, 42)))
 			{
 				using (SolidBrush solidBrush2 = new SolidBrush(Color.FromArgb(59, 130, 246)))
@@ -997,18 +997,18 @@ namespace App.Translation
 						{
 							using (SolidBrush solidBrush5 = new SolidBrush(Color.FromArgb(191, 219, 254)))
 							{
-								// This pen's width has no floor and scales with num alone: 0.9
+								// This pen's width has no floor and follows scale alone: 0.9
 								// pixels at size 16 and 1.8 at size 32.
-								using (Pen pen = new Pen(Color.FromArgb(248, 250, 252), 1.8f * num))
+								using (Pen pen = new Pen(Color.FromArgb(248, 250, 252), 1.8f * scale))
 								{
-									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2.5f * num, 2.5f * num, 27f * num, 27f * num, 4f * num);
+									using GraphicsPath graphicsPath = IconRenderer.RoundedRect(2.5f * scale, 2.5f * scale, 27f * scale, 27f * scale, 4f * scale);
 									graphics.FillPath(solidBrush, graphicsPath);
 									// Each tile is 10.5 units square. They start at 4.5 and 17,
 									// leaving a gap from 15 to 17 on each axis whose middle is 16.
-									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4.5f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
-									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(17f * num, 4.5f * num, 10.5f * num, 10.5f * num, 2f * num);
-									using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(4.5f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
-									using GraphicsPath graphicsPath5 = IconRenderer.RoundedRect(17f * num, 17f * num, 10.5f * num, 10.5f * num, 2f * num);
+									using GraphicsPath graphicsPath2 = IconRenderer.RoundedRect(4.5f * scale, 4.5f * scale, 10.5f * scale, 10.5f * scale, 2f * scale);
+									using GraphicsPath graphicsPath3 = IconRenderer.RoundedRect(17f * scale, 4.5f * scale, 10.5f * scale, 10.5f * scale, 2f * scale);
+									using GraphicsPath graphicsPath4 = IconRenderer.RoundedRect(4.5f * scale, 17f * scale, 10.5f * scale, 10.5f * scale, 2f * scale);
+									using GraphicsPath graphicsPath5 = IconRenderer.RoundedRect(17f * scale, 17f * scale, 10.5f * scale, 10.5f * scale, 2f * scale);
 									graphics.FillPath(solidBrush2, graphicsPath2);
 									graphics.FillPath(solidBrush3, graphicsPath3);
 									graphics.FillPath(solidBrush4, graphicsPath4);
@@ -1016,8 +1016,8 @@ namespace App.Translation
 									// The cross lines run along x=16 and y=16 through the tile
 									// gaps and stop at 3.5 and 28.5, inside the frame that spans
 									// 2.5 to 29.5.
-									graphics.DrawLine(pen, 16f * num, 3.5f * num, 16f * num, 28.5f * num);
-									graphics.DrawLine(pen, 3.5f * num, 16f * num, 28.5f * num, 16f * num);
+									graphics.DrawLine(pen, 16f * scale, 3.5f * scale, 16f * scale, 28.5f * scale);
+									graphics.DrawLine(pen, 3.5f * scale, 16f * scale, 28.5f * scale, 16f * scale);
 								}
 							}
 						}
@@ -1037,13 +1037,13 @@ namespace App.Translation
 		private static GraphicsPath RoundedRect(float x, float y, float width, float height, float radius)
 		{
 			GraphicsPath graphicsPath = new GraphicsPath();
-			float num = radius * 2f;
+			float diameter = radius * 2f;
 			// The angles follow the GDI+ convention, measured clockwise from the positive x-axis:
 			// 180 to 270 is the top-left corner, then top right, bottom right and bottom left.
-			graphicsPath.AddArc(x, y, num, num, 180f, 90f);
-			graphicsPath.AddArc(x + width - num, y, num, num, 270f, 90f);
-			graphicsPath.AddArc(x + width - num, y + height - num, num, num, 0f, 90f);
-			graphicsPath.AddArc(x, y + height - num, num, num, 90f, 90f);
+			graphicsPath.AddArc(x, y, diameter, diameter, 180f, 90f);
+			graphicsPath.AddArc(x + width - diameter, y, diameter, diameter, 270f, 90f);
+			graphicsPath.AddArc(x + width - diameter, y + height - diameter, diameter, diameter, 0f, 90f);
+			graphicsPath.AddArc(x, y + height - diameter, diameter, diameter, 90f, 90f);
 			graphicsPath.CloseFigure();
 			return graphicsPath;
 		}
