@@ -3,16 +3,12 @@
  * BuiltInCategory. ToString returns the label, so a ListBox without an item template shows it
  * directly.
  */
-using System.Windows;
-using System.Windows.Controls;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using System.Runtime.Serialization.Json;
 
 namespace CYSAREX
 {
     /// <summary>
-    /// Item hiển thị trong ListBox của JoinGeometryUI
+    /// Item hiển thị trong ListBox của AutoJoinWindow
     /// </summary>
     public class JoinCategoryItem
     {
