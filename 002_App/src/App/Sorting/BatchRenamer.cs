@@ -377,7 +377,6 @@ namespace App.Sorting
                 // selected row is taken, as an existing name is.
                 bool held = heldNames.Contains(name) && !string.Equals(name, item.OriginalName, StringComparison.OrdinalIgnoreCase);
                 string err = held ? "Name conflict with existing element" : ValidateName(name, target, existingNames, duplicateTracker);
-                if (string.IsNullOrEmpty(err)) heldNames.Remove(item.OriginalName ?? string.Empty);
                 if (!string.IsNullOrEmpty(err))
                 {
                     item.Status = err;
@@ -385,6 +384,7 @@ namespace App.Sorting
                 }
                 else
                 {
+                    heldNames.Remove(item.OriginalName ?? string.Empty);
                     item.Status = "OK";
                     item.HasConflict = false;
                 }
